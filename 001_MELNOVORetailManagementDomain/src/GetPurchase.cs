@@ -66,7 +66,7 @@ public class GetPurchase : BasePurchaseDto
 
             // For debit and rejection notes the returned statuses fall through to "Pending
             // Refund".
-            if (PurchaseType is PurchaseTypeEnum.DebitNote or PurchaseTypeEnum.RejectionNote)
+            if (PurchaseType is PurchaseTypeEnum.DebitNote or PurchaseTypeEnum.PurchaseReturn)
                 return PaymentStatus switch
                 {
                     PaymentStatus.PartiallyPaid => "Part. Refund",

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using MELNOVO.RetailManagement.Domain.Enums;
 
 namespace MELNOVO.RetailManagement.Domain.DTOs;
 

@@ -253,7 +253,7 @@ public partial class AssistantChat : ComponentBase, IAsyncDisposable
                 {
                     switch (ev.Kind)
                     {
-                        case AssistantStreamEventKind.TextDelta:
+                        case AssistantStreamEventKind.Delta:
                             assistant.IsTyping = false;
                             assistant.Text += ev.Delta;
                             // The stream may resume off the renderer's context, so the re-render
@@ -262,7 +262,7 @@ public partial class AssistantChat : ComponentBase, IAsyncDisposable
                             await ScrollToEndAsync(); // follow the reply only while it's being written
                             break;
 
-                        case AssistantStreamEventKind.ProposedAction:
+                        case AssistantStreamEventKind.Proposal:
                             // An action that arrives before any text drops the empty placeholder.
                             // Text already streamed stays visible above the card.
                             if (string.IsNullOrEmpty(assistant.Text)) _messages.Remove(assistant);
@@ -270,7 +270,7 @@ public partial class AssistantChat : ComponentBase, IAsyncDisposable
                             await InvokeAsync(StateHasChanged);
                             break;
 
-                        case AssistantStreamEventKind.Completed:
+                        case AssistantStreamEventKind.Done:
                             assistant.IsTyping = false;
                             // Non-empty final text replaces the concatenated deltas. If it is
                             // empty, the streamed text stands.
