@@ -47,7 +47,7 @@ namespace MELNOVO.RetailManagement.Domain
 
     /// <summary>
     /// Numbers are not grouped by kind; Millimeter is 30, after the area units. A new unit takes
-    /// the next number, 31.
+    /// the next number, 36.
     /// </summary>
     public enum UOMEnum
     {
@@ -81,7 +81,12 @@ namespace MELNOVO.RetailManagement.Domain
         Ton = 27,
         SquareFeet = 28,
         SquareMeter = 29,
-        Millimeter = 30
+        Millimeter = 30,
+        Visit = 31,
+        Job = 32,
+        Pallet = 33,
+        Tray = 34,
+        Drum = 35
     }
     public enum ItemTypeEnum
     {

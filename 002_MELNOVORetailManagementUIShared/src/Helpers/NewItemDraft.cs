@@ -20,7 +20,7 @@ public sealed class NewItemDraft
         _medical = medical;
     }
 
-    public UOMEnum EntryUnit { get; private set; } = UOMEnum.Nos;
+    public UOMEnum EntryUnit { get; private set; } = UOMEnum.Pieces;
     public UOMEnum? SoldUnit { get; private set; }
     public decimal? PackSize { get; private set; }
     public decimal SellingPrice { get; set; }
@@ -35,14 +35,14 @@ public sealed class NewItemDraft
     public bool PackMissing => HasSmallerUnit && PackSize.GetValueOrDefault() <= 0;
 
     public static bool IsMedical(IndustryTypeEnum? industry) =>
-        industry is IndustryTypeEnum.Pharma or IndustryTypeEnum.PharmaWithSurgicals;
+        industry is IndustryTypeEnum.Pharmacy or IndustryTypeEnum.Healthcare;
 
     public static NewItemDraft Create(IndustryTypeEnum? industry, bool isPurchase)
     {
         var medical = IsMedical(industry);
         // Medical feeds start at Strip; the default sold unit then becomes Tablet only for
         // purchases.
-        var draft = new NewItemDraft(isPurchase, medical) { EntryUnit = medical ? UOMEnum.Strip : UOMEnum.Nos };
+        var draft = new NewItemDraft(isPurchase, medical) { EntryUnit = medical ? UOMEnum.Strip : UOMEnum.Pieces };
         draft.ApplyDefaultSoldUnit();
         return draft;
     }

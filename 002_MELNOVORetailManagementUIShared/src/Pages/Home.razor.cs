@@ -329,17 +329,17 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages
         /// </summary>
         private static string GetPaymentStatusText(GetSales s)
         {
-            if (s.Status == StatusEnum.Void)
+            if (s.Status == StatusEnum.Cancelled)
             {
                 return "Voided";
             }
 
-            if (s.SalesType == SalesTypeEnum.Return)
+            if (s.SalesType == SalesTypeEnum.CreditNote)
             {
                 return s.PaymentStatus switch
                 {
                     Domain.PaymentStatus.PartiallyPaid => "Part. Refund",
-                    Domain.PaymentStatus.Paid => "Refunded",
+                    Domain.PaymentStatus.FullyPaid => "Refunded",
                     _ => "Pending Refund"
                 };
             }
@@ -347,7 +347,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages
             return s.PaymentStatus switch
             {
                 Domain.PaymentStatus.PartiallyPaid => "Partial",
-                Domain.PaymentStatus.Paid => "Paid",
+                Domain.PaymentStatus.FullyPaid => "Paid",
                 _ => "Unpaid"
             };
         }
@@ -357,7 +357,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages
         /// </summary>
         private static string GetPaymentBadgeClass(GetSales s)
         {
-            if (s.Status == StatusEnum.Void)
+            if (s.Status == StatusEnum.Cancelled)
             {
                 return "badge badge-secondary";
             }
@@ -365,7 +365,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages
             return s.PaymentStatus switch
             {
                 Domain.PaymentStatus.PartiallyPaid => "badge badge-warning",
-                Domain.PaymentStatus.Paid => "badge badge-success",
+                Domain.PaymentStatus.FullyPaid => "badge badge-success",
                 _ => "badge badge-danger"
             };
         }

@@ -208,8 +208,8 @@ public static class ReceiptDocumentFactory
     // Receipt heading per sales type, with the generic invoice as the fallback.
     private static string TitleFor(SalesTypeEnum type) => type switch
     {
-        SalesTypeEnum.Invoice => "TAX INVOICE",
-        SalesTypeEnum.Estimate => "PROFORMA INVOICE",
+        SalesTypeEnum.TaxInvoice => "TAX INVOICE",
+        SalesTypeEnum.Proforma => "PROFORMA INVOICE",
         SalesTypeEnum.CreditNote => "CREDIT NOTE",
         _ => "INVOICE"
     };

@@ -10,4 +10,7 @@ public enum AssistantDisplayMode
 
     /// <summary>Embeds the chat surface inline so the host page can layout around it.</summary>
     Inline,
+
+    /// <summary>Fills a whole page: always open like <see cref="Inline"/>, sized by the host page.</summary>
+    FullPage,
 }

@@ -40,7 +40,7 @@ public class AssistantLauncher : ComponentBase
     /// Runs once per instance, so a later change to StartOpen does not reopen the panel.
     /// </summary>
     protected override void OnInitialized() =>
-        _open = StartOpen || Mode == AssistantDisplayMode.Inline;
+        _open = StartOpen || Mode is AssistantDisplayMode.Inline or AssistantDisplayMode.FullPage;
 
     private void Open() => _open = true;
     private void Close() => _open = false;
@@ -60,7 +60,7 @@ public class AssistantLauncher : ComponentBase
     /// </summary>
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        if (Mode == AssistantDisplayMode.Inline)
+        if (Mode is AssistantDisplayMode.Inline or AssistantDisplayMode.FullPage)
         {
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "qtl-inline");

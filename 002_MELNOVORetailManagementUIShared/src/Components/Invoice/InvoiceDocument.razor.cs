@@ -1629,7 +1629,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Components.Invoice
                 {
                     // A null purchase type is treated as a plain purchase and titled PURCHASE
                     // INVOICE.
-                    return (PurchaseData?.PurchaseType ?? PurchaseTypeEnum.Purchase) switch
+                    return (PurchaseData?.PurchaseType ?? PurchaseTypeEnum.PurchaseInvoice) switch
                     {
                         PurchaseTypeEnum.PurchaseOrder => "PURCHASE ORDER",
                         PurchaseTypeEnum.PurchaseReturn => "PURCHASE RETURN",
@@ -1639,10 +1639,10 @@ namespace MELNOVO.RetailManagement.UI.Shared.Components.Invoice
                 }
                 // A null sales type is treated as an ordinary sale and titled TAX INVOICE; a
                 // Quotation prints as a proforma invoice.
-                return (SalesData?.SalesType ?? SalesTypeEnum.Sales) switch
+                return (SalesData?.SalesType ?? SalesTypeEnum.TaxInvoice) switch
                 {
-                    SalesTypeEnum.Sales => "TAX INVOICE",
-                    SalesTypeEnum.Quotation => "PROFORMA INVOICE",
+                    SalesTypeEnum.TaxInvoice => "TAX INVOICE",
+                    SalesTypeEnum.Proforma => "PROFORMA INVOICE",
                     SalesTypeEnum.CreditNote => "CREDIT NOTE",
                     _ => "INVOICE",
                 };
@@ -1735,8 +1735,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Components.Invoice
                     if (PurchaseData?.Status == StatusEnum.Cancelled) return "CANCELLED";
                     switch (PurchaseData?.PaymentStatus)
                     {
-                        case PaymentStatus.Paid:     result = "PAID"; break;
-                        case PaymentStatus.Returned: result = "RETURNED"; break;
+                        case PaymentStatus.FullyPaid:     result = "PAID"; break;
+                        case PaymentStatus.FullyReturned: result = "RETURNED"; break;
                         default:                     result = string.Empty; break;
                     }
                     return result;
@@ -1746,11 +1746,11 @@ namespace MELNOVO.RetailManagement.UI.Shared.Components.Invoice
                 // A credit note is stamped only when fully paid, and then as REFUNDED. Returned or
                 // partial credit notes get no stamp at all.
                 if (SalesData?.SalesType == SalesTypeEnum.CreditNote)
-                    return SalesData?.PaymentStatus == PaymentStatus.Paid ? "REFUNDED" : string.Empty;
+                    return SalesData?.PaymentStatus == PaymentStatus.FullyPaid ? "REFUNDED" : string.Empty;
                 switch (SalesData?.PaymentStatus)
                 {
-                    case PaymentStatus.Paid:     result = "PAID"; break;
-                    case PaymentStatus.Returned: result = "RETURNED"; break;
+                    case PaymentStatus.FullyPaid:     result = "PAID"; break;
+                    case PaymentStatus.FullyReturned: result = "RETURNED"; break;
                     default:                     result = string.Empty; break;
                 }
                 return result;

@@ -33,7 +33,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
             AccountType.Asset => Color.Success,
             AccountType.Liability => Color.Warning,
             AccountType.Equity => Color.Info,
-            AccountType.Revenue => Color.Primary,
+            AccountType.Income => Color.Primary,
             AccountType.Expense => Color.Error,
             _ => Color.Default
         };

@@ -43,8 +43,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
         /// </summary>
         private static string TitleOf(GetOwnerTransaction t) => t.Type switch
         {
-            OwnerTransactionType.OwnerAdded => "Owner added money",
-            OwnerTransactionType.OwnerTookOut => "Owner took money out",
+            OwnerTransactionType.Capital => "Owner added money",
+            OwnerTransactionType.Drawings => "Owner took money out",
             _ => "Opening balance — " + (t.PaymentMode == PaymentMode.Cash ? "Cash" : "Bank")
         };
 
@@ -54,15 +54,15 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
         /// </summary>
         private string AmountOf(GetOwnerTransaction t) => t.Type switch
         {
-            OwnerTransactionType.OwnerTookOut => "−" + FormatAmount(t.Amount),
+            OwnerTransactionType.Drawings => "−" + FormatAmount(t.Amount),
             OwnerTransactionType.OpeningBalance when t.Amount < 0 => "−" + FormatAmount(Math.Abs(t.Amount)),
             _ => FormatAmount(t.Amount)
         };
 
         private static string AccentOf(GetOwnerTransaction t) => t.Type switch
         {
-            OwnerTransactionType.OwnerAdded => "#2e7d32",
-            OwnerTransactionType.OwnerTookOut => "#ef6c00",
+            OwnerTransactionType.Capital => "#2e7d32",
+            OwnerTransactionType.Drawings => "#ef6c00",
             _ => "#1976d2"
         };
 
@@ -70,7 +70,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
         {
             var p = new DialogParameters { ["Type"] = type };
             var r = await (await DialogService.ShowAsync<OwnerMoneyDialog>(
-                type == OwnerTransactionType.OwnerAdded ? "I added money" : "I took money out",
+                type == OwnerTransactionType.Capital ? "I added money" : "I took money out",
                 p, new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Small, FullWidth = true })).Result;
             // Result can be null. The list reloads only when the dialog closed without cancelling.
             if (r is not null && !r.Canceled) await LoadAsync();

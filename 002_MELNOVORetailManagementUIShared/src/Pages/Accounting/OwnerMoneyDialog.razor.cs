@@ -20,7 +20,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
     public class OwnerMoneyDialog : BaseComponent
     {
         [CascadingParameter] public IMudDialogInstance MudDialog { get; set; } = null!;
-        [Parameter] public OwnerTransactionType Type { get; set; } = OwnerTransactionType.Deposit;
+        [Parameter] public OwnerTransactionType Type { get; set; } = OwnerTransactionType.Capital;
 
         [Inject] private IAPIService ApiService { get; set; } = null!;
         [Inject] private IDialogService DialogService { get; set; } = null!;
@@ -45,7 +45,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
             _model.TransactionDate = _date ?? BusinessClock.Today;
 
             // Low-balance warning when taking money out of cash or bank.
-            if (Type == OwnerTransactionType.Withdrawal)
+            if (Type == OwnerTransactionType.Drawings)
             {
                 var warning = await CashBankWarning.CheckAsync(ApiService, _model.PaymentMode,
                     _model.Amount, FormatAmount, 0m);
@@ -109,7 +109,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
         {
             stack.OpenElement(11, "div");
             stack.AddAttribute(12, "class", "small text-muted");
-            if (Type == OwnerTransactionType.Deposit)
+            if (Type == OwnerTransactionType.Capital)
             {
                 stack.AddContent(13, "Money you put into the shop or the bank account. It adds to your cash or bank balance.");
             }
@@ -155,7 +155,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
             stack.OpenElement(37, "div");
             stack.OpenElement(38, "div");
             stack.AddAttribute(39, "class", "small fw-semibold mb-1");
-            stack.AddContent(40, Type == OwnerTransactionType.Deposit ? "Put into" : "Taken from");
+            stack.AddContent(40, Type == OwnerTransactionType.Capital ? "Put into" : "Taken from");
             stack.CloseElement();
 
             stack.OpenElement(42, "div");
@@ -176,9 +176,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
 
             stack.OpenElement(51, "button");
             stack.AddAttribute(52, "type", "button");
-            stack.AddAttribute(53, "class", "btn " + (_model.PaymentMode == PaymentMode.Bank ? "btn-primary" : "btn-outline-primary"));
+            stack.AddAttribute(53, "class", "btn " + (_model.PaymentMode == PaymentMode.Online ? "btn-primary" : "btn-outline-primary"));
             stack.AddAttribute(54, "onclick",
-                EventCallback.Factory.Create<MouseEventArgs>(this, () => _model.PaymentMode = PaymentMode.Bank));
+                EventCallback.Factory.Create<MouseEventArgs>(this, () => _model.PaymentMode = PaymentMode.Online));
             stack.AddContent(55, "Bank account");
             stack.CloseElement();
 

@@ -40,8 +40,8 @@ public class ExpPieChart : BaseComponent
         // InvoiceDate counts only when it is not default. Otherwise CreatedDate is used, and a
         // sale with neither date is dropped.
         var activeInvoices = Sales
-            .Where(s => s.Status == Domain.StatusEnum.Active
-                        && s.SalesType == Domain.SalesTypeEnum.Sales
+            .Where(s => s.Status == Domain.StatusEnum.Confirmed
+                        && s.SalesType == Domain.SalesTypeEnum.TaxInvoice
                         && (s.InvoiceDate != default
                             ? s.InvoiceDate.Date
                             : s.CreatedDate?.Date ?? (DateTime?)null) is { } d
@@ -50,8 +50,8 @@ public class ExpPieChart : BaseComponent
 
         // Any other payment status is left out, so the three counts can sum to less than
         // activeInvoices.Count.
-        var paid    = activeInvoices.Count(s => s.PaymentStatus == Domain.PaymentStatus.Paid);
-        var partial = activeInvoices.Count(s => s.PaymentStatus == Domain.PaymentStatus.Partial);
+        var paid    = activeInvoices.Count(s => s.PaymentStatus == Domain.PaymentStatus.FullyPaid);
+        var partial = activeInvoices.Count(s => s.PaymentStatus == Domain.PaymentStatus.PartiallyPaid);
         var unpaid  = activeInvoices.Count(s => s.PaymentStatus == Domain.PaymentStatus.Unpaid);
 
         // Labels, data values and both colour lists are matched by index, so reorder them

@@ -59,8 +59,8 @@ public class ExpTopCustomersChart : BaseComponent
         var today = Domain.BusinessClock.Today;
 
         var topCustomers = Sales
-            .Where(s => s.Status == Domain.StatusEnum.Active
-                        && s.SalesType == Domain.SalesTypeEnum.Sales
+            .Where(s => s.Status == Domain.StatusEnum.Confirmed
+                        && s.SalesType == Domain.SalesTypeEnum.TaxInvoice
                         && IsInSelectedRange(s, today))
             .GroupBy(s => string.IsNullOrWhiteSpace(s.Party?.Name) ? "Unknown" : s.Party!.Name)
             .Select(g => new { Name = g.Key, Amount = g.Sum(x => (double)x.GrandTotal) })

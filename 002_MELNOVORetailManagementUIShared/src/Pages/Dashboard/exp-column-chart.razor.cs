@@ -49,13 +49,13 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Dashboard
             // A default InvoiceDate falls back to CreatedDate. Rows whose chosen date is null are
             // skipped in BuildMonthlyTotals.
             var incomeValues = BuildMonthlyTotals(
-                Sales.Where(s => s.Status == StatusEnum.Active && s.SalesType == SalesTypeEnum.Sale)
+                Sales.Where(s => s.Status == StatusEnum.Confirmed && s.SalesType == SalesTypeEnum.TaxInvoice)
                      .Select(s => new Tuple<DateTime?, double>(s.InvoiceDate != default ? s.InvoiceDate : s.CreatedDate, (double)s.GrandTotal)),
                 start,
                 now);
 
             var expenseValues = BuildMonthlyTotals(
-                Purchases.Where(p => p.Status == StatusEnum.Active && p.PurchaseType == PurchaseTypeEnum.Purchase)
+                Purchases.Where(p => p.Status == StatusEnum.Confirmed && p.PurchaseType == PurchaseTypeEnum.PurchaseInvoice)
                          .Select(p => new Tuple<DateTime?, double>(p.InvoiceDate != default ? p.InvoiceDate : p.CreatedDate, (double)p.GrandTotal)),
                 start,
                 now);

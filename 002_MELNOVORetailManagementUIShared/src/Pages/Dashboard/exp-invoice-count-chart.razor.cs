@@ -39,7 +39,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Dashboard
             // has no time of day. Rows dated after today are grouped but never read, because the
             // loop stops at end. Counts are stored as double to fit the chart's numeric series.
             var grouped = Sales
-                .Where(s => s.Status == StatusEnum.Active && s.SalesType == SalesTypeEnum.Sale)
+                .Where(s => s.Status == StatusEnum.Confirmed && s.SalesType == SalesTypeEnum.TaxInvoice)
                 .Select(s => (s.InvoiceDate == default ? s.CreatedDate : s.InvoiceDate)?.Date)
                 .Where(d => d.HasValue && d.Value >= start)
                 .GroupBy(d => d!.Value)

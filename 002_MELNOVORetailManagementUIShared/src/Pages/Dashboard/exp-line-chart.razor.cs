@@ -51,7 +51,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Dashboard
             // and rows with no date are skipped. Lookups below match only if BusinessClock.Today
             // has no time of day.
             var grouped = Sales
-                .Where(s => s.Status == StatusEnum.Active && s.SalesType == SalesTypeEnum.Sale)
+                .Where(s => s.Status == StatusEnum.Confirmed && s.SalesType == SalesTypeEnum.TaxInvoice)
                 .Select(s => new
                 {
                     Date = (s.InvoiceDate == default ? (DateTime?)s.CreatedDate : s.InvoiceDate)?.Date,

@@ -414,7 +414,7 @@ public class ExpenseForm : BaseComponent
                     // Up to 15 sales are fetched, then only live invoices are kept and at most 8
                     // shown. Fewer than 8 can appear when many of the 15 are filtered out.
                     return (response.Data?.Items ?? new List<GetSales>())
-                        .Where(s => s.SalesType == SalesTypeEnum.Invoice && s.Status != StatusEnum.Cancelled)
+                        .Where(s => s.SalesType == SalesTypeEnum.TaxInvoice && s.Status != StatusEnum.Cancelled)
                         .Take(8)
                         .ToList();
                 }

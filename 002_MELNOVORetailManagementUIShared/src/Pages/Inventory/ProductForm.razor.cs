@@ -44,7 +44,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
         private List<GetCategory> _categories = new();
         private int _activeTab = 0;
         private string _itemCode = string.Empty;
-        private UOMEnum _uomValue = UOMEnum.PIECE;
+        private UOMEnum _uomValue = UOMEnum.Pieces;
         private DateTime? _openingStockDate = BusinessClock.Today;
         /// <summary>
         /// The grid always has at least one row; RemoveBatchRow and the disabled delete button keep
@@ -62,11 +62,11 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
 
         // Unit dropdowns list every unit except the "Select" placeholder.
         private static readonly UOMEnum[] AllUomValues = Enum.GetValues(typeof(UOMEnum)).Cast<UOMEnum>().ToArray();
-        private static readonly UOMEnum[] ProductUomOptions = AllUomValues.Where(u => u != UOMEnum.SELECT).ToArray();
+        private static readonly UOMEnum[] ProductUomOptions = AllUomValues.Where(u => u != UOMEnum.None).ToArray();
         // A service's unit dropdown is a short curated list instead of the full UOM enum.
         private static readonly UOMEnum[] ServiceUnitUoms =
         {
-            UOMEnum.SELECT, UOMEnum.PIECE, UOMEnum.HOUR, UOMEnum.DAY, UOMEnum.VISIT,
+            UOMEnum.None, UOMEnum.Pieces, UOMEnum.Hours, UOMEnum.Days, UOMEnum.Visit,
         };
         private IEnumerable<UOMEnum> UomSelectOptions =>
             IsServiceItem ? ServiceUnitUoms : ProductUomOptions;
@@ -284,8 +284,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
                 _model.EnableBatchTracking = false;
                 // A service starts on the unit placeholder and drops any pack unit that
                 // was set for a product.
-                _uomValue = UOMEnum.SELECT;
-                _model.UOM = UOMEnum.SELECT.ToString();
+                _uomValue = UOMEnum.None;
+                _model.UOM = UOMEnum.None.ToString();
                 _secondaryUomValue = null;
                 _model.SecondaryUOM = string.Empty;
                 _model.SecondaryConversionFactor = 0;
@@ -294,12 +294,12 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
                 if (_model.MRP <= 0 && _model.PricePerUnit > 0)
                     _model.MRP = _model.PricePerUnit;
             }
-            else if (_uomValue == UOMEnum.SELECT)
+            else if (_uomValue == UOMEnum.None)
             {
                 // Back from a service on the placeholder unit: default to PIECE,
                 // leaving any unit the user already picked untouched.
-                _uomValue = UOMEnum.PIECE;
-                _model.UOM = UOMEnum.PIECE.ToString();
+                _uomValue = UOMEnum.Pieces;
+                _model.UOM = UOMEnum.Pieces.ToString();
             }
             // The tabs render only for a product; the form goes back to Stock so a product never
             // reopens on Other Details.
@@ -322,7 +322,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
                         // Only a new item is switched to a service; an edited item keeps the type
                         // it was loaded with.
                         if (!_isEdit
-                            && _storeIndustry is IndustryTypeEnum.Medicine or IndustryTypeEnum.Appliance)
+                            && _storeIndustry is IndustryTypeEnum.Healthcare or IndustryTypeEnum.Service)
                         {
                             ToggleItemType(true);
                         }
@@ -377,14 +377,14 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
             if (!string.IsNullOrWhiteSpace(c.HSN)) _model.HSNCode = c.HSN;
             // A catalog rate that GSTEnum does not define becomes GST_0 instead of being cast to
             // an undefined value.
-            _model.GSTPercentage = Enum.IsDefined(typeof(GSTEnum), c.GstRate) ? (GSTEnum)c.GstRate : GSTEnum.GST_0;
+            _model.GSTPercentage = Enum.IsDefined(typeof(GSTEnum), c.GstRate) ? (GSTEnum)c.GstRate : GSTEnum.None;
             // Setting the unit through the proxy runs the unit setup; a catalog SELECT is ignored
             // so the unit is never cleared.
-            if (Enum.TryParse<UOMEnum>(c.Uom, out var catUom) && catUom != UOMEnum.SELECT)
+            if (Enum.TryParse<UOMEnum>(c.Uom, out var catUom) && catUom != UOMEnum.None)
                 UomValueProxy = catUom;
             // Catalog rows without a conversion factor carry NULLs here.
             if (Enum.TryParse<UOMEnum>(c.SecondaryUom, out var catSecondary)
-                && catSecondary != UOMEnum.SELECT && c.ConversionFactor is > 0)
+                && catSecondary != UOMEnum.None && c.ConversionFactor is > 0)
             {
                 // Setting the secondary unit through the proxy may suggest a factor; the catalog
                 // factor then overwrites it. OnUnitSetupChanged runs again so the entry unit
@@ -444,8 +444,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
                 // silently on every save - default it to PIECE, the common case.
                 if (string.IsNullOrEmpty(_model.UOM))
                 {
-                    _uomValue = UOMEnum.PIECE;
-                    _model.UOM = UOMEnum.PIECE.ToString();
+                    _uomValue = UOMEnum.Pieces;
+                    _model.UOM = UOMEnum.Pieces.ToString();
                 }
                 else if (Enum.TryParse<UOMEnum>(_model.UOM, out var parsedUom))
                 {
@@ -536,7 +536,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
                         Enum.TryParse<UOMEnum>(response.Data.UOM, out var parsedUom))
                         _uomValue = parsedUom;
                     else
-                        _uomValue = UOMEnum.PIECE;
+                        _uomValue = UOMEnum.Pieces;
                     _secondaryUomValue = Enum.TryParse<UOMEnum>(response.Data.SecondaryUOM, out var parsedSecondary)
                         ? parsedSecondary : null;
                     // Both the base and secondary unit fields must be set before this call, since
@@ -712,8 +712,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
                                 _model.ReservedStock = 10;
                                 _openingStockDate = BusinessClock.Today;
                                 _openingStockPrice = 0;
-                                _uomValue = UOMEnum.PIECE;
-                                _model.UOM = UOMEnum.PIECE.ToString();
+                                _uomValue = UOMEnum.Pieces;
+                                _model.UOM = UOMEnum.Pieces.ToString();
                                 _batchEntries = new List<ProductBatchUpsertDto> { new() };
                                 // The store is fetched again, so the service default and the batch
                                 // default apply to the next item too.

@@ -36,14 +36,14 @@ public class Units : BaseComponent
     /// <summary>Short symbol for a unit.</summary>
     private static string Symbol(UOMEnum unit) => unit switch
     {
-        UOMEnum.Number => "PCS",
+        UOMEnum.Pieces => "PCS",
         UOMEnum.Kilogram => "KG", UOMEnum.Gram => "G",
         UOMEnum.Liter => "L", UOMEnum.Milliliter => "ML",
         UOMEnum.Meter => "M", UOMEnum.Centimeter => "CM", UOMEnum.Millimeter => "MM",
-        UOMEnum.Feet => "FT", UOMEnum.Inch => "IN",
-        UOMEnum.Dozen => "DOZ", UOMEnum.SQFT => "SQFT", UOMEnum.SQM => "SQM",
+        UOMEnum.Foot => "FT", UOMEnum.Inches => "IN",
+        UOMEnum.Dozen => "DOZ", UOMEnum.SquareFeet => "SQFT", UOMEnum.SquareMeter => "SQM",
         UOMEnum.Quintal => "QTL", UOMEnum.Ton => "TON",
-        UOMEnum.Hour => "HR", UOMEnum.Day => "DAY",
+        UOMEnum.Hours => "HR", UOMEnum.Days => "DAY",
         _ => unit.ToString().ToUpperInvariant()[..Math.Min(4, unit.ToString().Length)],
     };
 
@@ -52,10 +52,10 @@ public class Units : BaseComponent
     {
         UOMEnum.Kilogram or UOMEnum.Gram or UOMEnum.Quintal or UOMEnum.Ton => "Weight",
         UOMEnum.Liter or UOMEnum.Milliliter => "Volume",
-        UOMEnum.Meter or UOMEnum.Centimeter or UOMEnum.Feet or UOMEnum.Inch or UOMEnum.Millimeter => "Length",
-        UOMEnum.SQFT or UOMEnum.SQM => "Area",
-        UOMEnum.Hour or UOMEnum.Day => "Time",
-        UOMEnum.Box or UOMEnum.Carton or UOMEnum.Case or UOMEnum.Pallet or UOMEnum.Bag
+        UOMEnum.Meter or UOMEnum.Centimeter or UOMEnum.Foot or UOMEnum.Inches or UOMEnum.Millimeter => "Length",
+        UOMEnum.SquareFeet or UOMEnum.SquareMeter => "Area",
+        UOMEnum.Hours or UOMEnum.Days => "Time",
+        UOMEnum.Box or UOMEnum.Carton or UOMEnum.Carton or UOMEnum.Pallet or UOMEnum.Bag
             or UOMEnum.Packet or UOMEnum.Bundle or UOMEnum.Tray or UOMEnum.Drum
             => "Packing",
         _ => "Count",

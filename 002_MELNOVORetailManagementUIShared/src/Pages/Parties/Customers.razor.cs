@@ -267,7 +267,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
                 if (purchaseResponse?.IsSuccess == true && purchaseResponse.Data?.Items != null)
                 {
                     var purchases = purchaseResponse.Data.Items
-                        .Where(p => p.PurchaseType == PurchaseTypeEnum.Purchase)
+                        .Where(p => p.PurchaseType == PurchaseTypeEnum.PurchaseInvoice)
                         .ToList();
 
                     var totalPurchases = purchases.Sum(p => p.GrandTotal);
@@ -282,8 +282,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
                         TotalPaid = totalPaid,
                         TotalOutstanding = totalOutstanding,
                         TotalInvoices = purchases.Count,
-                        PaidInvoices = purchases.Count(p => p.PaymentStatus == PaymentStatus.Paid),
-                        PendingInvoices = purchases.Count(p => p.PaymentStatus != PaymentStatus.Paid)
+                        PaidInvoices = purchases.Count(p => p.PaymentStatus == PaymentStatus.FullyPaid),
+                        PendingInvoices = purchases.Count(p => p.PaymentStatus != PaymentStatus.FullyPaid)
                     };
                 }
             }
@@ -297,7 +297,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
                 if (salesResponse?.IsSuccess == true && salesResponse.Data?.Items != null)
                 {
                     var sales = salesResponse.Data.Items
-                        .Where(s => s.SalesType == SalesTypeEnum.Sales && s.Status != StatusEnum.Cancelled)
+                        .Where(s => s.SalesType == SalesTypeEnum.TaxInvoice && s.Status != StatusEnum.Cancelled)
                         .ToList();
 
                     var totalSales = sales.Sum(s => s.GrandTotal);
@@ -312,8 +312,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
                         TotalPaid = totalPaid,
                         TotalOutstanding = totalOutstanding,
                         TotalInvoices = sales.Count,
-                        PaidInvoices = sales.Count(s => s.PaymentStatus == PaymentStatus.Paid || s.PaymentStatus == PaymentStatus.Advance),
-                        PendingInvoices = sales.Count(s => s.PaymentStatus != PaymentStatus.Paid && s.PaymentStatus != PaymentStatus.Advance)
+                        PaidInvoices = sales.Count(s => s.PaymentStatus == PaymentStatus.FullyPaid || s.PaymentStatus == PaymentStatus.OverPaid),
+                        PendingInvoices = sales.Count(s => s.PaymentStatus != PaymentStatus.FullyPaid && s.PaymentStatus != PaymentStatus.OverPaid)
                     };
                 }
             }
@@ -364,7 +364,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
                 {
                     // A missing item list gives an empty result rather than an exception.
                     _recentPurchases = (purchaseResponse.Data.Items ?? [])
-                        .Where(p => p.PurchaseType == PurchaseTypeEnum.Purchase && p.Status != StatusEnum.Cancelled)
+                        .Where(p => p.PurchaseType == PurchaseTypeEnum.PurchaseInvoice && p.Status != StatusEnum.Cancelled)
                         .ToList();
                 }
             }

@@ -56,7 +56,7 @@ public partial class PaymentOut : BaseComponent
     /// </summary>
     private AddNewPayment _paymentModel = new()
     {
-        PaymentType = PaymentType.Current,
+        PaymentType = PaymentType.OUT,
         PaymentMode = PaymentMode.Cash,
         PaymentDate = DateTime.UtcNow,
         Amount = 0
@@ -95,7 +95,7 @@ public partial class PaymentOut : BaseComponent
 
         // Only active documents of the Purchase type can take a payment; the status check runs
         // before the due check.
-        if (bill.Status != StatusEnum.Active || bill.PurchaseType != PurchaseTypeEnum.Purchase)
+        if (bill.Status != StatusEnum.Confirmed || bill.PurchaseType != PurchaseTypeEnum.PurchaseInvoice)
         {
             ShowWarning($"{bill.InvoiceNo}: payments cannot be recorded on this document.");
             return;
@@ -130,8 +130,8 @@ public partial class PaymentOut : BaseComponent
             if (response?.IsSuccess == true && response.Data?.Items != null)
             {
                 IEnumerable<GetPurchase> q = response.Data.Items
-                    .Where(b => b.Status == StatusEnum.Active
-                                && (b.PaymentStatus == PaymentStatus.Unpaid || b.PaymentStatus == PaymentStatus.PartialPayment));
+                    .Where(b => b.Status == StatusEnum.Confirmed
+                                && (b.PaymentStatus == PaymentStatus.Unpaid || b.PaymentStatus == PaymentStatus.PartiallyPaid));
                 if (_selectedPaymentStatus.HasValue)
                     q = q.Where(b => b.PaymentStatus == _selectedPaymentStatus.Value);
                 _bills = q.ToList();
@@ -487,7 +487,7 @@ public partial class PaymentOut : BaseComponent
                     PurchaseId = bill.Id,
                     Amount = due,
                     PaymentMode = _paymentModel.PaymentMode,
-                    PaymentType = PaymentType.Current,
+                    PaymentType = PaymentType.OUT,
                     PaymentDate = DateTime.UtcNow,
                     Note = "Bulk payment"
                 };

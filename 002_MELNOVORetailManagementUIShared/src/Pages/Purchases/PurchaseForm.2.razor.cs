@@ -107,8 +107,8 @@ public partial class PurchaseForm : BaseComponent
                 // Only the first 100 bills returned count. Each active unpaid or part-paid bill
                 // adds GrandTotal minus PaidAmount, e.g. 500 - 200 = 300.
                 _partyBalance = res.Data.Items
-                    .Where(p => p.Status == StatusEnum.Active &&
-                               (p.PaymentStatus == Domain.PaymentStatus.Unpaid || p.PaymentStatus == Domain.PaymentStatus.PartialPaid))
+                    .Where(p => p.Status == StatusEnum.Confirmed &&
+                               (p.PaymentStatus == Domain.PaymentStatus.Unpaid || p.PaymentStatus == Domain.PaymentStatus.PartiallyPaid))
                     .Sum(p => p.GrandTotal - p.PaidAmount);
             }
         }
@@ -167,7 +167,7 @@ public partial class PurchaseForm : BaseComponent
     }
 
     /// <summary>
-    /// Original invoices eligible for return: <see cref="PurchaseTypeEnum.Purchase"/>, active, and has a returnable amount (GrandTotal - ReturnNoteTotal &gt; 0).
+    /// Original invoices eligible for return: <see cref="PurchaseTypeEnum.PurchaseInvoice"/>, active, and has a returnable amount (GrandTotal - ReturnNoteTotal &gt; 0).
     /// Honors cancellation for stale searches.
     /// </summary>
     private async Task<IEnumerable<GetPurchase>> SearchPurchaseInvoices(string value, CancellationToken token)
@@ -191,8 +191,8 @@ public partial class PurchaseForm : BaseComponent
             {
                 // Returnable = GrandTotal - already-returned — empty invoices hidden.
                 _invoiceSearchCache = res.Data.Items
-                    .Where(p => p.PurchaseType == PurchaseTypeEnum.Purchase &&
-                               p.Status == StatusEnum.Active &&
+                    .Where(p => p.PurchaseType == PurchaseTypeEnum.PurchaseInvoice &&
+                               p.Status == StatusEnum.Confirmed &&
                                (p.GrandTotal - p.ReturnNoteTotal) > 0m)
                     .ToList();
                 return _invoiceSearchCache;
@@ -291,7 +291,7 @@ public partial class PurchaseForm : BaseComponent
         _originalInvoicePaidAmount = invoice.TotalPaid();
         _payment = new PurchasePaymentHistoryDTO
         {
-            PaymentType = PaymentType.Outward,
+            PaymentType = PaymentType.IN,
             PaymentMode = PaymentMode.Cash,
             PaymentDate = DateTime.UtcNow,
             Amount = 0
@@ -512,7 +512,7 @@ public partial class PurchaseForm : BaseComponent
             return UnitConversions.UnitsForIndustry(_storeIndustry);
 
         if (!_productCache.TryGetValue(item.ProductId, out var product))
-            return new[] { UOMEnum.EACH };
+            return new[] { UOMEnum.Pieces };
 
         var options = new List<UOMEnum>();
 
@@ -545,7 +545,7 @@ public partial class PurchaseForm : BaseComponent
         }
 
         // Never returns an empty list; EACH is the fallback.
-        return options.Count > 0 ? options : new[] { UOMEnum.EACH };
+        return options.Count > 0 ? options : new[] { UOMEnum.Pieces };
     }
 
     private string GetUnitDisplayForItem(AddPurchaseDetail item)
@@ -557,8 +557,8 @@ public partial class PurchaseForm : BaseComponent
         }
         if (_productCache.TryGetValue(item.ProductId, out var product))
         {
-            return IsSellingUnitChanged(item) ? EffectiveBase(item).ToString() : (product.UOM ?? UOMEnum.EACH.ToString());
+            return IsSellingUnitChanged(item) ? EffectiveBase(item).ToString() : (product.UOM ?? UOMEnum.Pieces.ToString());
         }
-        return UOMEnum.EACH.ToString();
+        return UOMEnum.Pieces.ToString();
     }
 }

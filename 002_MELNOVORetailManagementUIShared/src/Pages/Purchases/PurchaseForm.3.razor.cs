@@ -362,7 +362,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
 
             // Credit purchases carry no payment: the amount is forced to 0 and the document is
             // never fully paid. The early return skips the refund cap and the balance refresh.
-            if (_purchaseModel.PurchaseType == PurchaseTypeEnum.Credit)
+            if (_purchaseModel.PurchaseType == PurchaseTypeEnum.PurchaseOrder)
             {
                 _payment.Amount = 0;
                 _purchaseModel.IsFullyPaid = false;
@@ -586,7 +586,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
             }
 
             // ── Payment history for HOLD/Confirmed ──
-            if (_purchaseModel.PurchaseType == PurchaseTypeEnum.Credit)
+            if (_purchaseModel.PurchaseType == PurchaseTypeEnum.PurchaseOrder)
             {
                 _payment.Amount = 0;
                 _purchaseModel.PaymentHistory = new();
@@ -595,7 +595,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
             else if (_pendingStatus == StatusEnum.Confirmed)
             {
                 // Return → supplier refund; purchase → purchase payment
-                _payment.PaymentType = IsReturnDocument() ? PaymentType.Supplier : PaymentType.Purchase;
+                _payment.PaymentType = IsReturnDocument() ? PaymentType.IN : PaymentType.OUT;
                 // A zero payment is sent as an empty history rather than a zero-amount entry.
                 _purchaseModel.PaymentHistory = _payment.Amount > 0 ? new() { _payment } : new();
                 _purchaseModel.IsFullyPaid = _payment.Amount >= _finalAmount;

@@ -1298,7 +1298,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
 
             // Orders take no payment. A fixed zero is shown, and no Paid toggle, amount input or
             // due row is rendered.
-            if (_purchaseModel.PurchaseType == PurchaseTypeEnum.Order)
+            if (_purchaseModel.PurchaseType == PurchaseTypeEnum.PurchaseOrder)
             {
                 builder.OpenElement(720, "div");
                 builder.AddAttribute(721, "class", "tax-inv-summary-row tax-inv-due-row");
@@ -1427,7 +1427,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
         /// </summary>
         private string GetSaveButtonText() =>
             IsReturnDocument() ? "Save Return"
-            : _purchaseModel.PurchaseType == PurchaseTypeEnum.Order ? "Save Order"
+            : _purchaseModel.PurchaseType == PurchaseTypeEnum.PurchaseOrder ? "Save Order"
             : "Save Invoice";
 
         private void RenderMobileActions(RenderTreeBuilder builder)
@@ -1462,7 +1462,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
             builder.AddAttribute(809, "class", "btn btn-primary btn-sm");
             // The click handler runs before the browser's submit event. So _pendingStatus is
             // already Active when HandleSubmit runs after a valid submit.
-            builder.AddAttribute(810, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _pendingStatus = StatusEnum.Active));
+            builder.AddAttribute(810, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _pendingStatus = StatusEnum.Confirmed));
             // Disabled while busy or while CanSubmit is false. A disabled submit button cannot
             // send the form, so neither the click nor HandleSubmit runs.
             builder.AddAttribute(811, "disabled", IsBusy || !CanSubmit());
@@ -1505,7 +1505,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
             builder.AddAttribute(834, "class", "btn btn-primary btn-sm px-3");
             // Same order as the mobile button: the status is set on click, before the submit
             // reaches HandleSubmit.
-            builder.AddAttribute(835, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _pendingStatus = StatusEnum.Active));
+            builder.AddAttribute(835, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _pendingStatus = StatusEnum.Confirmed));
             builder.AddAttribute(836, "disabled", IsBusy || !CanSubmit());
             builder.AddAttribute(837, "form", "purchase-form-submit");
             builder.AddAttribute(838, CssScope);

@@ -98,7 +98,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
         }
 
 
-        private StatusEnum _savingStatus = StatusEnum.Inactive;
+        private StatusEnum _savingStatus = StatusEnum.Draft;
         private AddPurchase _purchaseModel = new AddPurchase
         {
             PurchaseDetails = new List<AddPurchaseDetail>(),
@@ -107,7 +107,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
         };
 
         // Supplier search
-        private StatusEnum _pendingStatus = StatusEnum.Inactive;
+        private StatusEnum _pendingStatus = StatusEnum.Draft;
         private List<GetParty> _parties = new();
         private string _supplierSearchText = string.Empty;
         private string _newSupplierName = string.Empty;
@@ -144,7 +144,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
 
         private PurchasePaymentHistoryDTO _payment = new PurchasePaymentHistoryDTO
         {
-            PaymentType = PaymentType.Purchase,
+            PaymentType = PaymentType.OUT,
             PaymentMode = PaymentMode.Cash,
             PaymentDate = DateTime.UtcNow,
             Amount = 0

@@ -21,7 +21,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
 
         // The product's stored UOM string → enum.
         private static UOMEnum BaseUnitOf(GetProduct p)
-            => Enum.TryParse(p.UOM, out UOMEnum u) ? u : UOMEnum.Piece;
+            => Enum.TryParse(p.UOM, out UOMEnum u) ? u : UOMEnum.Pieces;
 
         private async Task LoadSellingUnitEditableAsync(GetProduct product)
         {
@@ -64,7 +64,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
             if (!IsSellingUnitChanged(item))
             {
                 var product = GetProductForItem(item);
-                return product == null ? UOMEnum.Piece : BaseUnitOf(product);
+                return product == null ? UOMEnum.Pieces : BaseUnitOf(product);
             }
             // Non-null here, because IsSellingUnitChanged is true only when NewItem.SoldUnit has a
             // value.

@@ -334,10 +334,10 @@ public partial class PurchaseForm : BaseComponent
                 // Bill and any unlisted type number from the general Purchase sequence.
                 var sequenceType = _purchaseModel.PurchaseType switch
                 {
-                    PurchaseTypeEnum.Order => SequenceTypeEnum.PurchaseOrder,
-                    PurchaseTypeEnum.Return => SequenceTypeEnum.PurchaseReturn,
+                    PurchaseTypeEnum.PurchaseOrder => SequenceTypeEnum.PurchaseOrder,
+                    PurchaseTypeEnum.PurchaseReturn => SequenceTypeEnum.PurchaseReturn,
                     PurchaseTypeEnum.DebitNote => SequenceTypeEnum.DebitNote,
-                    _ => SequenceTypeEnum.Purchase
+                    _ => SequenceTypeEnum.PurchaseInvoice
                 };
 
                 var previewResponse = await ApiService.GetAsync<ResponseModel<string>>($"api/sequence/ViewPreview/{storeId}/{sequenceType}?fresh=true");
@@ -373,9 +373,9 @@ public partial class PurchaseForm : BaseComponent
     {
         return _purchaseModel.PurchaseType switch
         {
-            PurchaseTypeEnum.Bill => _isEdit ? "Edit Purchase" : "New Purchase",
-            PurchaseTypeEnum.Order => _isEdit ? "Edit Purchase Order" : "New Purchase Order",
-            PurchaseTypeEnum.Return => _isEdit ? "Edit Purchase Return" : "New Purchase Return",
+            PurchaseTypeEnum.PurchaseInvoice => _isEdit ? "Edit Purchase" : "New Purchase",
+            PurchaseTypeEnum.PurchaseOrder => _isEdit ? "Edit Purchase Order" : "New Purchase Order",
+            PurchaseTypeEnum.PurchaseReturn => _isEdit ? "Edit Purchase Return" : "New Purchase Return",
             PurchaseTypeEnum.DebitNote => _isEdit ? "Edit Debit Note" : "New Debit Note",
             _ => _isEdit ? "Edit Purchase" : "New Purchase"
         };
@@ -385,9 +385,9 @@ public partial class PurchaseForm : BaseComponent
     {
         return _purchaseModel.PurchaseType switch
         {
-            PurchaseTypeEnum.Bill => "Purchase",
-            PurchaseTypeEnum.Order => "Purchase Order",
-            PurchaseTypeEnum.Return => "Purchase Return",
+            PurchaseTypeEnum.PurchaseInvoice => "Purchase",
+            PurchaseTypeEnum.PurchaseOrder => "Purchase Order",
+            PurchaseTypeEnum.PurchaseReturn => "Purchase Return",
             PurchaseTypeEnum.DebitNote => "Debit Note",
             _ => "Purchase"
         };
@@ -397,7 +397,7 @@ public partial class PurchaseForm : BaseComponent
     {
         return _purchaseModel.PurchaseType switch
         {
-            PurchaseTypeEnum.Return => "Return No.",
+            PurchaseTypeEnum.PurchaseReturn => "Return No.",
             PurchaseTypeEnum.DebitNote => "Debit Note No.",
             _ => "Bill Number"
         };
@@ -407,7 +407,7 @@ public partial class PurchaseForm : BaseComponent
     {
         return _purchaseModel.PurchaseType switch
         {
-            PurchaseTypeEnum.Return => "Date",
+            PurchaseTypeEnum.PurchaseReturn => "Date",
             PurchaseTypeEnum.DebitNote => "Date",
             _ => "Bill Date"
         };
@@ -426,7 +426,7 @@ public partial class PurchaseForm : BaseComponent
 
                 // Returns and debit notes are refused in edit mode, and the user is sent back to
                 // the list before any field is loaded.
-                if (purchase.PurchaseType == PurchaseTypeEnum.Return || purchase.PurchaseType == PurchaseTypeEnum.DebitNote)
+                if (purchase.PurchaseType == PurchaseTypeEnum.PurchaseReturn || purchase.PurchaseType == PurchaseTypeEnum.DebitNote)
                 {
                     ShowError("Purchase returns/debit notes cannot be edited. Cancel this document and create a new one if needed.", 2500);
                     Navigation.NavigateTo("/purchases", forceLoad: false);
@@ -563,7 +563,7 @@ public partial class PurchaseForm : BaseComponent
                 }
 
                 // Any status other than Paid shows as not fully paid.
-                _purchaseModel.IsFullyPaid = purchase.PaymentStatus == PaymentStatus.Paid;
+                _purchaseModel.IsFullyPaid = purchase.PaymentStatus == PaymentStatus.FullyPaid;
 
                 if (party != null)
                 {

@@ -140,9 +140,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
         {
             return status switch
             {
-                StatusEnum.Approved => Color.Success,
-                StatusEnum.Pending => Color.Warning,
-                StatusEnum.Draft => Color.Error,
+                StatusEnum.Confirmed => Color.Success,
+                StatusEnum.Draft => Color.Warning,
+                StatusEnum.Cancelled => Color.Error,
                 _ => Color.Default
             };
         }

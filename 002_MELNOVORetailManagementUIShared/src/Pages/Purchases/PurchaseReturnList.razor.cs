@@ -53,7 +53,7 @@ public partial class PurchaseReturnList : BaseComponent
                 {
                     // The server's page is filtered here to returns only, so a page may hold fewer
                     // than _pageSize rows.
-                    _purchaseReturns = result.Data.Items.Where(p => p.PurchaseType == PurchaseTypeEnum.Return).ToList();
+                    _purchaseReturns = result.Data.Items.Where(p => p.PurchaseType == PurchaseTypeEnum.PurchaseReturn).ToList();
                     // This counts only the returns kept from this page, not the server's total.
                     _totalCount = _purchaseReturns.Count;
                     _totalPages = result.Data.TotalPages;
@@ -94,7 +94,7 @@ public partial class PurchaseReturnList : BaseComponent
     private void NavigateToCreate()
     {
         // The type goes as its integer value so the form opens as a return.
-        Navigation.NavigateTo($"/purchases/new?Type={(int)PurchaseTypeEnum.Return}");
+        Navigation.NavigateTo($"/purchases/new?Type={(int)PurchaseTypeEnum.PurchaseReturn}");
     }
 
     private void EditReturn(Guid id)
@@ -109,8 +109,8 @@ public partial class PurchaseReturnList : BaseComponent
 
     private Color GetStatusColor(StatusEnum status) => status switch
     {
-        StatusEnum.Completed => Color.Success,
-        StatusEnum.Pending => Color.Warning,
+        StatusEnum.Confirmed => Color.Success,
+        StatusEnum.Draft => Color.Warning,
         StatusEnum.Cancelled => Color.Error,
         _ => Color.Default
     };

@@ -67,7 +67,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             // The list is always rebuilt from the full loaded list, so clearing or shortening the
             // search widens the results again.
             _estimates = _allSales
-                .Where(s => s.Status == StatusEnum.Quotation && s.SalesType == SalesTypeEnum.Retail)
+                .Where(s => s.Status == StatusEnum.Confirmed && s.SalesType == SalesTypeEnum.Proforma)
                 .ToList();
 
             if (!string.IsNullOrEmpty(_searchTerm))

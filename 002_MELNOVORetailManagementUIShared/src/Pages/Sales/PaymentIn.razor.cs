@@ -57,7 +57,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 
 		private AddNewSalesPayment _paymentModel = new()
 		{
-			PaymentType = PaymentType.ReceivedAmount,
+			PaymentType = PaymentType.IN,
 			PaymentMode = PaymentMode.Cash,
 			PaymentDate = DateTime.UtcNow,
 			Amount = 0
@@ -101,7 +101,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 				: Math.Max(0, invoice.GrandTotal - invoice.PaidAmount - invoice.ReturnNoteTotal);
 			// A document whose SalesType is the enum's default value is refused together with any
 			// document that is not active.
-			if (invoice.Status != StatusEnum.Active || invoice.SalesType == default(SalesTypeEnum))
+			if (invoice.Status != StatusEnum.Confirmed || invoice.SalesType == default(SalesTypeEnum))
 			{
 				ShowWarning($"{invoice.InvoiceNo}: payments cannot be recorded on this document.", 3000);
 				return;
@@ -144,12 +144,12 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 					// Filtering is done here on the client. A row is kept only if it is active and
 					// its status is NotReceived or PartiallyReceived, so documents settled in full
 					// drop off the list after a reload.
-					var invoices = list.Where(i => i.SalesType == SalesTypeEnum.Sales
-						&& i.Status == StatusEnum.Active
-						&& (i.PaymentStatus == PaymentStatus.NotReceived || i.PaymentStatus == PaymentStatus.PartiallyReceived));
+					var invoices = list.Where(i => i.SalesType == SalesTypeEnum.TaxInvoice
+						&& i.Status == StatusEnum.Confirmed
+						&& (i.PaymentStatus == PaymentStatus.Unpaid || i.PaymentStatus == PaymentStatus.PartiallyPaid));
 					var creditNotes = list.Where(i => i.SalesType == SalesTypeEnum.CreditNote
-						&& i.Status == StatusEnum.Active
-						&& (i.PaymentStatus == PaymentStatus.NotReceived || i.PaymentStatus == PaymentStatus.PartiallyReceived));
+						&& i.Status == StatusEnum.Confirmed
+						&& (i.PaymentStatus == PaymentStatus.Unpaid || i.PaymentStatus == PaymentStatus.PartiallyPaid));
 					// The invoice and cn tabs keep the server's order. The all tab joins both sets
 					// and sorts them by InvoiceDate, oldest first.
 					IEnumerable<GetSales> filtered = _typeFilter switch
@@ -327,7 +327,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 			// A credit note records money paid out (GivenAmount); an invoice records money
 			// received.
 			_paymentModel.PaymentType = invoice.SalesType == SalesTypeEnum.CreditNote
-				? PaymentType.GivenAmount : PaymentType.ReceivedAmount;
+				? PaymentType.OUT : PaymentType.IN;
 
 			await LoadPaymentHistory(invoice.Id);
 
@@ -576,7 +576,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 						SalesId = invoice.Id,
 						Amount = outstanding,
 						PaymentMode = _paymentModel.PaymentMode,
-						PaymentType = PaymentType.ReceivedAmount,
+						PaymentType = PaymentType.IN,
 						PaymentDate = DateTime.UtcNow,
 						Note = "Bulk payment"
 					};

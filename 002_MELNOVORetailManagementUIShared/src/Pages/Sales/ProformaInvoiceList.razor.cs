@@ -49,7 +49,7 @@ public partial class ProformaInvoiceList : BaseComponent
                 {
                     // The server pages all sales and only then are proforma invoices kept, so a
                     // page can hold fewer than _pageSize rows.
-                    _proformaInvoices = response.Data.Items.Where(s => s.SalesType == SalesTypeEnum.ProformaInvoice).ToList();
+                    _proformaInvoices = response.Data.Items.Where(s => s.SalesType == SalesTypeEnum.Proforma).ToList();
                     // This is the count of this page's filtered rows, not the server's total.
                     _totalCount = _proformaInvoices.Count;
                     _totalPages = response.Data.TotalPages;
@@ -88,7 +88,7 @@ public partial class ProformaInvoiceList : BaseComponent
 
     private void NavigateToCreate()
     {
-        Navigation.NavigateTo($"/sales/new?Type={(int)SalesTypeEnum.ProformaInvoice}");
+        Navigation.NavigateTo($"/sales/new?Type={(int)SalesTypeEnum.Proforma}");
     }
 
     private void EditInvoice(Guid id)
@@ -105,7 +105,7 @@ public partial class ProformaInvoiceList : BaseComponent
     {
         return status switch
         {
-            StatusEnum.Completed => Color.Success,
+            StatusEnum.Confirmed => Color.Success,
             StatusEnum.Draft => Color.Warning,
             StatusEnum.Cancelled => Color.Error,
             _ => Color.Default

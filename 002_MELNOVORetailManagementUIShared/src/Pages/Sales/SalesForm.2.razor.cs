@@ -435,7 +435,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
                 var results = await Helpers.ProductPicker.SearchAsync(ApiService, term);
                 List<CatalogItemDto>? suggestions = null;
                 // Only consult the catalog when the local search genuinely found nothing.
-                if (_canUseCatalog && _salesModel.SalesType != SalesTypeEnum.SalesReturn
+                if (_canUseCatalog && _salesModel.SalesType != SalesTypeEnum.CreditNote
                     && results != null && results.Count == 0 && term.Trim().Length >= 2)
                 {
                     suggestions = await Helpers.CatalogApi.SuggestAsync(ApiService, term, 5);

@@ -145,7 +145,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             // known.
             _payment = new SalesPaymentHistoryDTO
             {
-                PaymentType = PaymentType.Refund,
+                PaymentType = PaymentType.OUT,
                 PaymentMode = PaymentMode.Cash,
                 PaymentDate = DateTime.UtcNow,
                 Amount = 0m
@@ -289,11 +289,11 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             if (_productCache.TryGetValue(item.ProductId, out var product))
             {
                 if (product.ItemType == ItemTypeEnum.Service)
-                    return UOMEnum.Nos.ToString();
-                return product.UOM ?? UOMEnum.Pcs.ToString();
+                    return UOMEnum.Pieces.ToString();
+                return product.UOM ?? UOMEnum.Pieces.ToString();
             }
 
-            return UOMEnum.Nos.ToString();
+            return UOMEnum.Pieces.ToString();
         }
 
         private decimal ResolveUnitPriceForItem(AddSalesDetail item, GetProduct? product)
@@ -384,7 +384,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             StateHasChanged();
         }
 
-        private bool CanSeedBatch => _storeBatchEnabled && _salesModel.SalesType == SalesTypeEnum.Normal;
+        private bool CanSeedBatch => _storeBatchEnabled && _salesModel.SalesType == SalesTypeEnum.TaxInvoice;
         private bool IsTypedItem(AddSalesDetail item) => _newItemDrafts.ContainsKey(item);
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         {
             // An opening batch is asked for only on new normal sales. Edits and credit notes never
             // ask.
-            if (!IsTrackedCatalogLine(item) || _isEdit || _salesModel.SalesType != SalesTypeEnum.Normal)
+            if (!IsTrackedCatalogLine(item) || _isEdit || _salesModel.SalesType != SalesTypeEnum.TaxInvoice)
                 return false;
             if (!_productBatchCache.ContainsKey(item.ProductId))
                 return false; // never finished loading — assume the user knows what they're doing

@@ -88,7 +88,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         {
             if (quantity is not null)
             {
-                if (_salesModel.SalesType == SalesTypeEnum.SalesReturn && _selectedOriginalInvoice != null)
+                if (_salesModel.SalesType == SalesTypeEnum.CreditNote && _selectedOriginalInvoice != null)
                 {
                     // The return cap is keyed by the line's position in SalesDetails, so
                     // _originalInvoiceQuantities keys are row indexes.
@@ -123,7 +123,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 
         private decimal GetMaxReturnableQuantity(AddSalesDetail item)
         {
-            if (_salesModel.SalesType != SalesTypeEnum.SalesReturn)
+            if (_salesModel.SalesType != SalesTypeEnum.CreditNote)
                 return decimal.MaxValue;
 
             var itemIndex = _salesModel.SalesDetails.IndexOf(item);
@@ -212,7 +212,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             else if (_payment.Amount > _finalAmount)
                 _payment.Amount = _finalAmount;
 
-            if (_salesModel.SalesType == SalesTypeEnum.SalesReturn)
+            if (_salesModel.SalesType == SalesTypeEnum.CreditNote)
             {
                 // On a return the payment is capped at the part of _finalAmount left after
                 // GetCnOriginalInvoiceDue, and never above _originalInvoicePaidAmount. With final
@@ -248,7 +248,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             if (rounded < 0) rounded = 0;
             // A return cannot pay out more than the original invoice's paid amount, nor more than
             // its own total.
-            var maxPaid = _salesModel.SalesType == SalesTypeEnum.SalesReturn
+            var maxPaid = _salesModel.SalesType == SalesTypeEnum.CreditNote
                 ? Math.Min(_originalInvoicePaidAmount, _finalAmount)
                 : _finalAmount;
             if (rounded > maxPaid) rounded = maxPaid;

@@ -1121,7 +1121,7 @@ public partial class SalesForm : BaseComponent
             RenderRefundSection(builder);
             builder.CloseRegion();
         }
-        else if (_salesModel.SalesType != SalesTypeEnum.Estimate)
+        else if (_salesModel.SalesType != SalesTypeEnum.Proforma)
         {
             builder.OpenRegion(50);
             RenderPaymentSection(builder);
@@ -1457,7 +1457,7 @@ public partial class SalesForm : BaseComponent
 
         // The advance option needs an invoice, an existing party and a positive balance. A
         // brand-new party has no Party record, so it never sees this option.
-        if (_salesModel.SalesType == SalesTypeEnum.Invoice
+        if (_salesModel.SalesType == SalesTypeEnum.TaxInvoice
             && _selectedPartyOption?.Party is not null
             && _selectedPartyOption.Party.Balance > 0m)
         {

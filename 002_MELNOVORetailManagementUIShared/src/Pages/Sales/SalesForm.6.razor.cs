@@ -205,14 +205,14 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             builder.AddAttribute(2, "aria-label", "Unit");
             builder.AddAttribute(3, "value", GetUnitDisplayForItem(item));
             // A missing value falls back to NA, the same value the "NONE" option sends.
-            builder.AddAttribute(4, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, (ChangeEventArgs e) => SetUnitForItem(item, e.Value?.ToString() ?? Unit.NA.ToString())));
+            builder.AddAttribute(4, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, (ChangeEventArgs e) => SetUnitForItem(item, e.Value?.ToString() ?? Unit.None.ToString())));
             foreach (var o in GetUomOptionsForLine(item))
             {
                 builder.OpenElement(5, "option");
                 builder.AddAttribute(6, "value", o.ToString());
                 // Only the label changes. The option value stays "NA", so SetUnitForItem gets the
                 // enum name back.
-                builder.AddContent(7, o == Unit.NA ? "NONE" : o.ToString());
+                builder.AddContent(7, o == Unit.None ? "NONE" : o.ToString());
                 builder.CloseElement();
             }
             builder.CloseElement();

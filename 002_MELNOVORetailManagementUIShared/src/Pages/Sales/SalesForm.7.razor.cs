@@ -50,7 +50,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         private string _priceType = "Without Tax";
         private SalesPaymentHistoryDTO _payment = new SalesPaymentHistoryDTO
         {
-            PaymentType = PaymentType.Cash,
+            PaymentType = PaymentType.IN,
             PaymentMode = PaymentMode.Cash,
             PaymentDate = DateTime.UtcNow,
             Amount = 0m
@@ -63,9 +63,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         private static readonly UOMEnum[] ServiceLineUoms =
         {
             UOMEnum.None,
-            UOMEnum.Pcs,
-            UOMEnum.Hour,
-            UOMEnum.Day,
+            UOMEnum.Pieces,
+            UOMEnum.Hours,
+            UOMEnum.Days,
             UOMEnum.Job
         };
 

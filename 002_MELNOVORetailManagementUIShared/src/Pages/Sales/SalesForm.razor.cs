@@ -241,7 +241,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             // Initialize payment with default values
             _payment = new SalesPaymentHistoryDTO
             {
-                PaymentType = Domain.PaymentType.Paid,
+                PaymentType = Domain.PaymentType.IN,
                 PaymentMode = PaymentMode.Cash,
                 PaymentDate = DateTime.UtcNow,
                 Amount = 0
@@ -339,9 +339,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
                 // everything else uses the sales series.
                 var sequenceType = _salesModel.SalesType switch
                 {
-                    SalesTypeEnum.Estimate   => SequenceTypeEnum.ProformaInvoice,
+                    SalesTypeEnum.Proforma   => SequenceTypeEnum.ProformaInvoice,
                     SalesTypeEnum.CreditNote => SequenceTypeEnum.CreditNote,
-                    _                        => SequenceTypeEnum.Sales
+                    _                        => SequenceTypeEnum.SaleInvoice
                 };
 
                 // Preview (not take) — opening this form does not reserve a number.
@@ -382,7 +382,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         private string GetPageTitle() => _salesModel.SalesType switch
         {
             SalesTypeEnum.TaxInvoice => _isEdit ? "Edit Sale" : "New Sale",
-            SalesTypeEnum.Estimate => _isEdit ? "Edit Proforma Invoice" : "New Proforma Invoice",
+            SalesTypeEnum.Proforma => _isEdit ? "Edit Proforma Invoice" : "New Proforma Invoice",
             SalesTypeEnum.CreditNote => _isEdit ? "Edit Credit Note" : "New Credit Note",
             _ => _isEdit ? "Edit Sale" : "New Sale"
         };
@@ -390,7 +390,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         private string GetDocumentTitle() => _salesModel.SalesType switch
         {
             SalesTypeEnum.TaxInvoice => "Sale",
-            SalesTypeEnum.Estimate => "Proforma Invoice",
+            SalesTypeEnum.Proforma => "Proforma Invoice",
             SalesTypeEnum.CreditNote => "Credit Note / Sales Return",
             _ => "Sale"
         };
@@ -579,7 +579,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
                     }
 
                     // Set payment status
-                    _salesModel.IsFullyPaid = sale.PaymentStatus == PaymentStatus.Paid;
+                    _salesModel.IsFullyPaid = sale.PaymentStatus == PaymentStatus.FullyPaid;
                     
                     RecalculateTotals();
                 }

@@ -191,7 +191,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 
         private string GetStatusClass(StatusEnum status)
         {
-            return status == StatusEnum.Active ? "success" : "neutral";
+            return status == StatusEnum.Confirmed ? "success" : "neutral";
         }
 
         /// <summary>
@@ -403,11 +403,11 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 
         private static bool CanRecordPayment(GetSales s)
         {
-            if (s.Status != StatusEnum.Active) return false;
+            if (s.Status != StatusEnum.Confirmed) return false;
 
-            if (s.SalesType != SalesTypeEnum.Sales && s.SalesType != SalesTypeEnum.CreditNote) return false;
+            if (s.SalesType != SalesTypeEnum.TaxInvoice && s.SalesType != SalesTypeEnum.CreditNote) return false;
 
-            if (s.PaymentStatus != PaymentStatus.Unpaid && s.PaymentStatus != PaymentStatus.Partial) return false;
+            if (s.PaymentStatus != PaymentStatus.Unpaid && s.PaymentStatus != PaymentStatus.PartiallyPaid) return false;
 
             // A sale can take a payment only if it is active, is a sale or credit note, is unpaid
             // or partly paid, and still has an amount due.
@@ -443,9 +443,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         /// remaining balance.
         /// </summary>
         private static bool HasPartialReceipt(GetSales s) =>
-            s.Status != StatusEnum.Inactive
-            && s.SalesType == SalesTypeEnum.Sales
-            && s.PaymentStatus == PaymentStatus.Partial
+            s.Status != StatusEnum.Cancelled
+            && s.SalesType == SalesTypeEnum.TaxInvoice
+            && s.PaymentStatus == PaymentStatus.PartiallyPaid
             && s.PaidAmount > 0
             && DueOf(s) > 0;
 

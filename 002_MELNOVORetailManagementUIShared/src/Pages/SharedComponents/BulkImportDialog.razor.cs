@@ -445,13 +445,13 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents
             builder.OpenElement(38, "option");
             // Option values are the enum names, which InputSelect parses back into
             // DuplicateProductNameAction.
-            builder.AddAttribute(39, "value", DuplicateProductNameAction.SkipExisting);
+            builder.AddAttribute(39, "value", DuplicateProductNameAction.Skip);
             builder.AddAttribute(40, ScopeAttribute);
             builder.AddContent(41, "Skip duplicate names");
             builder.CloseElement();
             builder.AddMarkupContent(42, "\r\n                            ");
             builder.OpenElement(43, "option");
-            builder.AddAttribute(44, "value", DuplicateProductNameAction.ReplaceExisting);
+            builder.AddAttribute(44, "value", DuplicateProductNameAction.Replace);
             builder.AddAttribute(45, ScopeAttribute);
             builder.AddContent(46, "Replace existing product by name");
             builder.CloseElement();
@@ -498,6 +498,6 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents
         /// SkipExisting is the default, matching the first option and the hint shown under the
         /// selector.
         /// </summary>
-        private DuplicateProductNameAction _duplicateNameAction = DuplicateProductNameAction.SkipExisting;
+        private DuplicateProductNameAction _duplicateNameAction = DuplicateProductNameAction.Skip;
     }
 }

@@ -286,7 +286,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Stores
         private bool GstinIsValid => GSTHelper.IsValidGstinFormat(_model.GSTIN);
 
         private static bool IsMedical(IndustryTypeEnum type)
-            => type is IndustryTypeEnum.Medical or IndustryTypeEnum.HospitalClinic;
+            => type is IndustryTypeEnum.Pharmacy or IndustryTypeEnum.Healthcare;
 
         /// <summary>
         /// One shared label source keeps the wizard and setup guide from
