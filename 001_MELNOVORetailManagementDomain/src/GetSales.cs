@@ -5,6 +5,30 @@ namespace MELNOVO.RetailManagement.Domain;
 /// </summary>
 public class GetSales : BaseSalesDto
 {
+    public Guid Id { get; set; }
+    public string? InvoiceNo { get; set; }
+    public SalesTypeEnum SalesType { get; set; }
+    public StatusEnum Status { get; set; }
+    public PaymentStatus PaymentStatus { get; set; }
+
+    public decimal ItemDiscountTotal { get; set; }
+    public decimal TotalTax { get; set; }
+    public decimal RoundOff { get; set; }
+    public decimal GrandTotal { get; set; }
+    public decimal PaidAmount { get; set; }
+    public decimal AdjustedToBalance { get; set; }
+
+    public DateTime? CreatedDate { get; set; }
+    /// <summary>
+    /// Falls back to CreatedDate only when InvoiceDate holds DateTime.MinValue.
+    /// </summary>
+    public DateTime? DisplayDate => InvoiceDate != default ? InvoiceDate : CreatedDate;
+
+    /// <summary>
+    /// Link the customer can pay the invoice at; printed as a QR code on the receipt.
+    /// </summary>
+    public string? PaymentLink { get; set; }
+
     public Guid PartyId { get; set; }
     public string PartyGSTIN { get; set; } = string.Empty;
     public PartyData? Party { get; set; }

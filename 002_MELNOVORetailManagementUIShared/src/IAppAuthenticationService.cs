@@ -1,4 +1,4 @@
-using Entities.Models;
+using MELNOVO.RetailManagement.Entities.Models;
 
 public interface IAppAuthenticationService
 {

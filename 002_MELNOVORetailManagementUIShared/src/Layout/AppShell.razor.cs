@@ -205,7 +205,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Layout
         {
             try
             {
-                var result = await ApiService.GetAsync<Common.Domain.APIs.ResponseModel<MeResponse>>("api/auth/Me");
+                var result = await ApiService.GetAsync<MELNOVO.Common.Domain.APIs.ResponseModel<MeResponse>>("api/auth/Me");
                 // A null result, a failed response or missing data all count as not expired.
                 var subscriptionExpired = result?.IsSuccess == true && result.Data?.SubscriptionExpired == true;
                 if (subscriptionExpired)
@@ -335,7 +335,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Layout
                     return;
                 }
 
-                var setup = await ApiService.GetAsync<Common.Domain.APIs.ResponseModel<Domain.DTOs.StoreSetupStatus>>("api/store/SetupStatus");
+                var setup = await ApiService.GetAsync<MELNOVO.Common.Domain.APIs.ResponseModel<Domain.DTOs.StoreSetupStatus>>("api/store/SetupStatus");
                 // The dialog is skipped on any failure, on missing data, or when NeedsSetup is not
                 // true.
                 if (setup?.IsSuccess != true || setup.Data?.NeedsSetup != true)

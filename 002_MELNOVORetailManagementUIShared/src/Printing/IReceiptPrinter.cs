@@ -270,3 +270,14 @@ public sealed class NoOpReceiptPrinter : IReceiptPrinter
 
     public Task SaveSelectionAsync(PrinterDevice device, PaperWidth width) => Task.CompletedTask;
 }
+
+/// <summary>Thermal paper roll width.</summary>
+public enum PaperWidth
+{
+    /// <summary>
+    /// Mm58 comes first and is 0, so a default PaperWidth is 58 mm. The width is passed separately
+    /// from the device, so one printer can be used with either roll width.
+    /// </summary>
+    Mm58,
+    Mm80,
+}

@@ -162,7 +162,7 @@ public partial class CatalogPicker : BaseComponent
             async () => NeedsMoreLetters
                 ? CatalogPage.Empty()
                 : await CatalogApi.SearchAsync(ApiService, _term, _segment, _category, _commonOnly,
-                    page: 1, pageSize: PageSize),
+                    page: 1, size: PageSize),
             page =>
             {
                 // This discards a superseded search. _loading stays true until the newest search
@@ -188,7 +188,7 @@ public partial class CatalogPicker : BaseComponent
         try
         {
             CatalogPage next = await CatalogApi.SearchAsync(ApiService, _term, _segment, _category,
-                _commonOnly, page: _page + 1, pageSize: PageSize);
+                _commonOnly, page: _page + 1, size: PageSize);
             // The version is read before the await. If a newer search started meanwhile, this page
             // belongs to an older query and is ignored.
             if (version != _version) return;            // a newer search already happened
@@ -263,7 +263,7 @@ public partial class CatalogPicker : BaseComponent
             while (collected.Count < SelectAllMax)
             {
                 CatalogPage result = await CatalogApi.SearchAsync(ApiService, _term, _segment, _category,
-                    _commonOnly, page: page, pageSize: FetchPageSize);
+                    _commonOnly, page: page, size: FetchPageSize);
                 if (result.Failed)
                 {
                     _resultMessage = "Could not load the whole category. Try again.";

@@ -1,0 +1,58 @@
+namespace MELNOVO.RetailManagement.Domain.DTOs;
+
+/// <summary>
+/// A subscription plan that the store can buy.
+/// </summary>
+public class PlanResponseDto
+{
+    public Guid Id { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? Description { get; set; }
+    public decimal Price { get; set; }
+    public string BillingCycle { get; set; } = string.Empty;
+    public int BillingCycleCount { get; set; }
+    public int DisplayOrder { get; set; }
+    public bool IsPopular { get; set; }
+    public List<PlanFeatureDto> Features { get; set; } = new();
+}
+
+/// <summary>
+/// A feature limit that a plan grants.
+/// </summary>
+public class PlanFeatureDto
+{
+    public string DisplayName { get; set; } = string.Empty;
+    public int? Limit { get; set; }
+    public bool IsUnlimited { get; set; }
+    public int DisplayOrder { get; set; }
+}
+
+/// <summary>
+/// An add-on that raises one feature's limit.
+/// </summary>
+public class AddonDto
+{
+    public Guid Id { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? Description { get; set; }
+    public int Quantity { get; set; }
+    public string? ValidityText { get; set; }
+    public decimal Price { get; set; }
+    public int DisplayOrder { get; set; }
+}
+
+/// <summary>
+/// The add-ons on offer for the feature whose limit was reached.
+/// </summary>
+public class GetAddonsResponse
+{
+    public List<AddonDto> AvailableAddons { get; set; } = new();
+}
+
+/// <summary>
+/// Where the browser goes to pay for a purchase that was started.
+/// </summary>
+public class StartPurchaseResponseDto
+{
+    public string? PaymentUrl { get; set; }
+}

@@ -1,0 +1,113 @@
+// Global functions that the shared UI calls through JS interop. A plain (non-module) script: the
+// host page loads it before Blazor starts, after Chart.js (window.Chart).
+(function () {
+    'use strict';
+
+    // ── Splash ── Routes.razor.cs calls hideSplash() after the first render.
+    window.hideSplash = function () {
+        var splash = document.getElementById('app-splash');
+        if (splash) {
+            splash.remove();
+        }
+    };
+
+    // ── App shell ── AppShell, DesktopLayout, MobileLayout and the list pages.
+    var resizeListener = null;
+
+    function viewportWidth() {
+        return Math.round(window.innerWidth || document.documentElement.clientWidth || 0);
+    }
+
+    window.appShell = {
+        // Width of the viewport in CSS pixels (AppShell: below 960 is the mobile layout).
+        getViewportWidth: function () {
+            return viewportWidth();
+        },
+
+        // Calls dotNetRef.WindowResized(width) on every window resize. One handler at a time.
+        registerResizeHandler: function (dotNetRef) {
+            window.appShell.unregisterResizeHandler();
+            resizeListener = function () {
+                dotNetRef.invokeMethodAsync('WindowResized', viewportWidth()).catch(function () {
+                    // The shell was disposed while the call was on its way.
+                });
+            };
+            window.addEventListener('resize', resizeListener);
+        },
+
+        unregisterResizeHandler: function () {
+            if (resizeListener) {
+                window.removeEventListener('resize', resizeListener);
+                resizeListener = null;
+            }
+        },
+
+        // True where the list pages hide their side detail pane ("col-md-8 d-none d-md-block",
+        // Bootstrap's md breakpoint), so a row opens the full-screen detail overlay instead.
+        isNarrowLayout: function () {
+            return window.matchMedia('(max-width: 767.98px)').matches;
+        },
+
+        // Opens the floating assistant (AssistantLauncher of MELNOVO.AI.Assistant.Blazor): its
+        // only opener is the button .qtl-fab, present while the panel is closed. When the panel is
+        // already open, the cursor is put in its message box.
+        openAssistant: function () {
+            var fab = document.querySelector('.qtl-launcher .qtl-fab');
+            if (fab) {
+                fab.click();
+                return;
+            }
+            var input = document.querySelector('.qtl-launcher .qtl-panel textarea');
+            if (input) {
+                input.focus();
+            }
+        }
+    };
+
+    // ── Charts ── the Chart.js chart component: render(canvas, config) creates or replaces the
+    // chart on that canvas from a Chart.js config {type, data: {labels, datasets}, options};
+    // destroy(canvas) removes it.
+
+    // Properties that .NET sent as null mean "not set": Chart.js would take null as a value.
+    // Array items stay as they are (a null data point is a gap in the line).
+    function withoutNulls(value) {
+        if (Array.isArray(value)) {
+            return value.map(function (item) {
+                return item !== null && typeof item === 'object' ? withoutNulls(item) : item;
+            });
+        }
+        if (value === null || typeof value !== 'object') {
+            return value;
+        }
+        var copy = {};
+        Object.keys(value).forEach(function (key) {
+            if (value[key] !== null && value[key] !== undefined) {
+                copy[key] = withoutNulls(value[key]);
+            }
+        });
+        return copy;
+    }
+
+    window.chartInterop = {
+        render: function (canvas, config) {
+            if (typeof window.Chart === 'undefined') {
+                throw new Error('Chart.js is not loaded (lib/chart.js/chart.umd.min.js).');
+            }
+            var existing = window.Chart.getChart(canvas);
+            if (existing) {
+                existing.destroy();
+            }
+            new window.Chart(canvas, withoutNulls(config));
+        },
+
+        destroy: function (canvas) {
+            if (typeof window.Chart === 'undefined' || !canvas) {
+                return;
+            }
+            var chart = window.Chart.getChart(canvas);
+            if (chart) {
+                chart.destroy();
+            }
+        }
+    };
+})();
