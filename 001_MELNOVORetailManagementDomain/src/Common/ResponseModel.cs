@@ -9,4 +9,10 @@ public class ResponseModel<T>
     public bool IsSuccess { get; set; }
     public string? Message { get; set; }
     public T? Data { get; set; }
+
+    /// <summary>
+    /// The business rule messages of a refused request. A framework validation answer carries an
+    /// "errors" object instead, which does not fit here, so APIService flattens that one itself.
+    /// </summary>
+    public List<string>? Errors { get; set; }
 }
