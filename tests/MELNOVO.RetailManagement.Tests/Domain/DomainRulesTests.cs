@@ -124,4 +124,23 @@ public class DomainRulesTests
         Assert.False(Validator.TryValidateObject(payment, new ValidationContext(payment), results, true));
         Assert.Contains(results, r => r.MemberNames.Contains(nameof(AddNewPayment.PurchaseId)));
     }
+
+    [Fact]
+    public void Gstin_rules_check_shape_then_check_character_and_give_state_and_pan()
+    {
+        Assert.True(GSTHelper.HasValidGstinChecksum("27AAPFU0939F1ZV"));
+        Assert.False(GSTHelper.HasValidGstinChecksum("27AAPFU0939F1ZW"));
+        Assert.False(GSTHelper.IsValidGstinFormat("27AAPFU0939F1Z"));
+        Assert.Equal("Maharashtra", GSTHelper.GetStateName(GSTHelper.GetStateCodeFromGSTIN("27AAPFU0939F1ZV")));
+        Assert.Equal("AAPFU0939F", GSTHelper.PanFromGstin("27AAPFU0939F1ZV"));
+        Assert.True(GSTHelper.IsValidPan("ABCDE1234F"));
+        Assert.False(GSTHelper.IsKnownStateCode("25"));
+    }
+
+    [Fact]
+    public void Financial_year_turns_on_the_first_of_april()
+    {
+        Assert.Equal(new DateTime(2025, 4, 1), FinancialYear.StartOf(new DateTime(2026, 3, 31)));
+        Assert.Equal("2026-27", FinancialYear.LabelOf(new DateTime(2026, 4, 1)));
+    }
 }
