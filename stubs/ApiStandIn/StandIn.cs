@@ -24,6 +24,8 @@ public static class StandIn
         var services = builder.Services;
         services.AddSingleton<Billing>();
         services.AddSingleton<Stores>();
+        services.AddSingleton<Sequences>();
+        services.AddSingleton<OpeningBalances>();
         services.AddSingleton<Users>();
         services.AddSingleton<Otps>();
         services.AddSingleton<Tokens>();

@@ -41,6 +41,21 @@ public sealed class StoreBankDetails
     public string? UPIID { get; set; }
 }
 
+/// <summary>The UI's CreateStore and UpdateStore (Id is Guid.Empty for a new store).</summary>
+public sealed class StoreInput
+{
+    public Guid Id { get; set; }
+    public string? StoreName { get; set; }
+    public string? Address { get; set; }
+    public int IndustryType { get; set; }
+    public bool IsGSTRegistered { get; set; }
+    public string? GSTIN { get; set; }
+    public string? PAN { get; set; }
+    public string? DrugLicenseNo { get; set; }
+    public StoreBankDetails? BankDetails { get; set; }
+    public string? StateCode { get; set; }
+}
+
 public sealed class Stores
 {
     private readonly ConcurrentDictionary<Guid, Store> _stores = new();
@@ -64,6 +79,22 @@ public sealed class Stores
     }
 
     public Store? Find(Guid id) => _stores.GetValueOrDefault(id);
+
+    /// <summary>Writes what the UI's CreateStore / UpdateStore sent onto the store.</summary>
+    public void Update(Store store, StoreInput input, string? modifiedBy)
+    {
+        store.StoreName = input.StoreName?.Trim() ?? "";
+        store.Address = input.Address?.Trim() ?? "";
+        store.IndustryType = input.IndustryType;
+        store.IsGSTRegistered = input.IsGSTRegistered;
+        store.GSTIN = input.GSTIN;
+        store.PAN = input.PAN;
+        store.DrugLicenseNo = input.DrugLicenseNo;
+        store.BankDetails = input.BankDetails;
+        store.StateCode = input.StateCode ?? "";
+        store.ModifiedDate = DateTime.UtcNow;
+        store.ModifiedBy = modifiedBy;
+    }
 
     /// <summary>Stores in the order they were added; the first is the seeded owner's.</summary>
     public IReadOnlyList<Store> All

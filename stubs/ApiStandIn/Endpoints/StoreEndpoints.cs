@@ -1,6 +1,7 @@
 // A plain stand-in for the product's API server, for running and testing the UI on this machine.
-// The store reads the shell makes at start-up (setup status, store detail, store settings).
-// They answer whether or not the store is paid; the rest of the store area is gated.
+// The store area: the reads the shell makes at start-up (setup status, store detail, store
+// settings), which answer whether or not the store is paid, and the gated rest: the store list,
+// add and edit, setup done, settings save, document sequences and the opening money.
 namespace ApiStandIn.Endpoints;
 
 public static class StoreEndpoints
@@ -9,7 +10,7 @@ public static class StoreEndpoints
     {
         // StoreSetupStatus of the signed-in user's store. The store counts as set up when it has a
         // name and an address, or once the owner has finished or dismissed the wizard.
-        app.MapGet("api/store/SetupStatus", (HttpContext context, Users users, Stores stores) =>
+        app.MapGet("api/store/SetupStatus", (HttpContext context, Users users, Stores stores, OpeningBalances openingBalances) =>
         {
             var store = CurrentStore(context, users, stores);
             if (store is null) return Api.NotFound("Your account has no store.");
@@ -19,7 +20,7 @@ public static class StoreEndpoints
             {
                 setupSeen = store.SetupSeen,
                 needsSetup = !store.SetupSeen && !complete,
-                hasOpeningBalance = false,
+                hasOpeningBalance = openingBalances.Find(store.Id) is not null,
                 missingAddress,
                 store,
             });
@@ -40,7 +41,109 @@ public static class StoreEndpoints
                 })
                 : Api.NotFound("Store not found."))
             .Ungated();
+
+        app.MapGet("api/store/ViewStoreList", (Stores stores, int? page, int? size) =>
+            Api.Ok(Page(stores.All, page, size)));
+
+        app.MapPost("api/store/AddStore", (StoreInput input, HttpContext context, Users users, Stores stores) =>
+        {
+            var by = users.Current(context.User)?.Email;
+            var store = stores.Add(input.StoreName?.Trim() ?? "", input.Address?.Trim() ?? "", input.IndustryType, by);
+            stores.Update(store, input, by);
+            return Api.Ok(store, "Store created.");
+        });
+
+        app.MapPut("api/store/EditStore", (StoreInput input, HttpContext context, Users users, Stores stores) =>
+        {
+            if (stores.Find(input.Id) is not { } store) return Api.NotFound("Store not found.");
+            stores.Update(store, input, users.Current(context.User)?.Email);
+            return Api.Ok(store, "Store updated.");
+        });
+
+        // The owner has finished or dismissed the setup wizard: SetupStatus stops asking.
+        app.MapPost("api/store/CompleteSetup", (HttpContext context, Users users, Stores stores) =>
+        {
+            if (CurrentStore(context, users, stores) is not { } store) return Api.NotFound("Your account has no store.");
+            store.SetupSeen = true;
+            return Api.Ok(null);
+        });
+
+        // Stores the dictionary the client sends, key by key, for ViewStoreSettings to read back.
+        app.MapPut("api/storesettings/BulkUpdateSettings", (SettingsInput input, Stores stores) =>
+        {
+            if (stores.Find(input.StoreId) is not { } store) return Api.NotFound("Store not found.");
+            foreach (var (key, value) in input.Settings ?? []) store.Settings[key] = value;
+            store.SettingsUpdated = DateTime.UtcNow;
+            return Api.Ok(null, "Settings saved.");
+        });
+
+        // SequenceListResponse { storeId, items: [SequenceItemDto] }, one item per sequence type.
+        app.MapGet("api/sequence/ViewSequences/{id:guid}", (Guid id, Stores stores, Sequences sequences) =>
+            stores.Find(id) is null
+                ? Api.NotFound("Store not found.")
+                : Api.Ok(new { storeId = id, items = sequences.For(id) }));
+
+        app.MapPut("api/sequence/UpdateSequences", (SequencesInput input, Stores stores, Sequences sequences) =>
+        {
+            if (stores.Find(input.StoreId) is null) return Api.NotFound("Store not found.");
+            foreach (var item in input.Items ?? [])
+                sequences.Set(input.StoreId, item.SequenceType, item.Prefix, item.NextNumber);
+            return Api.Ok(null, "Sequences saved.");
+        });
+
+        // The next number of a series as text; the type comes as its name ("SaleInvoice") or number.
+        app.MapGet("api/sequence/ViewPreview/{id:guid}/{type}", (Guid id, string type, Stores stores, Sequences sequences) =>
+        {
+            if (stores.Find(id) is null) return Api.NotFound("Store not found.");
+            if (!Enum.TryParse<SequenceType>(type, true, out var sequenceType) || !Enum.IsDefined(sequenceType))
+                return Api.NotFound($"No sequence type {type}.");
+            return Api.Ok(sequences.Preview(id, sequenceType));
+        });
+
+        // OpeningBalanceStatus of the signed-in user's store. The stand-in posts nothing to books,
+        // so the books hold just what was entered.
+        app.MapGet("api/ownermoney/ViewOpeningBalanceStatus", (HttpContext context, Users users, Stores stores, OpeningBalances openingBalances) =>
+        {
+            if (CurrentStore(context, users, stores) is not { } store) return Api.NotFound("Your account has no store.");
+            var entered = openingBalances.Find(store.Id);
+            return Api.Ok(new
+            {
+                enteredCash = entered?.Cash ?? 0,
+                enteredBank = entered?.Bank ?? 0,
+                hasTransactions = false,
+                booksCash = entered?.Cash ?? 0,
+                booksBank = entered?.Bank ?? 0,
+            });
+        });
+
+        app.MapPut("api/ownermoney/SaveOpeningBalances", (OpeningBalancesInput input, HttpContext context, Users users, Stores stores, OpeningBalances openingBalances) =>
+        {
+            if (CurrentStore(context, users, stores) is not { } store) return Api.NotFound("Your account has no store.");
+            openingBalances.Save(store.Id, input.CashToday, input.BankToday);
+            return Api.Ok(null, "Opening money saved.");
+        });
     }
+
+    /// <summary>PagedResult { items, totalCount, totalPages } of one page (page from 1).</summary>
+    public static object Page<T>(IReadOnlyList<T> all, int? page, int? size)
+    {
+        var pageSize = Math.Max(1, size ?? 10);
+        var pageNumber = Math.Max(1, page ?? 1);
+        return new
+        {
+            items = all.Skip((pageNumber - 1) * pageSize).Take(pageSize).ToList(),
+            totalCount = all.Count,
+            totalPages = (all.Count + pageSize - 1) / pageSize,
+        };
+    }
+
+    public sealed record SettingsInput(Guid StoreId, Dictionary<string, string>? Settings);
+
+    public sealed record SequenceInput(SequenceType SequenceType, string? Prefix, int NextNumber);
+
+    public sealed record SequencesInput(Guid StoreId, List<SequenceInput>? Items);
+
+    public sealed record OpeningBalancesInput(decimal? CashToday, decimal? BankToday);
 
     public static Store? CurrentStore(HttpContext context, Users users, Stores stores) =>
         users.Current(context.User) is { } user ? stores.Find(user.StoreId) : null;
