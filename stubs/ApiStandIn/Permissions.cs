@@ -25,7 +25,7 @@ public static class Permissions
         "ReportsFeature.AccountingReport",
         "RoleFeature.View", "RoleFeature.Add", "RoleFeature.Edit", "RoleFeature.Delete",
         "SalesFeature.View", "SalesFeature.Add", "SalesFeature.Edit",
-        "StoreFeature.Edit",
+        "StoreFeature.View", "StoreFeature.Add", "StoreFeature.Edit",
         "StoreSettingsFeature.View",
         "UserFeature.View", "UserFeature.Add", "UserFeature.Edit", "UserFeature.Delete",
     ];

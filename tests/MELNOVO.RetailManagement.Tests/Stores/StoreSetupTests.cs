@@ -22,7 +22,7 @@ public class StoreSetupTests
     }
 
     private static void Next(IRenderedComponent<Routes> app) =>
-        app.Find("form:has(.rm-setup-field)").Submit();
+        app.WaitForAssertion(() => app.Find("form:has(.rm-setup-field)").Submit());
 
     [Fact]
     public async Task First_sign_in_opens_setup_and_saving_the_shop_and_money_ends_it()
@@ -30,22 +30,22 @@ public class StoreSetupTests
         var (shell, app) = await FirstSignInAsync();
         await using var _ = shell;
 
-        app.Find("#setup-address").Input("4 Station Road, Pune");
-        app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click();
-        app.Find("#setup-gstin").Input("27AAPFU09");
-        Next(app);
+        app.WaitForAssertion(() => app.Find("#setup-address").Input("4 Station Road, Pune"));
+        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click());
+        app.WaitForAssertion(() => app.Find("#setup-gstin").Input("27AAPFU09"));
+        app.WaitForAssertion(() => Next(app));
         app.WaitForAssertion(() => Assert.Contains("This does not look like a GSTIN", app.Markup));
 
-        app.Find("#setup-gstin").Input("27aapfu0939f1zv");
+        app.WaitForAssertion(() => app.Find("#setup-gstin").Input("27aapfu0939f1zv"));
         app.WaitForAssertion(() => Assert.Contains("Maharashtra", app.Find("[data-testid=setup-gstin-ok]").TextContent));
-        Next(app);
+        app.WaitForAssertion(() => Next(app));
 
         app.WaitForAssertion(() => app.Find("#setup-cash").Input("₹ 25,000"));
-        app.Find("#setup-bankmoney").Input("12.5.0");
-        Next(app);
+        app.WaitForAssertion(() => app.Find("#setup-bankmoney").Input("12.5.0"));
+        app.WaitForAssertion(() => Next(app));
         app.WaitForAssertion(() => Assert.Contains("Please type numbers only", app.Markup));
-        app.Find("#setup-bankmoney").Input("1,500.50");
-        Next(app);
+        app.WaitForAssertion(() => app.Find("#setup-bankmoney").Input("1,500.50"));
+        app.WaitForAssertion(() => Next(app));
 
         var store = shell.Service<ApiStandIn.Stores>().All[0];
         app.WaitForAssertion(() => Assert.True(store.SetupSeen), TimeSpan.FromSeconds(5));
@@ -68,7 +68,7 @@ public class StoreSetupTests
         var (shell, app) = await FirstSignInAsync();
         await using var _ = shell;
 
-        app.FindAll("button").First(b => b.TextContent.Contains("Skip for now")).Click();
+        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Contains("Skip for now")).Click());
 
         var store = shell.Service<ApiStandIn.Stores>().All[0];
         app.WaitForAssertion(() => Assert.True(store.SetupSeen));
@@ -84,13 +84,13 @@ public class StoreSetupTests
     {
         var (shell, app) = await FirstSignInAsync();
         await using var _ = shell;
-        app.Find("#setup-address").Input("4 Station Road, Pune");
-        app.FindAll("button").First(b => b.TextContent.Trim() == "No").Click();
-        app.Find("#setup-state").Change("27");
-        Next(app);
+        app.WaitForAssertion(() => app.Find("#setup-address").Input("4 Station Road, Pune"));
+        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim() == "No").Click());
+        app.WaitForAssertion(() => app.Find("#setup-state").Change("27"));
+        app.WaitForAssertion(() => Next(app));
 
         app.WaitForAssertion(() => app.Find("#setup-cash").Input(typed));
-        Next(app);
+        app.WaitForAssertion(() => Next(app));
 
         app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
         Assert.False(shell.Service<ApiStandIn.Stores>().All[0].SetupSeen);
