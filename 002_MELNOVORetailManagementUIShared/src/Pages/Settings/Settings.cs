@@ -106,7 +106,7 @@ public class Settings : BaseComponent
             sampleCustomer,
             sampleInvoice,
             sampleAmount,
-            sampleDue,
+            sampleAmount - sampleDue,
             sampleStore,
             CurrencySymbol,
             sampleBalance,
