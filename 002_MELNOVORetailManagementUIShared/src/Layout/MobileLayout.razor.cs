@@ -100,7 +100,7 @@ public class MobileLayout : BaseComponent, IDisposable
             new MoreMenuItem("Billing History", "/profile/billing", "receipt", "sheet-icon-info"),
             new MoreMenuItem("Manage Subscription", "/subscription/upgrade", "workspace_premium", "sheet-icon-info"),
             new MoreMenuItem("Help", "/help", "help", "sheet-icon-primary"),
-            new MoreMenuItem("Logout", "/authentication/logout", "logout", "sheet-icon-danger")
+            new MoreMenuItem("Logout", "/logout", "logout", "sheet-icon-danger")
         ])
     };
 

@@ -46,9 +46,11 @@ public sealed class ShellHarness : IAsyncDisposable
         Ctx.Services.AddScoped<AuthenticationStateProvider, StoredTokenAuthenticationStateProvider>();
     }
 
-    public static async Task<ShellHarness> StartAsync(int viewportWidth = 1280)
+    /// <summary><paramref name="routes"/> adds a test's own routes to the stand-in before it starts.</summary>
+    public static async Task<ShellHarness> StartAsync(int viewportWidth = 1280, Action<WebApplication>? routes = null)
     {
         var api = StandIn.Build([], b => b.WebHost.UseTestServer());
+        routes?.Invoke(api);
         await api.StartAsync();
         return new ShellHarness(api, viewportWidth);
     }
