@@ -24,7 +24,23 @@ public class AssistantStreamTests
         }
     }
 
-    private static IRenderedComponent<AssistantChat> RenderChat(BunitContext ctx, StreamHandler handler)
+    /// <summary>Answers one delta, then the connection drops.</summary>
+    private sealed class DroppedStreamHandler : HttpMessageHandler
+    {
+        private sealed class DropsAtEnd(byte[] bytes) : MemoryStream(bytes)
+        {
+            public override ValueTask<int> ReadAsync(Memory<byte> buffer, CancellationToken cancellationToken = default) =>
+                Position < Length ? base.ReadAsync(buffer, cancellationToken) : throw new IOException("Connection lost.");
+        }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK)
+            {
+                Content = new StreamContent(new DropsAtEnd(Encoding.UTF8.GetBytes("data: {\"kind\":\"delta\",\"delta\":\"Half an answer\"}\n\n"))),
+            });
+    }
+
+    private static IRenderedComponent<AssistantChat> RenderChat(BunitContext ctx, HttpMessageHandler handler)
     {
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         ctx.Services.AddQtlAssistantUiCore();
@@ -74,5 +90,18 @@ public class AssistantStreamTests
         Send(chat, "add Ravi");
 
         chat.WaitForAssertion(() => Assert.Contains("Add customer Ravi", chat.Markup));
+    }
+
+    [Fact]
+    public async Task A_dropped_stream_keeps_the_streamed_part_shows_the_error_and_frees_the_composer()
+    {
+        await using var ctx = new BunitContext();
+        var chat = RenderChat(ctx, new DroppedStreamHandler());
+
+        Send(chat, "hi");
+
+        chat.WaitForAssertion(() => Assert.Contains("Couldn't reach the assistant", chat.Markup));
+        Assert.Contains("Half an answer", chat.Markup);
+        Assert.False(chat.Find("textarea").HasAttribute("disabled"));
     }
 }
