@@ -14,4 +14,10 @@ public class Party : BaseEntityWithStore
     public decimal CreditLimit { get; set; }
     public decimal AvailableCreditLimit { get; set; }
     public decimal Balance { get; set; }
+
+    public enum TypeEnum
+    {
+        Customer,
+        Supplier
+    }
 }

@@ -29,6 +29,9 @@ public static class StandIn
         services.AddSingleton<Tokens>();
         services.AddSingleton<PriceList>();
         services.AddSingleton<Purchases>();
+        services.AddSingleton<Parties>();
+        services.AddSingleton<Sales>();
+        services.AddSingleton<PurchaseBills>();
 
         services.AddCors();
         services.AddOptions<CorsOptions>().Configure<IConfiguration>((options, configuration) =>
@@ -83,6 +86,9 @@ public static class StandIn
         StoreEndpoints.Map(app);
         SubscriptionEndpoints.Map(app);
         AssistantEndpoints.Map(app);
+        PartyEndpoints.Map(app);
+        SalesEndpoints.Map(app);
+        PurchaseEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>

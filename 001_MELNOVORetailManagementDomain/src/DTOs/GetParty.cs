@@ -1,11 +1,12 @@
 namespace MELNOVO.RetailManagement.Domain.DTOs;
 
 /// <summary>
-/// A customer or supplier as the party list returns it.
+/// A customer or supplier as the party list and detail return it: what was saved, with its id and
+/// the balance the server keeps (negative when a customer owes, positive when the store owes a
+/// supplier).
 /// </summary>
-public class GetParty
+public class GetParty : CreateParty
 {
     public Guid Id { get; set; }
-    public string? Name { get; set; }
-    public string? Mobile { get; set; }
+    public decimal Balance { get; set; }
 }
