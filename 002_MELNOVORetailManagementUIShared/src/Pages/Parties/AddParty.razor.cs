@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
-using MELNOVO.RetailManagement.Domain.Party;
+using static MELNOVO.RetailManagement.Domain.Party;
 using MELNOVO.RetailManagement.UI.Shared.Common;
 using MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents;
 
@@ -23,6 +23,9 @@ public partial class AddParty : BaseComponent
         {
             // Set before the first await so a later render cannot open a second dialog.
             _dialogOpened = true;
+            // The dialog provider dismisses every dialog when the location changes, and this
+            // first render runs inside that change; yielding lets the navigation finish first.
+            await Task.Yield();
             // Dispatch on component context
             await InvokeAsync(async () =>
             {

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using MELNOVO.RetailManagement.Domain;
@@ -259,7 +260,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
             // caught by the compiler here.
             __builder2.AddComponentParameter(1617, "Permission", "PartyFeature.Add");
             __builder2.AddComponentParameter(1618, "ButtonClass", "btn btn-primary btn-sm");
-            __builder2.AddComponentParameter(1619, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OpenAddDialog));
+            __builder2.AddComponentParameter(1619, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OpenAddPartyDialog));
             __builder2.AddAttribute(1620, "ChildContent", (RenderFragment)(__builder3 =>
             {
                 __builder3.AddMarkupContent(1621, "\r\n                    Add Party\r\n                ");
@@ -352,6 +353,239 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
         private static void BuildNoRecentBillsText(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder4)
         {
             __builder4.AddContent(784, "No recent bills found for this supplier.");
+        }
+
+        /// <summary>
+        /// The desktop detail pane: the selected party's header (avatar, name, type, Edit and
+        /// Delete) and tab strip as Customers.razor lays them out, then the open tab drawn by the
+        /// pieces that hold it: profile (RenderPartyProfileDetails and the Summary cards of
+        /// Customers.2.razor), aging (BuildAgingAnalysisItems), sales or bills (the recent tables)
+        /// and statement (BuildStatementSection). Without a selection, a prompt to pick a party.
+        /// </summary>
+        private void BuildPartyDetailPane(RenderTreeBuilder builder)
+        {
+            if (_selectedParty == null)
+            {
+                builder.AddMarkupContent(260, "<div class=\"surface pa-4 text-center\"><span class=\"material-symbols-outlined mb-2 text-secondary\" style=\"font-size:2rem\">people</span>\r\n"
+                    + "<p class=\"fw-medium mb-1\">Select a party to view details</p>\r\n"
+                    + "<p class=\"text-muted small\">Click on a party from the list to see its details, aging analysis, and recent sales.</p></div>");
+                return;
+            }
+
+            var isSupplier = _selectedParty.Type == Party.TypeEnum.Supplier;
+            builder.OpenElement(261, "div");
+            builder.AddAttribute(262, "class", "surface pa-2 split-detail-pane");
+
+            builder.OpenElement(263, "div");
+            builder.AddAttribute(264, "class", "d-flex justify-content-between align-items-start mb-2 gap-2");
+            builder.OpenElement(265, "div");
+            builder.AddAttribute(266, "class", "d-flex align-items-center gap-2");
+            builder.OpenElement(267, "div");
+            builder.AddAttribute(268, "class", "party-avatar");
+            builder.AddAttribute(269, "style", "background:" + GetAvatarColor(_selectedParty.Name));
+            builder.AddContent(270, GetInitials(_selectedParty.Name));
+            builder.CloseElement();
+            builder.OpenElement(271, "div");
+            builder.OpenElement(272, "h6");
+            builder.AddAttribute(273, "class", "mb-1 fw-semibold");
+            builder.AddContent(274, string.IsNullOrWhiteSpace(_selectedParty.Name)
+                ? Helpers.Helpers.FormatMobileWithCountryCode(_selectedParty.CountryCode, _selectedParty.Mobile)
+                : _selectedParty.Name);
+            builder.CloseElement();
+            builder.OpenElement(275, "span");
+            builder.AddAttribute(276, "class", "status-badge " + (_selectedParty.Type == Party.TypeEnum.Customer ? "status-badge-partial" : "status-badge-paid"));
+            builder.AddContent(277, _selectedParty.Type);
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.OpenElement(278, "div");
+            builder.AddAttribute(279, "class", "d-flex gap-1");
+            AddPaneIconButton(builder, 280, "PartyFeature.Edit", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 17.25V21h3.75L17.81 9.94l-3.75-3.75L3 17.25zM20.71 7.04c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.39-.39-1.02-.39-1.41 0l-1.83 1.83 3.75 3.75 1.83-1.83z\"/>",
+                Color.Info, "Edit", EditSelectedParty);
+            AddPaneIconButton(builder, 281, "PartyFeature.Delete", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>",
+                Color.Error, "Delete", DeleteSelectedParty);
+            builder.CloseElement();
+            builder.CloseElement();
+
+            builder.OpenElement(282, "ul");
+            builder.AddAttribute(283, "class", "nav sales-detail-tabs");
+            foreach (var (tab, label) in new[] { ("profile", "Profile"), ("aging", "Aging"), ("sales", isSupplier ? "Bills" : "Sales"), ("statement", "Statement") })
+            {
+                builder.OpenElement(284, "li");
+                builder.AddAttribute(285, "class", "nav-item");
+                builder.OpenElement(286, "button");
+                builder.AddAttribute(287, "type", "button");
+                builder.AddAttribute(288, "class", "nav-link " + (_partyDetailsTab == tab ? "active" : ""));
+                builder.AddAttribute(289, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _partyDetailsTab = tab));
+                builder.AddContent(290, label);
+                builder.CloseElement();
+                builder.CloseElement();
+            }
+            builder.CloseElement();
+
+            if (_partyDetailsTab == "profile")
+            {
+                builder.OpenComponent<MudGrid>(336);
+                builder.AddComponentParameter(497, "Spacing", 2);
+                builder.AddComponentParameter(498, "Class", "mt-2");
+                builder.AddAttribute(499, "ChildContent", (RenderFragment)RenderPartyProfileDetails);
+                builder.CloseComponent();
+                if (_partySummary != null)
+                {
+                    var outstanding = _partySummary.TotalOutstanding;
+                    builder.OpenComponent<MudText>(500);
+                    builder.AddComponentParameter(502, "Typo", Typo.body2);
+                    builder.AddComponentParameter(503, "Class", "mt-4 mb-2 font-weight-medium");
+                    builder.AddAttribute(504, "ChildContent", (RenderFragment)BuildSummaryTabLabel);
+                    builder.CloseComponent();
+                    builder.OpenComponent<MudGrid>(505);
+                    builder.AddComponentParameter(506, "Spacing", 2);
+                    builder.AddAttribute(507, "ChildContent", (RenderFragment)(grid =>
+                    {
+                        AddSummaryCard(grid, 508, "Total Sales", FormatAmount(_partySummary.TotalSales), "color: #1976d2;", null);
+                        AddSummaryCard(grid, 509, "Paid", FormatAmount(_partySummary.TotalPaid), "color: #2e7d32;", PaymentStatus.FullyPaid);
+                        AddSummaryCard(grid, 510, outstanding <= 0 ? (isSupplier ? "Advance Paid" : "Adv. Credit") : (isSupplier ? "To Pay" : "Total Due"),
+                            FormatAmount(Math.Abs(outstanding)),
+                            "color:" + (outstanding > 0 ? "#d32f2f" : outstanding < 0 ? "#2e7d32" : "inherit"), PaymentStatus.PartiallyPaid);
+                        AddSummaryCard(grid, 511, "Total Invoices", _partySummary.TotalInvoices.ToString(), null, null);
+                    }));
+                    builder.CloseComponent();
+                }
+            }
+            else if (_partyDetailsTab == "aging")
+            {
+                if (_agingAnalysis != null)
+                {
+                    builder.OpenComponent<MudGrid>(712);
+                    builder.AddComponentParameter(713, "Spacing", 2);
+                    builder.AddComponentParameter(714, "Class", "mt-2");
+                    builder.AddAttribute(715, "ChildContent", (RenderFragment)BuildAgingAnalysisItems);
+                    builder.CloseComponent();
+                }
+                else
+                {
+                    builder.OpenComponent<MudText>(717);
+                    builder.AddComponentParameter(718, "Typo", Typo.body2);
+                    builder.AddComponentParameter(719, "Class", "mud-text-secondary mt-2");
+                    builder.AddAttribute(720, "ChildContent", (RenderFragment)BuildAgingLoadingText);
+                    builder.CloseComponent();
+                }
+            }
+            else if (_partyDetailsTab == "sales")
+            {
+                if (isSupplier && _recentPurchases != null && _recentPurchases.Any())
+                    AddRecentTable(builder, 721, _recentPurchases, BuildRecentBillsHeader, PurchaseRowTemplate);
+                else if (isSupplier)
+                    AddPaneText(builder, 781, BuildNoRecentBillsText);
+                else if (_recentSales != null && _recentSales.Any())
+                    AddRecentTable(builder, 785, _recentSales, BuildRecentSalesHeader, SalesRowTemplate);
+                else
+                    AddPaneText(builder, 790, text => text.AddContent(791, "No recent sales found for this customer."));
+            }
+            else
+            {
+                builder.OpenComponent<MudStack>(848);
+                builder.AddComponentParameter(849, "Spacing", 2);
+                builder.AddComponentParameter(850, "Class", "mt-2");
+                builder.AddAttribute(851, "ChildContent", (RenderFragment)BuildStatementSection);
+                builder.CloseComponent();
+            }
+
+            builder.CloseElement();
+        }
+
+        private void AddPaneIconButton(RenderTreeBuilder builder, int sequence, string permission, string icon, Color color, string title, Func<Task> onClick)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<SecureIconButton>(0);
+            builder.AddComponentParameter(1, "Permission", permission);
+            builder.AddComponentParameter(2, "Icon", icon);
+            builder.AddComponentParameter(3, "Size", Size.Small);
+            builder.AddComponentParameter(4, "Color", color);
+            builder.AddComponentParameter(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
+            builder.AddComponentParameter(6, "Title", title);
+            builder.AddComponentParameter(7, "Style", "padding:4px;");
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>One Summary card of Customers.2.razor: a caption and a figure that open the party's sales.</summary>
+        private void AddSummaryCard(RenderTreeBuilder builder, int sequence, string caption, string value, string? valueStyle, PaymentStatus? paymentStatus)
+        {
+            // Its own numbering from 0 in a region, as AddStatementAmountItem does.
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudItem>(0);
+            builder.AddComponentParameter(1, "xs", 12);
+            builder.AddComponentParameter(2, "sm", 6);
+            builder.AddComponentParameter(3, "md", 3);
+            builder.AddAttribute(4, "ChildContent", (RenderFragment)(item =>
+            {
+                item.OpenComponent<MudPaper>(0);
+                item.AddComponentParameter(1, "Elevation", 0);
+                item.AddComponentParameter(2, "Class", "pa-2 bg-light shadow-sm");
+                item.AddComponentParameter(3, "Style", "cursor: pointer;");
+                item.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateToSales(_selectedParty.Id, paymentStatus)));
+                item.AddAttribute(5, "ChildContent", (RenderFragment)(paper =>
+                {
+                    paper.OpenComponent<MudStack>(0);
+                    paper.AddComponentParameter(1, "Spacing", 1);
+                    paper.AddAttribute(2, "ChildContent", (RenderFragment)(stack =>
+                    {
+                        stack.OpenComponent<MudText>(0);
+                        stack.AddComponentParameter(1, "Typo", Typo.caption);
+                        stack.AddComponentParameter(2, "Class", "mud-text-secondary");
+                        stack.AddComponentParameter(3, "Style", "font-size: 0.75rem;");
+                        stack.AddAttribute(4, "ChildContent", (RenderFragment)(text => text.AddContent(0, caption)));
+                        stack.CloseComponent();
+                        stack.OpenComponent<MudText>(5);
+                        stack.AddComponentParameter(6, "Typo", Typo.body1);
+                        stack.AddComponentParameter(7, "Class", "font-weight-medium");
+                        stack.AddComponentParameter(8, "Style", valueStyle);
+                        stack.AddAttribute(9, "ChildContent", (RenderFragment)(text => text.AddContent(0, value)));
+                        stack.CloseComponent();
+                    }));
+                    paper.CloseComponent();
+                }));
+                item.CloseComponent();
+            }));
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        private static void AddRecentTable<T>(RenderTreeBuilder builder, int sequence, List<T> items, RenderFragment header, RenderFragment<T> row)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudTable<T>>(0);
+            builder.AddComponentParameter(1, "Items", items);
+            builder.AddComponentParameter(2, "Hover", true);
+            builder.AddComponentParameter(3, "Class", "mt-2");
+            builder.AddAttribute(4, "HeaderContent", header);
+            builder.AddAttribute(5, "RowTemplate", row);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        private static void AddPaneText(RenderTreeBuilder builder, int sequence, RenderFragment text)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudText>(0);
+            builder.AddComponentParameter(1, "Typo", Typo.body2);
+            builder.AddComponentParameter(2, "Class", "mud-text-secondary mt-2");
+            builder.AddAttribute(3, "ChildContent", text);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>The recent sales table's header cells, in the order of SalesRowTemplate's cells.</summary>
+        private static void BuildRecentSalesHeader(RenderTreeBuilder builder)
+        {
+            foreach (var caption in new[] { "Invoice No", "Date", "Amount", "Status" })
+            {
+                builder.OpenComponent<MudTh>(0);
+                builder.AddComponentParameter(1, "Style", "padding: 8px;");
+                builder.AddAttribute(2, "ChildContent", (RenderFragment)(cell => cell.AddContent(0, caption)));
+                builder.CloseComponent();
+            }
         }
     }
 }

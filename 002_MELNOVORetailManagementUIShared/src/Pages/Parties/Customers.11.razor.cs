@@ -4,15 +4,12 @@ using Microsoft.Extensions.Configuration;
 using MudBlazor;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
-using MELNOVO.RetailManagement.Domain.UserPreferenceDtos;
 using MELNOVO.RetailManagement.UI.Shared.Common;
 using MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents;
 namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
 {
     [Authorize]
     [Authorize(Policy = "PartyFeature.View")]
-    [Route("/customers")]
-    [Route("/customers/{PartyId:guid}")]
     public partial class Customers : BaseComponent, IDisposable
     {
         /// <summary>

@@ -122,7 +122,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
         private async Task OpenAddFromQuickMenu()
         {
             _showMobileQuickActions = false;
-            await OpenAddDialog();
+            await OpenAddPartyDialog();
         }
 
         private async Task OpenBulkImportFromQuickMenu()

@@ -18,8 +18,6 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
     using global::MELNOVO.RetailManagement.UI.Shared;
     using global::MELNOVO.RetailManagement.UI.Shared.Common;
     using global::MELNOVO.RetailManagement.UI.Shared.Helpers;
-    using global::MELNOVO.RetailManagement.UI.Shared.Infrastructure;
-    using global::MELNOVO.RetailManagement.UI.Shared.Models;
     using global::MELNOVO.RetailManagement.UI.Shared.Pages.Parties;
     using global::MELNOVO.RetailManagement.UI.Shared.Pages.Sales;
     using global::MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents;
@@ -36,8 +34,6 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
 
     [Microsoft.AspNetCore.Authorization.Authorize]
     [Microsoft.AspNetCore.Authorization.Authorize(Policy = "PartyFeature.View")]
-    [Microsoft.AspNetCore.Components.Route("/customers")]
-    [Microsoft.AspNetCore.Components.Route("/customers/{PartyId:guid}")]
     public partial class Customers : BaseComponent, IDisposable
     {
         /// <summary>
@@ -93,7 +89,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
             builder.OpenComponent<SecureButton>(24);
             builder.AddComponentParameter(25, "Permission", "PartyFeature.Add");
             builder.AddComponentParameter(26, "ButtonClass", "btn btn-primary btn-sm desktop-only");
-            builder.AddComponentParameter(27, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenAddDialog));
+            builder.AddComponentParameter(27, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenAddPartyDialog));
             builder.AddAttribute(28, "ChildContent", (RenderFragment)(contentBuilder =>
                 contentBuilder.AddMarkupContent(29, "\r\n                New Party\r\n            ")));
             builder.CloseComponent();
@@ -529,9 +525,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
                     // Virtualize requires an ICollection, hence the cast. A null Items list
                     // becomes an empty list, and only the current page is handed in.
                     builder.AddComponentParameter(1087, "Items", (ICollection<GetParty>)(_parties.Items ?? new List<GetParty>()));
-                    // Each item is drawn by BuildMobilePartyItem. Any frames it emits use that
+                    // Each item is drawn by PartyListItem. Any frames it emits use that
                     // method's own sequence numbers.
-                    builder.AddComponentParameter(1088, "ChildContent", (RenderFragment<GetParty>)(item => itemBuilder => BuildMobilePartyItem(itemBuilder, item)));
+                    builder.AddComponentParameter(1088, "ChildContent", (RenderFragment<GetParty>)PartyListItem);
                     builder.CloseComponent();
 
                     // Unlike the desktop pager, which always renders, the mobile range text and
@@ -1431,7 +1427,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
                         emptyBuilder.OpenComponent<SecureButton>(1616);
                         emptyBuilder.AddComponentParameter(1617, "Permission", "PartyFeature.Add");
                         emptyBuilder.AddComponentParameter(1618, "ButtonClass", "btn btn-primary btn-sm");
-                        emptyBuilder.AddComponentParameter(1619, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenAddDialog));
+                        emptyBuilder.AddComponentParameter(1619, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenAddPartyDialog));
                         emptyBuilder.AddAttribute(1620, "ChildContent", (RenderFragment)(labelBuilder =>
                             labelBuilder.AddMarkupContent(1621, "\r\n                    Add Party\r\n                ")));
                         emptyBuilder.CloseComponent();

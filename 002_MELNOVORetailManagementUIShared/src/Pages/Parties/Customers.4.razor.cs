@@ -234,7 +234,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
             builder.AddComponentParameter(69, "md", 8);
             // The method group is cast to RenderFragment so the detail pane renders as this item's
             // child content.
-            builder.AddAttribute(70, "ChildContent", (RenderFragment)RenderDetailPane);
+            builder.AddAttribute(70, "ChildContent", (RenderFragment)BuildPartyDetailPane);
             builder.CloseComponent();
         }
     }

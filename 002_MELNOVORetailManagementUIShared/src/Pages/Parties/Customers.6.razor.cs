@@ -9,23 +9,10 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties;
 public partial class Customers : BaseComponent, IDisposable
 {
 	/// <summary>
-	/// Acts on whatever party is selected at click time; there is no null check here.
-	/// </summary>
-	private Task EditSelectedParty() => OpenEditDialog(_selectedParty);
-	/// <summary>
-	/// Uses the same cast as the render method, so a selected party that is not a CreateParty
-	/// throws InvalidCastException here. The name is passed along with the id so the delete step
-	/// can show which party it removes.
-	/// </summary>
-	private Task DeleteSelectedParty() => DeleteCustomer(_selectedParty.Id, ((CreateParty)_selectedParty).Name);
-	/// <summary>
 	/// Each tab action only swaps the key string. These four literals are the only values set in
 	/// this file, so any markup comparing against them must use the same spelling.
 	/// </summary>
-	private void ShowProfileTab() => _partyDetailsTab = "profile";
 	private void ShowAgingTab() => _partyDetailsTab = "aging";
-	private void ShowSalesTab() => _partyDetailsTab = "sales";
-	private void ShowStatementTab() => _partyDetailsTab = "statement";
 	/// <summary>
 	/// Draws the profile grid for _selectedParty. It must not be null and must be castable to
 	/// CreateParty when this runs; otherwise the first member access or cast throws. The sequence
@@ -312,7 +299,7 @@ public partial class Customers : BaseComponent, IDisposable
 		{
 			// Only the Vendor type flips the balance meaning. Every other type, Customer included,
 			// uses the customer reading below.
-			bool _isVendor = ((CreateParty)_selectedParty).Type == global::MELNOVO.RetailManagement.Domain.Party.TypeEnum.Vendor;
+			bool _isVendor = ((CreateParty)_selectedParty).Type == global::MELNOVO.RetailManagement.Domain.Party.TypeEnum.Supplier;
 			// Balance sign means opposite things for the two party kinds. For a vendor, a positive
 			// balance is red and a negative one green; for a customer (and any type that is not
 			// Vendor) it is the reverse. A zero balance always uses the default color. Example:

@@ -10,12 +10,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties;
 
 [Authorize]
 [Authorize(Policy = "PartyFeature.View")]
-[Route("/customers")]
-[Route("/customers/{PartyId:guid}")]
 public partial class Customers : BaseComponent, IDisposable
 {
-    private PartyAgingAnalysis _agingAnalysis;
-
     /// <summary>
     /// Precondition: _agingAnalysis must be set before this runs. Every bucket reads it without a
     /// null check. Produces one full-width total line, then four bucket tiles in a fixed order from

@@ -81,7 +81,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
                             grid.OpenComponent<MudItem>(37);
                             grid.AddComponentParameter(38, "xs", 12);
                             grid.AddComponentParameter(39, "sm", 6);
-                            grid.AddComponentParameter(40, "ChildContent", (RenderFragment)BuildClosingBalanceItem);
+                            grid.AddComponentParameter(40, "ChildContent", (RenderFragment)BuildClosingBalance);
                             grid.CloseComponent();
                         }));
                         stack.CloseComponent();

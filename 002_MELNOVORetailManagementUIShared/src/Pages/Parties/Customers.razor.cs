@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using MELNOVO.Common.Domain.APIs;
-using MELNOVO.Common.Domain.Models;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Common;
@@ -319,7 +318,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
             }
         }
 
-        private void NavigateToSales(Guid partyId, PaymentStatus? paymentStatus)
+        private void NavigateToSales(Guid partyId, PaymentStatus? paymentStatus = null)
         {
             _isMobilePartyDetailOpen = false;
             var query = $"partyId={partyId}";
