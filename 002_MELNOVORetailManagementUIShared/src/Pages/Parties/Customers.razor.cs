@@ -54,9 +54,10 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
         {
             // A null value means initialization has not yet recorded the query it applied. Change
             // detection starts only after that.
-            if (_appliedSearchQuery != null && SearchQuery != _appliedSearchQuery)
+            // Initialization records a missing query as empty, so it is compared as empty too.
+            if (_appliedSearchQuery != null && (SearchQuery ?? string.Empty) != _appliedSearchQuery)
             {
-                _appliedSearchQuery = SearchQuery;
+                _appliedSearchQuery = SearchQuery ?? string.Empty;
                 _searchTerm = SearchQuery ?? string.Empty;
                 _currentPage = 1;
                 _selectedParty = null;
