@@ -215,7 +215,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
         private void NavigateToDetails(Guid id)
         {
             _isMobilePartyDetailOpen = false;
-            Navigation.NavigateTo($"/parties/{id}");
+            Navigation.NavigateTo($"/customers/{id}");
         }
 
         private async Task OpenBulkImportDialog()
@@ -387,6 +387,13 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
             // Stops a pending debounce so it cannot call LoadParties after the component is gone.
             _searchTimer?.Dispose();
             _isMobilePartyDetailOpen = false;
+        }
+
+        /// <summary>The renderer calls only this when a component has both, so it runs Dispose.</summary>
+        public override ValueTask DisposeAsync()
+        {
+            Dispose();
+            return base.DisposeAsync();
         }
 
         private async Task OpenWhatsAppMarketingHub()
