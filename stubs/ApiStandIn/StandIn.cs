@@ -32,6 +32,9 @@ public static class StandIn
         services.AddSingleton<PriceList>();
         services.AddSingleton<Purchases>();
         services.AddSingleton<HelpMessages>();
+        services.AddSingleton<Parties>();
+        services.AddSingleton<Sales>();
+        services.AddSingleton<PurchaseBills>();
 
         services.AddCors();
         services.AddOptions<CorsOptions>().Configure<IConfiguration>((options, configuration) =>
@@ -87,6 +90,9 @@ public static class StandIn
         SubscriptionEndpoints.Map(app);
         AssistantEndpoints.Map(app);
         HelpEndpoints.Map(app);
+        PartyEndpoints.Map(app);
+        SalesEndpoints.Map(app);
+        PurchaseEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using MELNOVO.Common.Domain.APIs;
-using MELNOVO.Common.Domain.Models;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Common;
@@ -55,9 +54,10 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
         {
             // A null value means initialization has not yet recorded the query it applied. Change
             // detection starts only after that.
-            if (_appliedSearchQuery != null && SearchQuery != _appliedSearchQuery)
+            // Initialization records a missing query as empty, so it is compared as empty too.
+            if (_appliedSearchQuery != null && (SearchQuery ?? string.Empty) != _appliedSearchQuery)
             {
-                _appliedSearchQuery = SearchQuery;
+                _appliedSearchQuery = SearchQuery ?? string.Empty;
                 _searchTerm = SearchQuery ?? string.Empty;
                 _currentPage = 1;
                 _selectedParty = null;
@@ -319,7 +319,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
             }
         }
 
-        private void NavigateToSales(Guid partyId, PaymentStatus? paymentStatus)
+        private void NavigateToSales(Guid partyId, PaymentStatus? paymentStatus = null)
         {
             _isMobilePartyDetailOpen = false;
             var query = $"partyId={partyId}";
