@@ -20,6 +20,7 @@ public class PartiesTests
     {
         var shell = await ShellHarness.StartAsync();
         shell.Service<Billing>().MarkPaid();
+        shell.Service<ApiStandIn.Stores>().All[0].SetupSeen = true;
         await shell.SignInAsync();
         var app = shell.Ctx.Render<Routes>();
         shell.Navigation.NavigateTo(url);
