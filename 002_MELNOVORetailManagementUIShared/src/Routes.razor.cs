@@ -73,17 +73,13 @@ namespace MELNOVO.RetailManagement.UI.Shared
                         routeBuilder.AddAttribute(18, "NotAuthorized", (RenderFragment<AuthenticationState>)(context => deniedBuilder =>
                         {
                             // A signed-in user who fails the page's policy or role check sees
-                            // AccessDenied inside LoginLayout. Anyone not signed in, or a null
-                            // context, is redirected to login instead.
+                            // AccessDenied, inside the default layout that AuthorizeRouteView
+                            // already puts around this fragment (LoginLayout inside it would add
+                            // MudBlazor's providers a second time, which throws). Anyone not
+                            // signed in, or a null context, is redirected to login instead.
                             if (context?.User?.Identity?.IsAuthenticated ?? false)
                             {
-                                deniedBuilder.OpenComponent<LayoutView>(19);
-                                deniedBuilder.AddComponentParameter(20, "Layout", typeof(LoginLayout));
-                                deniedBuilder.AddAttribute(21, "ChildContent", (RenderFragment)(pageBuilder =>
-                                {
-                                    pageBuilder.OpenComponent<AccessDenied>(22);
-                                    pageBuilder.CloseComponent();
-                                }));
+                                deniedBuilder.OpenComponent<AccessDenied>(22);
                                 deniedBuilder.CloseComponent();
                                 return;
                             }

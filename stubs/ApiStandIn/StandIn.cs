@@ -29,6 +29,7 @@ public static class StandIn
         services.AddSingleton<Tokens>();
         services.AddSingleton<PriceList>();
         services.AddSingleton<Purchases>();
+        services.AddSingleton<Roles>();
 
         services.AddCors();
         services.AddOptions<CorsOptions>().Configure<IConfiguration>((options, configuration) =>
@@ -83,6 +84,8 @@ public static class StandIn
         StoreEndpoints.Map(app);
         SubscriptionEndpoints.Map(app);
         AssistantEndpoints.Map(app);
+        UserEndpoints.Map(app);
+        RoleEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>

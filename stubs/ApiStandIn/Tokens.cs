@@ -13,9 +13,11 @@ public sealed class Tokens
     public const string Audience = "ApiStandIn";
 
     private readonly TimeSpan _lifetime;
+    private readonly Roles _roles;
 
-    public Tokens(IConfiguration configuration)
+    public Tokens(IConfiguration configuration, Roles roles)
     {
+        _roles = roles;
         _lifetime = TimeSpan.FromMinutes(configuration.GetValue("TokenLifetimeMinutes", 480));
     }
 
@@ -25,6 +27,7 @@ public sealed class Tokens
     /// <summary>
     /// The claim types are written as they are (no short names): the UI reads the role under its
     /// full URI, the name under ClaimTypes.Name, and "Permission", "StoreId", "must_set_password".
+    /// The permissions are the user's own and those its roles grant at the time of issue.
     /// </summary>
     public string Issue(User user)
     {
@@ -38,7 +41,7 @@ public sealed class Tokens
             new("must_set_password", user.HasPassword ? "false" : "true"),
         };
         claims.AddRange(user.Roles.Select(r => new Claim(ClaimTypes.Role, r)));
-        claims.AddRange(user.Permissions.Select(p => new Claim("Permission", p)));
+        claims.AddRange(user.Permissions.Union(_roles.PermissionsOf(user.Roles)).Select(p => new Claim("Permission", p)));
 
         var now = DateTime.UtcNow;
         return new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor

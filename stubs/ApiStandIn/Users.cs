@@ -1,5 +1,6 @@
 // A plain stand-in for the product's API server, for running and testing the UI on this machine.
 // The users, kept in memory, with salted password hashes; a user without a password must set one.
+// Each has a store, roles and a profile (phone, address, photo bytes served under /uploads/).
 using System.Collections.Concurrent;
 using System.Security.Claims;
 using System.Security.Cryptography;
@@ -9,8 +10,11 @@ namespace ApiStandIn;
 public sealed class User
 {
     public Guid Id { get; init; } = Guid.NewGuid();
-    public required string Email { get; init; }
+    public required string Email { get; set; }
     public required string Name { get; set; }
+    public string? PhoneNumber { get; set; }
+    public string? Address { get; set; }
+    public UserPhoto? Photo { get; set; }
     public Guid StoreId { get; set; }
     public IReadOnlyList<string> Roles { get; set; } = [];
     public IReadOnlyList<string> Permissions { get; set; } = [];
@@ -19,6 +23,9 @@ public sealed class User
     internal byte[]? PasswordSalt { get; set; }
     internal byte[]? PasswordHash { get; set; }
 }
+
+/// <summary>An uploaded picture; Path is what the UI puts after /uploads/.</summary>
+public sealed record UserPhoto(string Path, string ContentType, byte[] Bytes);
 
 public sealed class Users
 {
@@ -61,6 +68,23 @@ public sealed class Users
         Guid.TryParse(principal.FindFirst("sub")?.Value, out var id) ? Find(id) : null;
 
     public IReadOnlyList<User> All => _byEmail.Values.ToList();
+
+    public bool Remove(User user) => _byEmail.TryRemove(new KeyValuePair<string, User>(user.Email, user));
+
+    /// <summary>Moves the user to a new email; false when another user has it.</summary>
+    public bool ChangeEmail(User user, string email)
+    {
+        email = email.Trim();
+        if (string.Equals(email, user.Email, StringComparison.OrdinalIgnoreCase))
+        {
+            user.Email = email;
+            return true;
+        }
+        if (email.Length == 0 || !_byEmail.TryAdd(email, user)) return false;
+        _byEmail.TryRemove(user.Email, out _);
+        user.Email = email;
+        return true;
+    }
 
     public bool CheckPassword(User user, string? password)
     {

@@ -56,3 +56,14 @@ public class StartPurchaseResponseDto
 {
     public string? PaymentUrl { get; set; }
 }
+
+/// <summary>
+/// The store's subscription as the profile, the user list and the billing pages show it.
+/// </summary>
+public class SubscriptionDetailsResponse
+{
+    public string? PlanName { get; set; }
+    public string? Status { get; set; }
+    public int DaysRemaining { get; set; }
+    public DateTime? ExpiryDate { get; set; }
+}

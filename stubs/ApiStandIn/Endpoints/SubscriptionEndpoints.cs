@@ -93,6 +93,17 @@ public static class SubscriptionEndpoints
                     .ToList(),
             }));
 
+        // SubscriptionDetailsResponse. An unpaid store never had a paid plan: no plan, "expired",
+        // its access ended when it was made. A store that a test marked paid is "active".
+        subscription.MapGet("GetSubscriptionDetails", (HttpContext context, Users users, Stores stores, Billing billing) =>
+            Api.Ok(new
+            {
+                planName = (string?)null,
+                status = billing.IsPaid ? "active" : "expired",
+                daysRemaining = 0,
+                expiryDate = billing.IsPaid ? null : StoreEndpoints.CurrentStore(context, users, stores)?.CreatedDate,
+            }));
+
         subscription.Map("{**rest}", NotServed);
 
         var purchase = app.MapGroup("api/inapppurchase").Ungated();
