@@ -13,6 +13,16 @@ public sealed class Billing
     public bool IsPaid => _paid;
 
     public void MarkPaid() => _paid = true;
+
+    /// <summary>
+    /// Marks a checkout completed and with it the store paid: like <see cref="MarkPaid"/>, for a
+    /// test's own call only; nothing in the stand-in calls it.
+    /// </summary>
+    public void MarkCompleted(Endpoints.Purchase purchase)
+    {
+        purchase.Completed = DateTime.UtcNow;
+        MarkPaid();
+    }
 }
 
 public static class SubscriptionGate

@@ -13,13 +13,13 @@ public class PlanResponseDto
     public int BillingCycleCount { get; set; }
     public int DisplayOrder { get; set; }
     public bool IsPopular { get; set; }
-    public List<PlanFeatureDto> Features { get; set; } = new();
+    public List<PlanFeatureResponseDto> Features { get; set; } = new();
 }
 
 /// <summary>
 /// A feature limit that a plan grants.
 /// </summary>
-public class PlanFeatureDto
+public class PlanFeatureResponseDto
 {
     public string DisplayName { get; set; } = string.Empty;
     public int? Limit { get; set; }
@@ -65,5 +65,36 @@ public class SubscriptionDetailsResponse
     public string? PlanName { get; set; }
     public string? Status { get; set; }
     public int DaysRemaining { get; set; }
+    public DateTime? StartDate { get; set; }
     public DateTime? ExpiryDate { get; set; }
+    public int ActiveLicenses { get; set; }
+    public bool IsFreeOrTrial { get; set; }
+    public Guid? CurrentPlanId { get; set; }
+    public decimal CurrentPlanPrice { get; set; }
+
+    /// <summary>A plan bought to start when the current one ends.</summary>
+    public string? ScheduledPlanName { get; set; }
+    public DateTime? ScheduledStartDate { get; set; }
+    public decimal? ScheduledPlanPrice { get; set; }
+
+    public List<RecentInvoiceDto>? RecentInvoices { get; set; }
+}
+
+/// <summary>
+/// One invoice in the billing page's "Recent invoices".
+/// </summary>
+public class RecentInvoiceDto
+{
+    public string? InvoiceNumber { get; set; }
+    public string? PlanName { get; set; }
+    public decimal Amount { get; set; }
+    public DateTime? IssuedAt { get; set; }
+}
+
+/// <summary>
+/// Where a checkout stands: "pending", "completed" or "failed".
+/// </summary>
+public class PurchaseStatusResponseDto
+{
+    public string? Status { get; set; }
 }

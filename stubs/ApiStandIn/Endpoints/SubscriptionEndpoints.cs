@@ -1,7 +1,9 @@
 // A plain stand-in for the product's API server, for running and testing the UI on this machine.
 // Plans, add-ons and checkout, answered as for an unpaid store. The price list comes from
 // appsettings.json ("Plans", "Addons"). No payment is ever taken: a checkout goes straight back to
-// /purchase/return with its reference, and its status is "failed", never "completed".
+// /purchase/return with its reference, and its status is "failed", never "completed" (only a
+// test's own call to Billing.MarkCompleted completes one). The billing history lists the
+// checkouts as unpaid; an unpaid checkout has no invoice.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 
@@ -9,6 +11,8 @@ namespace ApiStandIn.Endpoints;
 
 public sealed class PlanFeature
 {
+    /// <summary>The limit's key, as the add-ons and the X-Feature-Limit-Reached header name it.</summary>
+    public string? Key { get; set; }
     public string DisplayName { get; set; } = "";
     public int DisplayOrder { get; set; }
     public bool IsUnlimited { get; set; }
@@ -48,7 +52,11 @@ public sealed class PriceList(IConfiguration configuration)
     public IReadOnlyList<Addon> Addons { get; } = configuration.GetSection("Addons").Get<List<Addon>>() ?? [];
 }
 
-public sealed record Purchase(string Reference, string Kind, Guid ItemId, int Quantity, Guid UserId, DateTime Started);
+public sealed record Purchase(string Reference, string Kind, Guid ItemId, int Quantity, Guid UserId, DateTime Started)
+{
+    /// <summary>Set only by Billing.MarkCompleted, a test's own call.</summary>
+    public DateTime? Completed { get; set; }
+}
 
 /// <summary>The checkouts started, by reference.</summary>
 public sealed class Purchases
@@ -65,6 +73,8 @@ public sealed class Purchases
 
     public Purchase? Find(string? reference) =>
         reference is null ? null : _byReference.GetValueOrDefault(reference);
+
+    public IReadOnlyList<Purchase> All => _byReference.Values.OrderByDescending(p => p.Started).ToList();
 }
 
 public sealed record AddonPurchaseRequest(Guid AddonId, int Quantity = 1);
@@ -94,17 +104,38 @@ public static class SubscriptionEndpoints
             }));
 
         // SubscriptionDetailsResponse. An unpaid store never had a paid plan: no plan, "expired",
-        // its access ended when it was made. A store that a test marked paid is "active".
-        subscription.MapGet("GetSubscriptionDetails", (HttpContext context, Users users, Stores stores, Billing billing) =>
-            Api.Ok(new
+        // its access ended when it was made. A store that a test marked paid is "active", on the
+        // plan of its last completed checkout if there is one.
+        subscription.MapGet("GetSubscriptionDetails", (HttpContext context, Users users, Stores stores,
+            Billing billing, PriceList prices, Purchases purchases) =>
+        {
+            var store = StoreEndpoints.CurrentStore(context, users, stores);
+            var bought = Completed(purchases, users, store).ToList();
+            var current = bought.Where(p => p.Kind == "plan").Select(p => (Purchase: p, Plan: prices.Plans.FirstOrDefault(x => x.Id == p.ItemId)))
+                .FirstOrDefault(p => p.Plan is not null);
+            var expiry = current.Plan is null ? (DateTime?)null : Ends(current.Purchase.Completed!.Value, current.Plan);
+            return Api.Ok(new
             {
-                planName = (string?)null,
+                planName = current.Plan?.Name,
                 status = billing.IsPaid ? "active" : "expired",
-                daysRemaining = 0,
-                expiryDate = billing.IsPaid ? null : StoreEndpoints.CurrentStore(context, users, stores)?.CreatedDate,
-            }));
+                daysRemaining = expiry is null ? 0 : Math.Max(0, (int)(expiry.Value - DateTime.UtcNow).TotalDays),
+                startDate = current.Purchase?.Completed,
+                expiryDate = billing.IsPaid ? expiry : store?.CreatedDate,
+                activeLicenses = users.All.Count(u => u.StoreId == store?.Id),
+                isFreeOrTrial = false,
+                currentPlanId = current.Plan?.Id,
+                currentPlanPrice = current.Plan?.Price ?? 0,
+                recentInvoices = bought.Select(p => new
+                {
+                    invoiceNumber = p.Reference,
+                    planName = Name(p, prices),
+                    amount = Amount(p, prices),
+                    issuedAt = p.Completed,
+                }),
+            });
+        });
 
-        subscription.Map("{**rest}", NotServed);
+        subscription.Map("{**rest}", NotServed);        subscription.Map("{**rest}", NotServed);
 
         var purchase = app.MapGroup("api/inapppurchase").Ungated();
 
@@ -130,11 +161,47 @@ public static class SubscriptionEndpoints
             return Checkout(purchases.Start("plan", plan.Id, 1, user.Id));
         });
 
-        // PurchaseStatusResponseDto { reference, status }: never "completed".
+        // PurchaseStatusResponseDto { reference, status }: "completed" only for a checkout that a
+        // test completed by its own call.
         purchase.MapGet("PurchaseStatus", (string? reference, Purchases purchases) =>
             purchases.Find(reference) is { } found
-                ? Api.Ok(new { reference = found.Reference, status = "failed" }, NoPaymentMessage)
+                ? found.Completed is not null
+                    ? Api.Ok(new { reference = found.Reference, status = "completed" })
+                    : Api.Ok(new { reference = found.Reference, status = "failed" }, NoPaymentMessage)
                 : Api.Fail("No checkout has this reference."));
+
+        // BillingHistoryItemDto: the checkouts of the signed-in user's store, newest first.
+        purchase.MapGet("GetBillingHistory", (HttpContext context, Users users, Stores stores,
+            PriceList prices, Purchases purchases) =>
+        {
+            var store = StoreEndpoints.CurrentStore(context, users, stores);
+            return Api.Ok(OfStore(purchases, users, store).Select(p => new
+            {
+                date = p.Started,
+                type = p.Kind == "addon" ? "Add-on" : "Plan",
+                description = Name(p, prices),
+                periodText = p.Kind == "addon"
+                    ? prices.Addons.FirstOrDefault(a => a.Id == p.ItemId)?.ValidityText
+                    : prices.Plans.FirstOrDefault(x => x.Id == p.ItemId) is { } plan ? Period(plan) : null,
+                amount = Amount(p, prices),
+                isActive = p.Completed is not null,
+                statusLabel = p.Completed is not null ? "Active" : "Unpaid",
+                paymentReferenceId = p.Reference,
+                canDownloadInvoice = p.Completed is not null,
+            }));
+        });
+
+        // The invoice of a completed checkout as a one-page PDF; an unpaid checkout has none.
+        purchase.MapGet("DownloadInvoice", (string? reference, HttpContext context, Users users, Stores stores,
+            PriceList prices, Purchases purchases) =>
+        {
+            var store = StoreEndpoints.CurrentStore(context, users, stores);
+            var found = OfStore(purchases, users, store).FirstOrDefault(p => p.Reference == reference);
+            if (found is null) return Api.NotFound("No checkout has this reference.");
+            if (found.Completed is null) return Results.Bytes([], "application/pdf");
+            return Results.Bytes(Pdf($"Invoice {found.Reference}: {Name(found, prices)}, {Amount(found, prices):0.00}, " +
+                $"paid {found.Completed:yyyy-MM-dd}"), "application/pdf");
+        });
 
         purchase.Map("{**rest}", NotServed);
     }
@@ -145,6 +212,70 @@ public static class SubscriptionEndpoints
             paymentUrl = "/purchase/return?reference=" + Uri.EscapeDataString(purchase.Reference),
             reference = purchase.Reference,
         }, NoPaymentMessage);
+
+    /// <summary>
+    /// The store's limit for a feature key: its current plan's limit plus the add-ons bought for
+    /// it; null while no plan with that limit was bought.
+    /// </summary>
+    public static int? Limit(string featureKey, Store? store, Users users, PriceList prices, Purchases purchases)
+    {
+        var bought = Completed(purchases, users, store).ToList();
+        var feature = bought.Where(p => p.Kind == "plan")
+            .Select(p => prices.Plans.FirstOrDefault(x => x.Id == p.ItemId))
+            .FirstOrDefault(plan => plan is not null)?.Features.FirstOrDefault(f => f.Key == featureKey);
+        if (feature?.Limit is not { } limit || feature.IsUnlimited) return null;
+        return limit + bought.Where(p => p.Kind == "addon")
+            .Sum(p => prices.Addons.FirstOrDefault(a => a.Id == p.ItemId && a.FeatureKey == featureKey) is { } addon ? addon.Quantity * p.Quantity : 0);
+    }
+
+    private static IEnumerable<Purchase> OfStore(Purchases purchases, Users users, Store? store) =>
+        purchases.All.Where(p => store is not null && users.Find(p.UserId)?.StoreId == store.Id);
+
+    private static IEnumerable<Purchase> Completed(Purchases purchases, Users users, Store? store) =>
+        OfStore(purchases, users, store).Where(p => p.Completed is not null).OrderByDescending(p => p.Completed);
+
+    private static string? Name(Purchase purchase, PriceList prices) => purchase.Kind == "addon"
+        ? prices.Addons.FirstOrDefault(a => a.Id == purchase.ItemId)?.Name
+        : prices.Plans.FirstOrDefault(p => p.Id == purchase.ItemId)?.Name;
+
+    private static decimal Amount(Purchase purchase, PriceList prices) => purchase.Kind == "addon"
+        ? (prices.Addons.FirstOrDefault(a => a.Id == purchase.ItemId)?.Price ?? 0) * purchase.Quantity
+        : prices.Plans.FirstOrDefault(p => p.Id == purchase.ItemId)?.Price ?? 0;
+
+    private static DateTime Ends(DateTime start, Plan plan) => plan.BillingCycle == "Yearly"
+        ? start.AddYears(plan.BillingCycleCount)
+        : start.AddMonths(plan.BillingCycleCount);
+
+    private static string Period(Plan plan) => plan.BillingCycle == "Yearly"
+        ? (plan.BillingCycleCount == 1 ? "1 year" : $"{plan.BillingCycleCount} years")
+        : (plan.BillingCycleCount == 1 ? "1 month" : $"{plan.BillingCycleCount} months");
+
+    /// <summary>A one-page PDF with one line of text.</summary>
+    private static byte[] Pdf(string line)
+    {
+        var text = line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
+        var content = $"BT /F1 12 Tf 50 780 Td ({text}) Tj ET";
+        string[] objects =
+        [
+            "<< /Type /Catalog /Pages 2 0 R >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
+            $"<< /Length {content.Length} >>\nstream\n{content}\nendstream",
+            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
+        ];
+        var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+        var offsets = new List<int>();
+        for (var i = 0; i < objects.Length; i++)
+        {
+            offsets.Add(pdf.Length);
+            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+        }
+        var xref = pdf.Length;
+        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+        foreach (var offset in offsets) pdf.Append($"{offset:D10} 00000 n \n");
+        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+        return System.Text.Encoding.ASCII.GetBytes(pdf.ToString());
+    }
 
     private static IResult NotServed(HttpContext context) =>
         Api.NotFound($"{context.Request.Method} {context.Request.Path} is not served by the stand-in.");

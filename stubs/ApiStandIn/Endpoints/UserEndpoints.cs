@@ -8,6 +8,8 @@ public static class UserEndpoints
     /// <summary>RegisterVM's MinLength on Password.</summary>
     private const int MinPasswordLength = 6;
 
+    private const string StaffLimitKey = "MaxStaffAccounts";
+
     public static void Map(IEndpointRouteBuilder app)
     {
         var auth = app.MapGroup("api/auth");
@@ -31,7 +33,8 @@ public static class UserEndpoints
 
         // UserDialog: FullName, Email, PhoneNumber, Address, StoreId, Password, Roles*, photo.
         // A blank password makes a user who signs in by code and then sets one.
-        auth.MapPost("AddUser", async (HttpRequest request, Users users, Stores stores, Roles roles) =>
+        auth.MapPost("AddUser", async (HttpRequest request, HttpContext context, Users users, Stores stores, Roles roles,
+            PriceList prices, Purchases purchases) =>
         {
             var form = await request.ReadFormAsync();
             var name = form["FullName"].ToString().Trim();
@@ -47,6 +50,14 @@ public static class UserEndpoints
             if (roleError is not null) return Api.Fail(roleError);
             if (users.FindByEmail(email) is not null)
                 return Api.Fail($"A user with the email {email} already exists.");
+            // The plan's staff limit; the header raises the UI's add-on offer.
+            var limit = SubscriptionEndpoints.Limit(StaffLimitKey, StoreEndpoints.CurrentStore(context, users, stores),
+                users, prices, purchases);
+            if (users.All.Count(u => u.StoreId == storeId && !u.Roles.Contains(Permissions.OwnerRole)) >= limit)
+            {
+                context.Response.Headers["X-Feature-Limit-Reached"] = StaffLimitKey;
+                return Api.Fail($"Your plan allows {limit} staff accounts. Buy an add-on or upgrade to add more.");
+            }
 
             User user;
             try

@@ -1,53 +1,21 @@
+using System.Security.Claims;
+using System.Text.Json;
 using AngleSharp.Dom;
 using ApiStandIn;
 using Bunit;
-using MELNOVO.RetailManagement.Tests.Shell;
-using System.Security.Claims;
-using System.Text.Json;
 using MELNOVO.Common.Domain.APIs;
-using MELNOVO.RetailManagement.UI.Shared;
+using MELNOVO.RetailManagement.Tests.Shell;
 using MELNOVO.RetailManagement.UI.Shared.Interfaces;
+using MELNOVO.RetailManagement.UI.Shared;
 using Microsoft.AspNetCore.Authorization;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
+using static MELNOVO.RetailManagement.Tests.Admin.PageSteps;
 
 namespace MELNOVO.RetailManagement.Tests.Admin;
 
 public class UserAdminTests
 {
-    /// <summary>Each step waits on the stand-in; the whole suite runs side by side.</summary>
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    private static async Task<(ShellHarness, IRenderedComponent<Routes>)> OpenAsync(string page, bool paid = true)
-    {
-        var shell = await ShellHarness.StartAsync();
-        if (paid) shell.Service<Billing>().MarkPaid();
-        await shell.SignInAsync();
-        var app = shell.Ctx.Render<Routes>();
-        // The shell picks its layout first; a page opened before that would be made twice.
-        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), Wait);
-        shell.Navigation.NavigateTo(page);
-        return (shell, app);
-    }
-
-    /// <summary>
-    /// The shell keeps re-rendering as its start-up reads come in. An event sent from the test's
-    /// thread can reach an element that a render has just replaced, so the element is found and
-    /// the event sent on the renderer's own thread, between renders.
-    /// </summary>
-    private static Task Send(IRenderedComponent<Routes> app, Func<IElement> find, Action<IElement> send)
-    {
-        app.WaitForAssertion(() => find(), Wait);
-        return app.InvokeAsync(() => send(find()));
-    }
-
-    private static Task Click(IRenderedComponent<Routes> app, Func<IElement> find) => Send(app, find, e => e.Click());
-
-    private static Task Change(IRenderedComponent<Routes> app, Func<IElement> find, object value) =>
-        Send(app, find, e => e.Change(value));
-
     [Fact]
     public async Task An_added_user_signs_in_with_the_role_s_permissions_and_a_used_email_or_short_password_is_refused()
     {

@@ -9,7 +9,6 @@ using MELNOVO.Common.Domain.APIs;
 using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Common;
 using MELNOVO.RetailManagement.UI.Shared.Interfaces;
-using MELNOVO.RetailManagement.UI.Shared.Providers;
 using MELNOVO.RetailManagement.UI.Shared.Services;
 
 namespace MELNOVO.RetailManagement.UI.Shared.Pages.Subscription
