@@ -135,7 +135,7 @@ public static class SubscriptionEndpoints
             });
         });
 
-        subscription.Map("{**rest}", NotServed);        subscription.Map("{**rest}", NotServed);
+        subscription.Map("{**rest}", NotServed);
 
         var purchase = app.MapGroup("api/inapppurchase").Ungated();
 
