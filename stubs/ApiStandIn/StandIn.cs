@@ -35,6 +35,7 @@ public static class StandIn
         services.AddSingleton<Parties>();
         services.AddSingleton<Sales>();
         services.AddSingleton<PurchaseBills>();
+        services.AddSingleton<Roles>();
 
         services.AddCors();
         services.AddOptions<CorsOptions>().Configure<IConfiguration>((options, configuration) =>
@@ -93,6 +94,8 @@ public static class StandIn
         PartyEndpoints.Map(app);
         SalesEndpoints.Map(app);
         PurchaseEndpoints.Map(app);
+        UserEndpoints.Map(app);
+        RoleEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>

@@ -13,3 +13,11 @@ export function downloadBytesAsFile(bytes, fileName, contentType) {
     link.remove();
     URL.revokeObjectURL(url);
 }
+
+// base64: a PDF's bytes as base64 text (BillingHistory, PurchaseReturn); saved under fileName.
+export function downloadPdfFromBase64(base64, fileName) {
+    const binary = atob(base64);
+    const bytes = new Uint8Array(binary.length);
+    for (let i = 0; i < binary.length; i++) bytes[i] = binary.charCodeAt(i);
+    downloadBytesAsFile(bytes, fileName, 'application/pdf');
+}
