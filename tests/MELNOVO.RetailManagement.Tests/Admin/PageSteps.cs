@@ -16,6 +16,7 @@ internal static class PageSteps
     {
         var shell = await ShellHarness.StartAsync();
         if (paid) shell.Service<Billing>().MarkPaid();
+        shell.Service<ApiStandIn.Stores>().All[0].SetupSeen = true;
         await shell.SignInAsync();
         var app = shell.Ctx.Render<Routes>();
         // The shell picks its layout first; a page opened before that would be made twice.

@@ -22,7 +22,7 @@ public class UserAdminTests
         var (shell, app) = await OpenAsync("/admin/users");
         await using var _ = shell;
         shell.Service<Roles>().Add("Cashier", ["SalesFeature.View"]);
-        var store = shell.Service<Stores>().All[0];
+        var store = shell.Service<ApiStandIn.Stores>().All[0];
 
         async Task Fill(string email, string password)
         {
