@@ -29,6 +29,9 @@ public static class StandIn
         services.AddSingleton<Tokens>();
         services.AddSingleton<PriceList>();
         services.AddSingleton<Purchases>();
+        services.AddSingleton<Products>();
+        services.AddSingleton<Categories>();
+        services.AddSingleton<Catalog>();
 
         services.AddCors();
         services.AddOptions<CorsOptions>().Configure<IConfiguration>((options, configuration) =>
@@ -83,6 +86,9 @@ public static class StandIn
         StoreEndpoints.Map(app);
         SubscriptionEndpoints.Map(app);
         AssistantEndpoints.Map(app);
+        ProductEndpoints.Map(app);
+        CategoryEndpoints.Map(app);
+        CatalogEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>

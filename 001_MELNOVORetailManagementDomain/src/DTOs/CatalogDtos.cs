@@ -11,6 +11,14 @@ public class CatalogItemDto
     public string? Manufacturer { get; set; }
     public string? Composition { get; set; }
     public int GstRate { get; set; }
+    public string? HSN { get; set; }
+
+    /// <summary>The base unit and the optional pack unit, as UOMEnum names.</summary>
+    public string? Uom { get; set; }
+    public string? SecondaryUom { get; set; }
+
+    /// <summary>Base units in one pack unit; null when the item has no pack.</summary>
+    public decimal? ConversionFactor { get; set; }
 
     /// <summary>True when the store already has an item of this name.</summary>
     public bool AlreadyAdded { get; set; }
@@ -51,6 +59,15 @@ public class CatalogImportResult
     public int Imported { get; set; }
     public int AlreadyExisted { get; set; }
     public int Failed { get; set; }
-    public List<GetProduct> Products { get; set; } = new();
+    public List<CatalogImportedProduct> Products { get; set; } = new();
     public List<string> Messages { get; set; } = new();
+}
+
+/// <summary>
+/// A store item that an import from the catalogue made (the sales and purchase forms add it to
+/// the bill by its id).
+/// </summary>
+public class CatalogImportedProduct
+{
+    public Guid ProductId { get; set; }
 }

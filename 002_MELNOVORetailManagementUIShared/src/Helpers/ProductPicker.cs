@@ -1,6 +1,5 @@
 using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Interfaces;
-using Common = MELNOVO.Common.Domain.APIs;
 
 namespace MELNOVO.RetailManagement.UI.Shared.Helpers;
 
@@ -29,7 +28,7 @@ public static class ProductPicker
             var url = $"api/products/ViewProductList?page=1&size={PageSize}";
             if (!string.IsNullOrWhiteSpace(term))
                 url += $"&searchTerm={Uri.EscapeDataString(term.Trim())}";
-            var resp = await api.GetAsync<Common.ResponseModel<PagedResult<List<GetProduct>>>>(url);
+            var resp = await api.GetAsync<MELNOVO.Common.Domain.APIs.ResponseModel<PagedResult<List<GetProduct>>>>(url);
             // An empty list means no matches. Null means the call failed or the response carried
             // no data.
             return resp?.IsSuccess == true ? resp.Data?.Items : null;
@@ -44,7 +43,7 @@ public static class ProductPicker
     {
         try
         {
-            var resp = await api.GetAsync<Common.ResponseModel<GetProduct>>($"api/products/ViewProductDetail/{id}");
+            var resp = await api.GetAsync<MELNOVO.Common.Domain.APIs.ResponseModel<GetProduct>>($"api/products/ViewProductDetail/{id}");
             return resp?.IsSuccess == true ? resp.Data : null;
         }
         catch (Exception) { return null; }
@@ -57,7 +56,7 @@ public static class ProductPicker
     {
         try
         {
-            var resp = await api.GetAsync<Common.ResponseModel<GetProduct>>(
+            var resp = await api.GetAsync<MELNOVO.Common.Domain.APIs.ResponseModel<GetProduct>>(
                 $"api/products/ViewProductByBarcode?barcode={Uri.EscapeDataString(barcode.Trim())}");
             return resp?.IsSuccess == true ? resp.Data : null;
         }
