@@ -32,6 +32,9 @@ public static class StandIn
         services.AddSingleton<Products>();
         services.AddSingleton<Categories>();
         services.AddSingleton<Catalog>();
+        services.AddSingleton<Parties>();
+        services.AddSingleton<Sales>();
+        services.AddSingleton<PurchaseBills>();
 
         services.AddCors();
         services.AddOptions<CorsOptions>().Configure<IConfiguration>((options, configuration) =>
@@ -89,6 +92,9 @@ public static class StandIn
         ProductEndpoints.Map(app);
         CategoryEndpoints.Map(app);
         CatalogEndpoints.Map(app);
+        PartyEndpoints.Map(app);
+        SalesEndpoints.Map(app);
+        PurchaseEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>

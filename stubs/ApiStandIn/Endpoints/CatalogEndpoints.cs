@@ -47,7 +47,7 @@ public static class CatalogEndpoints
                     AlreadyAdded = products.FindByName(storeId, i.Name) is not null,
                 })
                 .ToList();
-            return Api.Ok(ProductEndpoints.Paged(rows, page, size));
+            return Api.Ok(Paging.Page(rows, page, size));
         });
 
         // Each chosen item becomes an item of the store (its category found or added by name);

@@ -18,7 +18,7 @@ public static class CategoryEndpoints
             if (!string.IsNullOrWhiteSpace(searchTerm))
                 rows = rows.Where(c => c.Name.Contains(searchTerm.Trim(), StringComparison.OrdinalIgnoreCase)
                     || c.Description.Contains(searchTerm.Trim(), StringComparison.OrdinalIgnoreCase));
-            return Api.Ok(ProductEndpoints.Paged(rows.ToList(), page, size));
+            return Api.Ok(Paging.Page(rows.ToList(), page, size));
         });
 
         category.MapPost("AddCategory", (CreateCategory? body, HttpContext context, Users users, Categories all) =>

@@ -29,7 +29,7 @@ public static class ProductEndpoints
             if (lowStock == true) rows = rows.Where(IsLowStock);
             if (outOfStock == true) rows = rows.Where(IsOutOfStock);
             if (isService is { } service) rows = rows.Where(p => p.IsService == service);
-            return Api.Ok(Paged(rows.ToList(), page, size));
+            return Api.Ok(Paging.Page(rows.ToList(), page, size));
         });
 
         products.MapGet("ViewProductDetail/{id:guid}", (Guid id, HttpContext context, Users users, Products all) =>
@@ -162,22 +162,6 @@ public static class ProductEndpoints
 
     public static Guid StoreId(HttpContext context, Users users) =>
         users.Current(context.User)?.StoreId ?? Guid.Empty;
-
-    /// <summary>PagedResult { items, page, pageSize, totalCount, totalPages }; without a size, all rows.</summary>
-    public static object Paged<T>(IReadOnlyList<T> rows, int? page, int? size)
-    {
-        var pageSize = size is > 0 ? size.Value : Math.Max(rows.Count, 1);
-        var totalPages = (rows.Count + pageSize - 1) / pageSize;
-        var current = Math.Max(page ?? 1, 1);
-        return new
-        {
-            items = rows.Skip((current - 1) * pageSize).Take(pageSize).ToList(),
-            page = current,
-            pageSize,
-            totalCount = rows.Count,
-            totalPages,
-        };
-    }
 
     private static bool IsOutOfStock(Product p) => !p.IsService && p.AvailableQuantity <= 0;
 
