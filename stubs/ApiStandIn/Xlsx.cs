@@ -17,12 +17,22 @@ public static class Xlsx
     public const string ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
 
     /// <summary>A workbook of one sheet whose first row holds the headers.</summary>
-    public static byte[] Template(string sheetName, params string[] headers)
+    public static byte[] Template(string sheetName, params string[] headers) => Table(sheetName, headers, []);
+
+    /// <summary>A workbook of one sheet: the headers in its first row, then one row per item.</summary>
+    public static byte[] Table(string sheetName, string[] headers, IEnumerable<IReadOnlyList<object?>> rows)
     {
         using var workbook = new XLWorkbook();
         var sheet = workbook.AddWorksheet(sheetName);
         for (var i = 0; i < headers.Length; i++)
             sheet.Cell(1, i + 1).Value = headers[i];
+        var number = 1;
+        foreach (var row in rows)
+        {
+            number++;
+            for (var i = 0; i < row.Count; i++)
+                sheet.Cell(number, i + 1).Value = XLCellValue.FromObject(row[i]);
+        }
         sheet.Row(1).Style.Font.Bold = true;
         sheet.Columns().AdjustToContents();
         using var stream = new MemoryStream();

@@ -110,4 +110,25 @@
             }
         }
     };
+
+    // ── Printing ── BarcodePreviewDialog: printBarcodeLabels(html, labelWidthMm) prints the label
+    // sheet (a whole HTML document whose @page rule sizes the labels) from a hidden frame.
+    window.invoicePdfInterop = window.invoicePdfInterop || {};
+    window.invoicePdfInterop.printBarcodeLabels = function (html, labelWidthMm) {
+        var frame = document.createElement('iframe');
+        frame.setAttribute('aria-hidden', 'true');
+        frame.style.cssText = 'position:fixed;right:0;bottom:0;width:' + (labelWidthMm || 50) + 'mm;height:0;border:0;';
+        document.body.appendChild(frame);
+        var doc = frame.contentWindow.document;
+        doc.open();
+        doc.write(html);
+        doc.close();
+        frame.contentWindow.onafterprint = function () {
+            frame.remove();
+        };
+        setTimeout(function () {
+            frame.contentWindow.focus();
+            frame.contentWindow.print();
+        }, 250);
+    };
 })();

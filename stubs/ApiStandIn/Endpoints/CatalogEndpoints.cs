@@ -1,7 +1,7 @@
 // A plain stand-in for the product's API server, for running and testing the UI on this machine.
-// The catalog of ready-made items (api/Catalog): segments, categories, search with paging, and
-// the import of chosen items into the signed-in user's store. Everyday (common) items belong to
-// every segment.
+// The catalog of ready-made items (api/Catalog): segments, categories, search with paging, the
+// import of chosen items into the signed-in user's store and their export as an .xlsx sheet.
+// Everyday (common) items belong to every segment.
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
 
@@ -89,7 +89,24 @@ public static class CatalogEndpoints
             }
             return Api.Ok(result, $"{result.Imported} item(s) added.");
         });
+
+        // The chosen items as an .xlsx sheet, in the order chosen.
+        catalog.MapPost("ExportSelected", (ImportFromCatalogRequest? body, Catalog all) =>
+        {
+            var rows = (body?.Ids ?? []).Distinct().Select(all.Find).OfType<CatalogEntry>()
+                .Select(i => (IReadOnlyList<object?>)
+                [
+                    i.Name, i.Category, CatalogSegments.Label(i.Segment), i.HSN, i.GstRate, i.Uom,
+                    i.SecondaryUom, i.ConversionFactor, i.Manufacturer, i.Composition,
+                ])
+                .ToList();
+            if (rows.Count == 0) return Api.Fail("Choose the items to export.");
+            return Results.File(Xlsx.Table("Catalog items", ExportHeaders, rows), Xlsx.ContentType, "catalog-items.xlsx");
+        });
     }
+
+    private static readonly string[] ExportHeaders =
+        ["Name", "Category", "Segment", "HSN", "GST %", "Unit", "Pack Unit", "Units per Pack", "Manufacturer", "Composition"];
 
     private static IEnumerable<CatalogEntry> Filter(Catalog all, string? term, string? segment, string? category,
         bool commonOnly) =>

@@ -1,6 +1,7 @@
 // A plain stand-in for the product's API server, for running and testing the UI on this machine.
 // The items of the signed-in user's store (api/products): list, detail, add, edit, delete, codes,
-// batches, stock history, summary and low-stock alerts, all computed from what Products holds.
+// batches, stock history, summary and low-stock alerts, all computed from what Products holds;
+// the import template and the bulk import of an .xlsx sheet.
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
 
@@ -10,6 +11,13 @@ public sealed record BulkAssignBarcodesRequest(Dictionary<Guid, string>? Product
 
 public static class ProductEndpoints
 {
+    /// <summary>The import sheet's columns, in the template's order. Unit is a UOMEnum name.</summary>
+    private static readonly string[] ImportHeaders =
+    [
+        "Item Name", "Item Type", "Barcode", "HSN Code", "Category", "Unit", "Purchase Price", "Sale Price",
+        "MRP", "GST %", "Opening Stock", "Min Stock", "Description",
+    ];
+
     public static void Map(IEndpointRouteBuilder app)
     {
         var products = app.MapGroup("api/products");
@@ -142,6 +150,14 @@ public static class ProductEndpoints
         products.MapDelete("DeleteProduct/{id:guid}", (Guid id, HttpContext context, Users users, Products all) =>
             all.Delete(StoreId(context, users), id) ? Api.Ok(null, "Item deleted.") : Api.NotFound("Item not found."));
 
+        products.MapGet("GetImportTemplate", () =>
+            Results.File(Xlsx.Template("Products", ImportHeaders), Xlsx.ContentType, "ProductImportTemplate.xlsx"));
+
+        products.MapPost("BulkImportProducts", (IFormFile? file, DuplicateProductNameAction? duplicateNameAction,
+            HttpContext context, Users users, Products all, Categories categories) =>
+            BulkImport(file, duplicateNameAction ?? DuplicateProductNameAction.Skip, StoreId(context, users), all,
+                categories)).DisableAntiforgery();
+
         products.MapPost("BulkAssignBarcodes", (BulkAssignBarcodesRequest? body, HttpContext context, Users users,
             Products all) =>
         {
@@ -158,6 +174,97 @@ public static class ProductEndpoints
             }
             return Api.Ok(changed, $"Codes given to {changed.Count} item(s).");
         });
+    }
+
+    /// <summary>
+    /// BulkImportResult: each valid row becomes an item (its category found or added by name). A row
+    /// whose name an item already has is skipped and reported (Skip), or replaces that item's
+    /// details and stock (Replace). A refused row is reported by row number, field and message.
+    /// </summary>
+    private static IResult BulkImport(IFormFile? file, DuplicateProductNameAction duplicateNameAction, Guid storeId,
+        Products all, Categories categories)
+    {
+        if (file is null || file.Length == 0) return Api.Fail("Choose an .xlsx file to upload.");
+        List<XlsxRow> rows;
+        try
+        {
+            using var stream = file.OpenReadStream();
+            rows = Xlsx.ReadRows(stream);
+        }
+        catch (Exception)
+        {
+            return Api.Fail("The file is not a readable .xlsx workbook. Use the template.");
+        }
+
+        var result = new BulkImportResult { TotalRows = rows.Count };
+        foreach (var row in rows)
+        {
+            var errors = new List<BulkImportError>();
+            void Refuse(string field, string message) =>
+                errors.Add(new() { RowNumber = row.Number, Field = field, Message = message });
+            decimal Number(string header)
+            {
+                if (row[header].Length == 0) return 0;
+                if (decimal.TryParse(row[header], out var value) && value >= 0) return value;
+                Refuse(header, $"{header} must be a number, 0 or more.");
+                return 0;
+            }
+
+            var name = row["Item Name"];
+            if (name.Length == 0) Refuse("Item Name", "Item Name is required.");
+            var type = ItemTypeEnum.Product;
+            if (row["Item Type"].Length > 0 && !(Enum.TryParse(row["Item Type"], true, out type) && Enum.IsDefined(type)))
+                Refuse("Item Type", "Item Type must be Product or Service.");
+            var unit = UOMEnum.Pieces;
+            if (row["Unit"].Length > 0 && !(Enum.TryParse(row["Unit"], true, out unit) && Enum.IsDefined(unit)))
+                Refuse("Unit", $"{row["Unit"]} is not a known unit.");
+            var gst = GSTEnum.None;
+            if (row["GST %"].Length > 0 && !(int.TryParse(row["GST %"], out var rate) && Enum.IsDefined(gst = (GSTEnum)rate)))
+                Refuse("GST %", "GST % must be 0, 5, 12, 18 or 28.");
+            var purchasePrice = Number("Purchase Price");
+            var salePrice = Number("Sale Price");
+            var mrp = Number("MRP");
+            var openingStock = Number("Opening Stock");
+            var minStock = Number("Min Stock");
+            var existing = name.Length > 0 ? all.FindByName(storeId, name) : null;
+            if (existing is not null && duplicateNameAction == DuplicateProductNameAction.Skip)
+                Refuse("Item Name", $"An item named {existing.ProductName} already exists; the row was skipped.");
+            if (row["Barcode"].Length > 0 && all.FindByBarcode(storeId, row["Barcode"]) is { } coded && coded != existing)
+                Refuse("Barcode", $"The code {row["Barcode"]} is already given to {coded.ProductName}.");
+
+            if (errors.Count > 0)
+            {
+                result.Errors.AddRange(errors);
+                result.FailureCount++;
+                continue;
+            }
+            var product = existing ?? new Product { StoreId = storeId };
+            product.ProductName = name;
+            product.ItemType = type;
+            product.Barcode = row["Barcode"].Length > 0 ? row["Barcode"] : product.Barcode;
+            product.HSNCode = row["HSN Code"];
+            product.Category = row["Category"].Length == 0
+                ? null
+                : categories.FindByName(storeId, row["Category"]) ?? categories.Add(storeId, row["Category"], null);
+            product.UOM = type == ItemTypeEnum.Service && row["Unit"].Length == 0 ? nameof(UOMEnum.None) : unit.ToString();
+            product.PurchasePrice = purchasePrice;
+            product.PricePerUnit = salePrice;
+            product.MRP = mrp;
+            product.GSTPercentage = gst;
+            product.ReservedStock = minStock;
+            product.Description = row["Description"];
+            if (existing is null)
+            {
+                product.AvailableQuantity = openingStock;
+                all.Add(product);
+            }
+            else if (!product.IsService && !product.EnableBatchTracking)
+            {
+                all.Adjust(product, null, openingStock, "Replaced by import");
+            }
+            result.SuccessCount++;
+        }
+        return Api.Ok(result, $"{result.SuccessCount} of {result.TotalRows} rows imported.");
     }
 
     public static Guid StoreId(HttpContext context, Users users) =>
