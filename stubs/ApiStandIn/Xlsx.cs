@@ -19,8 +19,12 @@ public static class Xlsx
     /// <summary>A workbook of one sheet whose first row holds the headers.</summary>
     public static byte[] Template(string sheetName, params string[] headers) => Table(sheetName, headers, []);
 
-    /// <summary>A workbook of one sheet: the headers in its first row, then one row per item.</summary>
-    public static byte[] Table(string sheetName, string[] headers, IEnumerable<IReadOnlyList<object?>> rows)
+    /// <summary>
+    /// A workbook of one sheet: the headers in its first row, then one row per item; the cells under
+    /// the <paramref name="yellow"/> headers are filled yellow (cells the reader is to fill in).
+    /// </summary>
+    public static byte[] Table(string sheetName, string[] headers, IEnumerable<IReadOnlyList<object?>> rows,
+        params string[] yellow)
     {
         using var workbook = new XLWorkbook();
         var sheet = workbook.AddWorksheet(sheetName);
@@ -31,7 +35,10 @@ public static class Xlsx
         {
             number++;
             for (var i = 0; i < row.Count; i++)
+            {
                 sheet.Cell(number, i + 1).Value = XLCellValue.FromObject(row[i]);
+                if (yellow.Contains(headers[i])) sheet.Cell(number, i + 1).Style.Fill.BackgroundColor = XLColor.Yellow;
+            }
         }
         sheet.Row(1).Style.Font.Bold = true;
         sheet.Columns().AdjustToContents();

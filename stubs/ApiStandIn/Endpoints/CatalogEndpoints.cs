@@ -90,23 +90,24 @@ public static class CatalogEndpoints
             return Api.Ok(result, $"{result.Imported} item(s) added.");
         });
 
-        // The chosen items as an .xlsx sheet, in the order chosen.
+        // The chosen items, in the order chosen, as a sheet of the products' import format whose
+        // price cells (yellow) are left for the owner to fill before uploading it.
         catalog.MapPost("ExportSelected", (ImportFromCatalogRequest? body, Catalog all) =>
         {
             var rows = (body?.Ids ?? []).Distinct().Select(all.Find).OfType<CatalogEntry>()
                 .Select(i => (IReadOnlyList<object?>)
                 [
-                    i.Name, i.Category, CatalogSegments.Label(i.Segment), i.HSN, i.GstRate, i.Uom,
-                    i.SecondaryUom, i.ConversionFactor, i.Manufacturer, i.Composition,
+                    i.Name, nameof(ItemTypeEnum.Product), null, i.HSN, i.Category, i.Uom, null, null, null,
+                    i.GstRate, null, null, i.Composition,
                 ])
                 .ToList();
             if (rows.Count == 0) return Api.Fail("Choose the items to export.");
-            return Results.File(Xlsx.Table("Catalog items", ExportHeaders, rows), Xlsx.ContentType, "catalog-items.xlsx");
+            return Results.File(Xlsx.Table("Products", ProductEndpoints.ImportHeaders, rows, PriceHeaders),
+                Xlsx.ContentType, "catalog-items.xlsx");
         });
     }
 
-    private static readonly string[] ExportHeaders =
-        ["Name", "Category", "Segment", "HSN", "GST %", "Unit", "Pack Unit", "Units per Pack", "Manufacturer", "Composition"];
+    private static readonly string[] PriceHeaders = ["Purchase Price", "Sale Price", "MRP"];
 
     private static IEnumerable<CatalogEntry> Filter(Catalog all, string? term, string? segment, string? category,
         bool commonOnly) =>

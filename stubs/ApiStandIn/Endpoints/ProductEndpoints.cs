@@ -12,7 +12,7 @@ public sealed record BulkAssignBarcodesRequest(Dictionary<Guid, string>? Product
 public static class ProductEndpoints
 {
     /// <summary>The import sheet's columns, in the template's order. Unit is a UOMEnum name.</summary>
-    private static readonly string[] ImportHeaders =
+    public static readonly string[] ImportHeaders =
     [
         "Item Name", "Item Type", "Barcode", "HSN Code", "Category", "Unit", "Purchase Price", "Sale Price",
         "MRP", "GST %", "Opening Stock", "Min Stock", "Description",

@@ -1,0 +1,55 @@
+using AngleSharp.Dom;
+using ApiStandIn;
+using Bunit;
+using MELNOVO.RetailManagement.Tests.Shell;
+using Microsoft.AspNetCore.Components;
+
+namespace MELNOVO.RetailManagement.Tests.Stock;
+
+/// <summary>What the stock tests share: a paid, signed-in shell and finding a form's field by its label.</summary>
+internal static class StockPages
+{
+    public static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+
+    public static async Task<ShellHarness> StartPaidAsync()
+    {
+        var shell = await ShellHarness.StartAsync();
+        shell.Service<Billing>().MarkPaid();
+        await shell.SignInAsync();
+        return shell;
+    }
+
+    public static Guid StoreId(ShellHarness shell) => shell.Service<Stores>().All[0].Id;
+
+    /// <summary>An item of the signed-in owner's store, stored straight into the stand-in.</summary>
+    public static Product AddItem(ShellHarness shell, string name, decimal quantity = 0, decimal minStock = 0,
+        bool service = false, string? barcode = null) =>
+        shell.Service<Products>().Add(new Product
+        {
+            StoreId = StoreId(shell),
+            ProductName = name,
+            AvailableQuantity = quantity,
+            ReservedStock = minStock,
+            Barcode = barcode,
+            ItemType = service ? MELNOVO.RetailManagement.Domain.ItemTypeEnum.Service : default,
+        });
+
+    public static void ClickButton(IRenderedComponent<IComponent> app, string text) =>
+        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim().StartsWith(text)).Click(), Wait);
+
+    /// <summary>
+    /// Changes the field under <paramref name="label"/> until the page shows the value: while the
+    /// shell and the page are still starting, a change can land on a render that is replaced.
+    /// </summary>
+    public static void Set(IRenderedComponent<IComponent> app, string label, string value) =>
+        app.WaitForAssertion(() =>
+        {
+            Field(app, label).Change(value);
+            Assert.Equal(value, Field(app, label).GetAttribute("value"));
+        }, Wait);
+
+    /// <summary>The input or select beside the label that starts with <paramref name="label"/>.</summary>
+    public static IElement Field(IRenderedComponent<IComponent> app, string label) =>
+        app.FindAll("label").First(l => l.TextContent.Trim().StartsWith(label))
+            .ParentElement!.QuerySelector("input, select, textarea")!;
+}
