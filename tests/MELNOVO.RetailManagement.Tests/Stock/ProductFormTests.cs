@@ -28,4 +28,30 @@ public class ProductFormTests
         Assert.Equal(40, item.AvailableQuantity);
         Assert.Equal("Opening Stock", Assert.Single(item.History).TransactionType);
     }
+
+    [Fact]
+    public async Task With_batch_tracking_an_item_is_saved_with_its_batches_and_an_expired_new_batch_is_refused()
+    {
+        await using var shell = await StockPages.StartPaidAsync();
+        shell.Service<Stores>().All[0].Settings["EnableBatchExpiryTracking"] = "true";
+        var app = shell.Ctx.Render<Routes>();
+        shell.Navigation.NavigateTo("/products/new");
+
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("table tbody tr input")), StockPages.Wait);
+        StockPages.Set(app, "Item Name", "Amoxicillin 250");
+        StockPages.SetInput(app, "table tbody tr td:nth-child(1) input", "AMX-1");
+        StockPages.SetInput(app, "table tbody tr td:nth-child(3) input", DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd"));
+        StockPages.SetInput(app, "table tbody tr td:nth-child(4) input", "30");
+        app.Find("button[type=submit]").Click();
+        app.WaitForAssertion(() => Assert.Contains("A new batch is already expired", app.Markup), StockPages.Wait);
+        Assert.Empty(shell.Service<Products>().All(StockPages.StoreId(shell)));
+
+        StockPages.SetInput(app, "table tbody tr td:nth-child(3) input", DateTime.Today.AddMonths(6).ToString("yyyy-MM-dd"));
+        app.Find("button[type=submit]").Click();
+        app.WaitForAssertion(() => Assert.EndsWith("/products", shell.Navigation.Uri), StockPages.Wait);
+        var item = Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell)));
+        var batch = Assert.Single(item.Batches);
+        Assert.Equal(("AMX-1", 30m, DateTime.Today.AddMonths(6)), (batch.BatchNo, batch.Quantity, batch.ExpiryDate!.Value));
+        Assert.Equal(30, item.AvailableQuantity);
+    }
 }

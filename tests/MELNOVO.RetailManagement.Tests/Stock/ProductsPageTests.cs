@@ -40,4 +40,26 @@ public class ProductsPageTests
         app.WaitForAssertion(() => Assert.Contains("Opening Stock", app.Markup), StockPages.Wait);
         Assert.Equal(12, batched.AvailableQuantity);
     }
+
+    [Fact]
+    public async Task An_item_is_edited_in_the_form_dialog_and_deleted_after_confirmation()
+    {
+        await using var shell = await StockPages.StartPaidAsync();
+        var item = StockPages.AddItem(shell, "Sugar", quantity: 10);
+        var app = shell.Ctx.Render<Routes>();
+        shell.Navigation.NavigateTo("/products");
+
+        app.WaitForAssertion(() => app.Find("button[title='Edit']").Click(), StockPages.Wait);
+        app.WaitForAssertion(() => Assert.Equal("Sugar", StockPages.Field(app, "Item Name").GetAttribute("value")), StockPages.Wait);
+        StockPages.Set(app, "Item Name", "Sugar 1 kg");
+        StockPages.Set(app, "Opening Quantity", "25");
+        StockPages.ClickButton(app, "Update");
+        app.WaitForAssertion(() => Assert.Equal("Sugar 1 kg", item.ProductName), StockPages.Wait);
+        Assert.Equal(25, item.AvailableQuantity);
+        Assert.Equal("Adjustment", item.History[^1].TransactionType);
+
+        app.WaitForAssertion(() => app.Find("button[title='Delete']").Click(), StockPages.Wait);
+        app.WaitForAssertion(() => app.FindAll(".mud-dialog button").First(b => b.TextContent.Trim() == "Delete").Click(), StockPages.Wait);
+        app.WaitForAssertion(() => Assert.Empty(shell.Service<Products>().All(StockPages.StoreId(shell))), StockPages.Wait);
+    }
 }

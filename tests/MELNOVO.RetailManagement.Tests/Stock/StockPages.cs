@@ -48,6 +48,14 @@ internal static class StockPages
             Assert.Equal(value, Field(app, label).GetAttribute("value"));
         }, Wait);
 
+    /// <summary>As <see cref="Set"/>, for the first input that <paramref name="selector"/> finds.</summary>
+    public static void SetInput(IRenderedComponent<IComponent> app, string selector, string value) =>
+        app.WaitForAssertion(() =>
+        {
+            app.Find(selector).Change(value);
+            Assert.Equal(value, app.Find(selector).GetAttribute("value"));
+        }, Wait);
+
     /// <summary>The input or select beside the label that starts with <paramref name="label"/>.</summary>
     public static IElement Field(IRenderedComponent<IComponent> app, string label) =>
         app.FindAll("label").First(l => l.TextContent.Trim().StartsWith(label))
