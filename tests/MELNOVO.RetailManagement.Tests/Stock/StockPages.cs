@@ -34,8 +34,14 @@ internal static class StockPages
             ItemType = service ? MELNOVO.RetailManagement.Domain.ItemTypeEnum.Service : default,
         });
 
+    /// <summary>Clicks the first button whose text starts with <paramref name="text"/>, else the first that holds it.</summary>
     public static void ClickButton(IRenderedComponent<IComponent> app, string text) =>
-        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim().StartsWith(text)).Click(), Wait);
+        app.WaitForAssertion(() =>
+        {
+            var buttons = app.FindAll("button");
+            (buttons.FirstOrDefault(b => b.TextContent.Trim().StartsWith(text))
+                ?? buttons.First(b => b.TextContent.Contains(text))).Click();
+        }, Wait);
 
     /// <summary>
     /// Changes the field under <paramref name="label"/> until the page shows the value: while the
