@@ -22,7 +22,8 @@ public class CategoryTests
         app.Find(".mud-dialog button[type=submit]").Click();
         app.WaitForAssertion(() => Assert.NotNull(categories.FindByName(storeId, "Beverages")), StockPages.Wait);
 
-        app.WaitForAssertion(() => app.FindAll("button[title='Edit']")[0].Click(), StockPages.Wait);
+        app.WaitForAssertion(() => app.FindAll("tr").First(r => r.TextContent.Contains("Beverages"))
+            .QuerySelector("button[title='Edit']")!.Click(), StockPages.Wait);
         StockPages.SetInput(app, "input[placeholder='Enter Category Name']", "Cold Drinks");
         app.Find(".mud-dialog button[type=submit]").Click();
         app.WaitForAssertion(() => Assert.Equal(["Cold Drinks", "Snacks"], categories.All(storeId).Select(c => c.Name)), StockPages.Wait);
@@ -30,10 +31,14 @@ public class CategoryTests
         app.WaitForAssertion(() => Assert.Contains("Cold Drinks", app.Markup), StockPages.Wait);
         StockPages.SetInput(app, "input[placeholder='Search Categories...']", "snack");
         app.Find("input[placeholder='Search Categories...']").KeyDown("k");
-        app.WaitForAssertion(() => Assert.DoesNotContain("Cold Drinks", app.Markup), StockPages.Wait);
-        Assert.Contains("Snacks", app.Markup);
+        app.WaitForAssertion(() =>
+        {
+            Assert.DoesNotContain("Cold Drinks", app.Markup);
+            Assert.Contains("Snacks", app.Markup);
+        }, StockPages.Wait);
 
-        app.WaitForAssertion(() => app.FindAll("button[title='Delete']")[0].Click(), StockPages.Wait);
+        app.WaitForAssertion(() => app.FindAll("tr").First(r => r.TextContent.Contains("Snacks"))
+            .QuerySelector("button[title='Delete']")!.Click(), StockPages.Wait);
         app.WaitForAssertion(() => app.FindAll(".mud-dialog button").First(b => b.TextContent.Trim() == "Delete").Click(), StockPages.Wait);
         app.WaitForAssertion(() => Assert.Equal(["Cold Drinks"], categories.All(storeId).Select(c => c.Name)), StockPages.Wait);
     }

@@ -15,8 +15,11 @@ public class ProductFormTests
         var app = shell.Ctx.Render<Routes>();
         shell.Navigation.NavigateTo("/products/new");
 
-        app.WaitForAssertion(() => app.Find("button[type=submit]").Click(), StockPages.Wait);
-        app.WaitForAssertion(() => Assert.Contains("Item name is required", app.Markup));
+        app.WaitForAssertion(() =>
+        {
+            app.Find("button[type=submit]").Click();
+            Assert.Contains("Item name is required", app.Markup);
+        }, StockPages.Wait);
 
         StockPages.Set(app, "Item Name", "Toor Dal");
         StockPages.Set(app, "Opening Quantity", "40");
@@ -53,5 +56,27 @@ public class ProductFormTests
         var batch = Assert.Single(item.Batches);
         Assert.Equal(("AMX-1", 30m, DateTime.Today.AddMonths(6)), (batch.BatchNo, batch.Quantity, batch.ExpiryDate!.Value));
         Assert.Equal(30, item.AvailableQuantity);
+    }
+
+    [Fact]
+    public async Task A_pack_unit_gets_its_suggested_factor_and_prices_and_stock_entered_per_pack_are_stored_per_base_unit()
+    {
+        await using var shell = await StockPages.StartPaidAsync();
+        var app = shell.Ctx.Render<Routes>();
+        shell.Navigation.NavigateTo("/products/new");
+
+        StockPages.Set(app, "Item Name", "Loose Tea");
+        StockPages.Set(app, "Base Unit", "Gram");
+        StockPages.Set(app, "Purchase Unit", "Kilogram");
+        app.WaitForAssertion(() => Assert.Equal("1000", StockPages.Field(app, "1 ").GetAttribute("value")), StockPages.Wait);
+        StockPages.Set(app, "Sale Price", "400");
+        StockPages.Set(app, "Opening Quantity", "2.5");
+        app.Find("button[type=submit]").Click();
+
+        app.WaitForAssertion(() => Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell))), StockPages.Wait);
+        var tea = shell.Service<Products>().All(StockPages.StoreId(shell))[0];
+        Assert.Equal(("Gram", "Kilogram", 1000m), (tea.UOM, tea.SecondaryUOM, tea.SecondaryConversionFactor));
+        Assert.Equal(0.4m, tea.PricePerUnit);
+        Assert.Equal(2500m, tea.AvailableQuantity);
     }
 }

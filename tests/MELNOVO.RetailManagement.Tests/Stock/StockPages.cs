@@ -51,7 +51,7 @@ internal static class StockPages
         app.WaitForAssertion(() =>
         {
             Field(app, label).Change(value);
-            Assert.Equal(value, Field(app, label).GetAttribute("value"));
+            Assert.True(Shows(Field(app, label), value));
         }, Wait);
 
     /// <summary>As <see cref="Set"/>, for the first input that <paramref name="selector"/> finds.</summary>
@@ -59,8 +59,13 @@ internal static class StockPages
         app.WaitForAssertion(() =>
         {
             app.Find(selector).Change(value);
-            Assert.Equal(value, app.Find(selector).GetAttribute("value"));
+            Assert.True(Shows(app.Find(selector), value));
         }, Wait);
+
+    /// <summary>The field shows the value (a number in any scale: "400.0" shows 400).</summary>
+    private static bool Shows(IElement field, string value) =>
+        field.GetAttribute("value") is { } shown
+        && (shown == value || (decimal.TryParse(shown, out var a) && decimal.TryParse(value, out var b) && a == b));
 
     /// <summary>The input or select beside the label that starts with <paramref name="label"/>.</summary>
     public static IElement Field(IRenderedComponent<IComponent> app, string label) =>
