@@ -57,4 +57,29 @@ public class BarcodeAndCatalogTests
         var rice = products.FindByName(storeId, "Basmati Rice 1 kg")!;
         Assert.Equal(("Packet", "Bag", 25m, "Rice & Grains"), (rice.UOM, rice.SecondaryUOM, rice.SecondaryConversionFactor, rice.Category?.Name));
     }
+
+    [Fact]
+    public async Task The_setup_dialog_of_a_shop_without_items_offers_the_catalog_and_adds_two_items()
+    {
+        await using var shell = await StockPages.StartPaidAsync();
+        var store = shell.Service<Stores>().All[0];
+        (store.Address, store.StateCode, store.IsGSTRegistered, store.GSTIN, store.PAN) = ("", "22", true, "22AAAAA0000A1Z5", "ABCDE1234F");
+        var app = shell.Ctx.Render<Routes>();
+
+        app.WaitForAssertion(() => app.Find(".mud-dialog textarea").Input("4 Station Road"), StockPages.Wait);
+        app.WaitForAssertion(() =>
+        {
+            if (!app.Markup.Contains("Opening money")) app.Find("[data-testid=setup-next]").Click();
+            Assert.Contains("Opening money", app.Markup);
+        }, StockPages.Wait);
+        app.Find("[data-testid=setup-next]").Click();
+        app.WaitForAssertion(() => Assert.Contains("Add your items", app.Markup), StockPages.Wait);
+        foreach (var name in new[] { "Bath Soap 100 g", "Toor Dal 1 kg" })
+            app.WaitForAssertion(() => app.FindAll(".rm-catalog-row").First(r => r.TextContent.Contains(name))
+                .QuerySelector("input")!.Change(true), StockPages.Wait);
+        StockPages.ClickButton(app, "Add 2 items");
+
+        app.WaitForAssertion(() => Assert.Equal(["Bath Soap 100 g", "Toor Dal 1 kg"],
+            shell.Service<Products>().All(store.Id).Select(p => p.ProductName)), StockPages.Wait);
+    }
 }
