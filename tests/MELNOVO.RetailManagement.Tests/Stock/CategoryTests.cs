@@ -19,14 +19,13 @@ public class CategoryTests
 
         app.Find("button.rm-fab").Click();
         StockPages.SetInput(app, "input[placeholder='Enter Category Name']", "Beverages");
-        app.Find(".mud-dialog button[type=submit]").Click();
-        app.WaitForAssertion(() => Assert.NotNull(categories.FindByName(storeId, "Beverages")), StockPages.Wait);
+        StockPages.ClickUntil(app, ".mud-dialog button[type=submit]", () => Assert.NotNull(categories.FindByName(storeId, "Beverages")));
 
         app.WaitForAssertion(() => app.FindAll("tr").First(r => r.TextContent.Contains("Beverages"))
             .QuerySelector("button[title='Edit']")!.Click(), StockPages.Wait);
         StockPages.SetInput(app, "input[placeholder='Enter Category Name']", "Cold Drinks");
-        app.Find(".mud-dialog button[type=submit]").Click();
-        app.WaitForAssertion(() => Assert.Equal(["Cold Drinks", "Snacks"], categories.All(storeId).Select(c => c.Name)), StockPages.Wait);
+        StockPages.ClickUntil(app, ".mud-dialog button[type=submit]",
+            () => Assert.Equal(["Cold Drinks", "Snacks"], categories.All(storeId).Select(c => c.Name)));
 
         app.WaitForAssertion(() => Assert.Contains("Cold Drinks", app.Markup), StockPages.Wait);
         StockPages.SetInput(app, "input[placeholder='Search Categories...']", "snack");

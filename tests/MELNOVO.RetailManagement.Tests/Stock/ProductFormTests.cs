@@ -15,16 +15,11 @@ public class ProductFormTests
         var app = shell.Ctx.Render<Routes>();
         shell.Navigation.NavigateTo("/products/new");
 
-        app.WaitForAssertion(() =>
-        {
-            app.Find("button[type=submit]").Click();
-            Assert.Contains("Item name is required", app.Markup);
-        }, StockPages.Wait);
+        StockPages.ClickUntil(app, "button[type=submit]", () => Assert.Contains("Item name is required", app.Markup));
 
         StockPages.Set(app, "Item Name", "Toor Dal");
         StockPages.Set(app, "Opening Quantity", "40");
         app.Find("button[type=submit]").Click();
-
         app.WaitForAssertion(() => Assert.EndsWith("/products", shell.Navigation.Uri), StockPages.Wait);
         var item = Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell)));
         Assert.Equal("Toor Dal", item.ProductName);
@@ -45,8 +40,7 @@ public class ProductFormTests
         StockPages.SetInput(app, "table tbody tr td:nth-child(1) input", "AMX-1");
         StockPages.SetInput(app, "table tbody tr td:nth-child(3) input", DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd"));
         StockPages.SetInput(app, "table tbody tr td:nth-child(4) input", "30");
-        app.Find("button[type=submit]").Click();
-        app.WaitForAssertion(() => Assert.Contains("A new batch is already expired", app.Markup), StockPages.Wait);
+        StockPages.ClickUntil(app, "button[type=submit]", () => Assert.Contains("A new batch is already expired", app.Markup));
         Assert.Empty(shell.Service<Products>().All(StockPages.StoreId(shell)));
 
         StockPages.SetInput(app, "table tbody tr td:nth-child(3) input", DateTime.Today.AddMonths(6).ToString("yyyy-MM-dd"));
@@ -71,9 +65,7 @@ public class ProductFormTests
         app.WaitForAssertion(() => Assert.Equal("1000", StockPages.Field(app, "1 ").GetAttribute("value")), StockPages.Wait);
         StockPages.Set(app, "Sale Price", "400");
         StockPages.Set(app, "Opening Quantity", "2.5");
-        app.Find("button[type=submit]").Click();
-
-        app.WaitForAssertion(() => Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell))), StockPages.Wait);
+        StockPages.ClickUntil(app, "button[type=submit]", () => Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell))));
         var tea = shell.Service<Products>().All(StockPages.StoreId(shell))[0];
         Assert.Equal(("Gram", "Kilogram", 1000m), (tea.UOM, tea.SecondaryUOM, tea.SecondaryConversionFactor));
         Assert.Equal(0.4m, tea.PricePerUnit);

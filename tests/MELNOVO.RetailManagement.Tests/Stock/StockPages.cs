@@ -44,6 +44,18 @@ internal static class StockPages
         }, Wait);
 
     /// <summary>
+    /// Clicks <paramref name="selector"/> until <paramref name="outcome"/> holds: a click that lands
+    /// while the page is still starting can be lost (the stand-in refuses a second copy of an item).
+    /// </summary>
+    public static void ClickUntil(IRenderedComponent<IComponent> app, string selector, Action outcome) =>
+        app.WaitForAssertion(() =>
+        {
+            try { outcome(); return; } catch (Exception) { }
+            app.Find(selector).Click();
+            outcome();
+        }, Wait);
+
+    /// <summary>
     /// Changes the field under <paramref name="label"/> until the page shows the value: while the
     /// shell and the page are still starting, a change can land on a render that is replaced.
     /// </summary>
