@@ -32,6 +32,9 @@ public static class StandIn
         services.AddSingleton<PriceList>();
         services.AddSingleton<Purchases>();
         services.AddSingleton<HelpMessages>();
+        services.AddSingleton<Products>();
+        services.AddSingleton<Categories>();
+        services.AddSingleton<Catalog>();
         services.AddSingleton<Parties>();
         services.AddSingleton<Sales>();
         services.AddSingleton<PurchaseBills>();
@@ -91,6 +94,9 @@ public static class StandIn
         SubscriptionEndpoints.Map(app);
         AssistantEndpoints.Map(app);
         HelpEndpoints.Map(app);
+        ProductEndpoints.Map(app);
+        CategoryEndpoints.Map(app);
+        CatalogEndpoints.Map(app);
         PartyEndpoints.Map(app);
         SalesEndpoints.Map(app);
         PurchaseEndpoints.Map(app);
