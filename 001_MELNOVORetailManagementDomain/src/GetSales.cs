@@ -11,6 +11,7 @@ public class GetSales : BaseSalesDto
     public StatusEnum Status { get; set; }
     public PaymentStatus PaymentStatus { get; set; }
 
+    public decimal ItemTotal { get; set; }
     public decimal ItemDiscountTotal { get; set; }
     public decimal TotalTax { get; set; }
     public decimal RoundOff { get; set; }
@@ -39,4 +40,8 @@ public class GetSales : BaseSalesDto
     public decimal TotalCGST { get; set; }
     public decimal TotalSGST { get; set; }
     public decimal TotalIGST { get; set; }
+    /// <summary>
+    /// As on GetPurchase: only a positive CGST, SGST or IGST total makes GST applicable.
+    /// </summary>
+    public bool IsGSTApplicable => TotalCGST > 0 || TotalSGST > 0 || TotalIGST > 0;
 }

@@ -110,4 +110,34 @@
             }
         }
     };
+
+    // ── Invoice PDF ── InvoicePublicView and the sale preview: downloadInvoicePdf(selector,
+    // printType, fileName) saves the rendered invoice under selector as a PDF (html2pdf.js,
+    // lib/html2pdf/html2pdf.bundle.min.js). printType is a4, a4-landscape, thermal-58 or thermal-80.
+    var pdfPages = {
+        'a4': { format: 'a4', orientation: 'portrait' },
+        'a4-landscape': { format: 'a4', orientation: 'landscape' },
+        'thermal-58': { format: [58, 297], orientation: 'portrait' },
+        'thermal-80': { format: [80, 297], orientation: 'portrait' }
+    };
+
+    window.invoicePdfInterop = {
+        downloadInvoicePdf: function (selector, printType, fileName) {
+            if (typeof window.html2pdf === 'undefined') {
+                throw new Error('html2pdf.js is not loaded (lib/html2pdf/html2pdf.bundle.min.js).');
+            }
+            var element = document.querySelector(selector);
+            if (!element) {
+                throw new Error('Nothing to print: ' + selector);
+            }
+            var page = pdfPages[printType] || pdfPages['a4'];
+            return window.html2pdf().set({
+                margin: 0,
+                filename: fileName || 'Invoice.pdf',
+                image: { type: 'jpeg', quality: 0.98 },
+                html2canvas: { scale: 2, useCORS: true },
+                jsPDF: { unit: 'mm', format: page.format, orientation: page.orientation }
+            }).from(element).save();
+        }
+    };
 })();
