@@ -17,6 +17,7 @@ public class GetSales : BaseSalesDto
     public decimal RoundOff { get; set; }
     public decimal GrandTotal { get; set; }
     public decimal PaidAmount { get; set; }
+    public decimal ReturnNoteTotal { get; set; }
     public decimal AdjustedToBalance { get; set; }
 
     public DateTime? CreatedDate { get; set; }
@@ -29,6 +30,8 @@ public class GetSales : BaseSalesDto
     /// Link the customer can pay the invoice at; printed as a QR code on the receipt.
     /// </summary>
     public string? PaymentLink { get; set; }
+
+    public Guid? LinkedInvoiceId { get; set; }
 
     public Guid PartyId { get; set; }
     public string PartyGSTIN { get; set; } = string.Empty;
@@ -44,4 +47,71 @@ public class GetSales : BaseSalesDto
     /// As on GetPurchase: only a positive CGST, SGST or IGST total makes GST applicable.
     /// </summary>
     public bool IsGSTApplicable => TotalCGST > 0 || TotalSGST > 0 || TotalIGST > 0;
+
+    /// <summary>
+    /// The badge text, colour and class follow GetPurchase's, with a credit note in place of a
+    /// debit note.
+    /// </summary>
+    public string StatusLabel
+    {
+        get
+        {
+            if (Status == StatusEnum.Cancelled) return "Cancelled";
+
+            if (SalesType == SalesTypeEnum.CreditNote)
+                return PaymentStatus switch
+                {
+                    PaymentStatus.PartiallyPaid => "Part. Refund",
+                    PaymentStatus.FullyPaid     => "Refunded",
+                    _                           => "Pending Refund"
+                };
+
+            return PaymentStatus switch
+            {
+                PaymentStatus.FullyReturned     => "Returned",
+                PaymentStatus.PartiallyReturned => "Part. Returned",
+                PaymentStatus.FullyPaid         => "Paid",
+                PaymentStatus.PartiallyPaid     => "Partial",
+                _                               => "Unpaid"
+            };
+        }
+    }
+
+    /// <summary>
+    /// Only the returned statuses lock payments; Cancelled alone does not.
+    /// </summary>
+    public bool ArePaymentsLocked =>
+        PaymentStatus is PaymentStatus.FullyReturned or PaymentStatus.PartiallyReturned;
+
+    public string StatusBadgeClass
+    {
+        get
+        {
+            if (Status == StatusEnum.Cancelled) return "status-badge-cancelled";
+            return PaymentStatus switch
+            {
+                PaymentStatus.FullyReturned     => "status-badge-returned",
+                PaymentStatus.PartiallyReturned => "status-badge-partial-returned",
+                PaymentStatus.FullyPaid         => "status-badge-paid",
+                PaymentStatus.PartiallyPaid     => "status-badge-partial",
+                _                               => "status-badge-unpaid"
+            };
+        }
+    }
+
+    public string StatusColor
+    {
+        get
+        {
+            if (Status == StatusEnum.Cancelled) return "#757575";
+            return PaymentStatus switch
+            {
+                PaymentStatus.FullyReturned     => "#5e35b1",
+                PaymentStatus.PartiallyReturned => "#7b1fa2",
+                PaymentStatus.FullyPaid         => "#2e7d32",
+                PaymentStatus.PartiallyPaid     => "#e65100",
+                _                               => "#c62828"
+            };
+        }
+    }
 }

@@ -3,7 +3,6 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 {
     using MudBlazor;
     using MELNOVO.Common.Domain.APIs;
-    using MELNOVO.Common.Domain.Contracts;
     using MELNOVO.RetailManagement.Domain;
     using MELNOVO.RetailManagement.Domain.DTOs;
     using MELNOVO.RetailManagement.UI.Shared.Common;
@@ -13,7 +12,6 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
     using Microsoft.AspNetCore.Components.Web;
     using System;
     using System.Collections.Generic;
-    using MELNOVO.RetailManagement.Domain.DTOs.BaseModels;
     using System.Linq;
     using System.Text.Json;
     using System.Threading.Tasks;

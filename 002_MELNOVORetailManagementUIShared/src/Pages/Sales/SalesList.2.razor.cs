@@ -1,5 +1,4 @@
 using MudBlazor;
-using MELNOVO.RetailManagement.Domain.DTOs.Sales;
 using MELNOVO.RetailManagement.UI.Shared.Common;
 
 namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales;

@@ -6,7 +6,6 @@ using MELNOVO.Common.Domain.APIs;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Common;
-using MELNOVO.RetailManagement.UI.Shared.Dialogs;
 using MELNOVO.RetailManagement.UI.Shared.Services;
 using System;
 using System.Collections.Generic;

@@ -15,7 +15,6 @@ using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.UI.Shared.Common;
 using MELNOVO.RetailManagement.UI.Shared.Components.WhatsApp;
 using MELNOVO.RetailManagement.UI.Shared.Helpers;
-using MELNOVO.RetailManagement.UI.Shared.Http;
 using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Interfaces;
 
@@ -469,7 +468,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 
         private async Task SendInvoiceViaWhatsApp(Guid salesId)
         {
-            await SendViaWhatsApp(salesId);
+            await OnWhatsAppInvoice(salesId);
         }
 
         private async Task SendInvoiceViaSMS(Guid salesId)
