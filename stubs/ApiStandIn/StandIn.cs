@@ -31,6 +31,9 @@ public static class StandIn
         services.AddSingleton<Tokens>();
         services.AddSingleton<PriceList>();
         services.AddSingleton<Purchases>();
+        services.AddSingleton<Products>();
+        services.AddSingleton<Categories>();
+        services.AddSingleton<Catalog>();
         services.AddSingleton<Parties>();
         services.AddSingleton<Sales>();
         services.AddSingleton<PurchaseBills>();
@@ -88,6 +91,9 @@ public static class StandIn
         StoreEndpoints.Map(app);
         SubscriptionEndpoints.Map(app);
         AssistantEndpoints.Map(app);
+        ProductEndpoints.Map(app);
+        CategoryEndpoints.Map(app);
+        CatalogEndpoints.Map(app);
         PartyEndpoints.Map(app);
         SalesEndpoints.Map(app);
         PurchaseEndpoints.Map(app);
