@@ -48,6 +48,30 @@ public static class GSTHelper
     public static string GetStateName(string? code) =>
         code is not null && IndianStateCodeMap.TryGetValue(code, out var name) ? name : string.Empty;
 
+    /// <summary>
+    /// The seller's state code: its own known state code, else the code of its state's name, else
+    /// the first two characters of its GSTIN when they are a known code; blank when none is.
+    /// </summary>
+    public static string ResolveSellerStateCode(string? stateCode, string? stateName, string? gstin)
+    {
+        if (IsKnownStateCode(stateCode?.Trim())) return stateCode!.Trim();
+        var byName = IndianStateCodeMap.FirstOrDefault(s =>
+            string.Equals(s.Value, stateName?.Trim(), StringComparison.OrdinalIgnoreCase)).Key;
+        return byName ?? ResolvePartyStateCode(null, gstin);
+    }
+
+    /// <summary>A party's known state code, else its GSTIN's state code when known; blank when none is.</summary>
+    public static string ResolvePartyStateCode(string? stateCode, string? gstin)
+    {
+        if (IsKnownStateCode(stateCode?.Trim())) return stateCode!.Trim();
+        var fromGstin = GetStateCodeFromGSTIN(gstin);
+        return IsKnownStateCode(fromGstin) ? fromGstin! : string.Empty;
+    }
+
+    /// <summary>The place-of-supply value the invoice forms list, "code-name"; blank for an unknown code.</summary>
+    public static string FormatPlaceOfSupplyValue(string? stateCode) =>
+        IsKnownStateCode(stateCode) ? $"{stateCode}-{IndianStateCodeMap[stateCode!]}" : string.Empty;
+
     /// <summary>Characters 3 to 12 of a well-formed GSTIN are the holder's PAN.</summary>
     public static string? PanFromGstin(string? gstin) =>
         IsValidGstinFormat(gstin) ? gstin!.Trim().ToUpperInvariant().Substring(2, 10) : null;

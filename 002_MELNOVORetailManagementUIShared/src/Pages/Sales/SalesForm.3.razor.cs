@@ -8,8 +8,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Primitives;
 using MELNOVO.RetailManagement.UI.Shared.Helpers;
 using MELNOVO.RetailManagement.Domain;
-using MELNOVO.RetailManagement.UI.Shared.Authorization;
-using MELNOVO.RetailManagement.Domain.Masters.TaxMasters;
 
 using Microsoft.AspNetCore.WebUtilities;
 using System.Web;

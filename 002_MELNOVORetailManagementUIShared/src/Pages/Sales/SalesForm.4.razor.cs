@@ -4,12 +4,10 @@ using MudBlazor;
 using MELNOVO.Common.Domain.APIs;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
-using MELNOVO.RetailManagement.Domain.Party;
 using MELNOVO.RetailManagement.UI.Shared.Common;
 using MELNOVO.RetailManagement.UI.Shared.Helpers;
 using MELNOVO.RetailManagement.UI.Shared.Interfaces;
 using MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents;
-using static MELNOVO.RetailManagement.Domain.DTOs.Products;
 
 namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 {

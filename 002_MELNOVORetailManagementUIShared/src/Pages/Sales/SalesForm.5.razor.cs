@@ -1,6 +1,5 @@
 using AutoMapper;
 using Blazored.LocalStorage;
-using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
@@ -10,16 +9,13 @@ using Microsoft.JSInterop;
 using MudBlazor;
 using MELNOVO.Common.Domain;
 using MELNOVO.RetailManagement.UI.Shared.Common;
-using MELNOVO.RetailManagement.UI.Shared.SignalR;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Components;
-using MELNOVO.RetailManagement.UI.Shared.Pages.Parties;
 using System;
 using System.Linq;
 using System.Net.Http.Json;
 using System.Text.Json;
-using MudDialogResult = MELNOVO.RetailManagement.UI.Shared.Components.DialogResult;
 
 namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales;
 public enum ItemSortOption
@@ -32,10 +28,6 @@ public enum ItemSortOption
 /// <summary>
 /// Sales invoice and credit note capture form.
 /// </summary>
-[Authorize]
-[Authorize(Policy = "SalesFeature.Add")]
-[Route("/sales/new")]
-[Route("/sales/{Id:guid}/edit")]
 public partial class SalesForm : BaseComponent
 {
     /// <summary>
@@ -1473,7 +1465,7 @@ public partial class SalesForm : BaseComponent
             // A fixed id is enough because this section is rendered once per page.
             builder.AddAttribute(48, "id", "useAdvanceChk");
             builder.AddAttribute(49, "checked", _salesModel.UsePartyBalance);
-            builder.AddAttribute(50, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnUsePartyBalanceInputChanged));
+            builder.AddAttribute(50, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnUsePartyBalanceInput));
             builder.AddAttribute(51, CssScope);
             builder.CloseElement();
             builder.OpenElement(52, "label");

@@ -368,7 +368,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
                     // A null value leaves out aria-disabled, so it appears only on entries already
                     // added. The click still goes to PickCatalogSuggestionAsync either way.
                     builder.AddAttribute(4, "aria-disabled", captured.AlreadyAdded ? "true" : null);
-                    builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PickCatalogSuggestionAsync(item, captured)));
+                    builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnCatalogSuggestionSelected(captured, item)));
 
                     builder.OpenElement(6, "div");
                     builder.AddAttribute(7, "class", "tax-inv-dropdown-name");

@@ -178,7 +178,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
                     return;
                 }
 
-                RememberProducts(product);
+                RememberProducts([product]);
                 _catalogSuggestions = new List<CatalogItemDto>();
                 _itemSearchResults = new List<GetProduct>();
 

@@ -10,7 +10,6 @@ using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Common;
 using MELNOVO.RetailManagement.UI.Shared.Helpers;
 using MELNOVO.RetailManagement.UI.Shared.Interfaces;
-using MELNOVO.RetailManagement.UI.Shared.LocalModels;
 using MELNOVO.RetailManagement.UI.Shared.Services;
 using System;
 using System.Collections.Generic;
@@ -681,7 +680,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             // Local filtering gives instant results. The remote search is not awaited, so typing
             // is never blocked and its results arrive later.
             FilterParties(term);
-            _ = SearchPartiesRemoteAsync(term);
+            _ = OnPartySearchChanged(term);
             _showPartyDropdown = true;
 
             // Typing away from a previously selected party clears the selection so the

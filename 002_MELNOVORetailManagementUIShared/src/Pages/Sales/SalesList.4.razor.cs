@@ -1,4 +1,3 @@
-using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
@@ -17,8 +16,6 @@ using MELNOVO.RetailManagement.UI.Shared.Helpers;
 
 namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 {
-    [Authorize(Policy = "SalesFeature.View")]
-    [Route("/sales")]
     public partial class SalesList : BaseComponent, IAsyncDisposable
     {
         #region Variables
