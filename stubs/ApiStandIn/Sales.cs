@@ -1,6 +1,7 @@
 // A plain stand-in for the product's API server, for running and testing the UI on this machine.
 // The sales documents of each store (tax invoices, proformas, credit notes), kept in memory as the
-// UI's GetSales, with what each one leaves its customer owing.
+// UI's GetSales with their lines and payments, with what each one leaves its customer owing. Totals
+// follow the Domain's BaseSalesDto arithmetic and the payment status its Sales rules.
 using MELNOVO.RetailManagement.Domain;
 
 namespace ApiStandIn;
@@ -60,4 +61,67 @@ public sealed class Sales
 
     /// <summary>What one customer owes the store over all its sales.</summary>
     public decimal OutstandingFor(Guid partyId) => ForParty(partyId).Sum(Outstanding);
+
+    public bool Remove(Guid storeId, Guid id)
+    {
+        lock (_sales) return _sales.RemoveAll(s => s.StoreId == storeId && s.Sale.Id == id) > 0;
+    }
+
+    /// <summary>The store's sale that holds the payment.</summary>
+    public GetSales? FindByPayment(Guid storeId, Guid paymentId)
+    {
+        lock (_sales)
+            return _sales.FirstOrDefault(s => s.StoreId == storeId
+                && (s.Sale.PaymentHistory?.Any(p => p.Id == paymentId) ?? false)).Sale;
+    }
+
+    /// <summary>
+    /// Fills the stored totals from the lines (BaseSalesDto's arithmetic): each line's tax and
+    /// total, the invoice's item total, discounts, tax, round-off and grand total, and the tax split
+    /// into CGST and SGST when the place of supply ("27-Maharashtra") is the store's own state (or
+    /// either is unknown), else IGST. Then the payments settle it.
+    /// </summary>
+    public static void Total(GetSales sale, string? storeStateCode)
+    {
+        sale.SalesDetails ??= [];
+        foreach (var line in sale.SalesDetails)
+        {
+            line.TaxAmount = line.GetTaxAmount(sale.AdditionalDiscount);
+            line.LineTotal = line.GetLineTotal(sale.AdditionalDiscount);
+        }
+        sale.ItemTotal = sale.Subtotal();
+        sale.ItemDiscountTotal = sale.ItemDiscounts();
+        sale.TotalTax = sale.CalculateTotalTax();
+        sale.RoundOff = sale.CalculateRoundOff();
+        sale.GrandTotal = sale.FinalTotal();
+
+        var supplyState = sale.PlaceOfSupply is { Length: >= 2 } place ? place[..2] : "";
+        var interState = GSTHelper.IsKnownStateCode(supplyState) && GSTHelper.IsKnownStateCode(storeStateCode)
+            && supplyState != storeStateCode;
+        sale.SupplyType = interState ? "InterState" : "IntraState";
+        sale.TotalIGST = interState ? sale.TotalTax : 0;
+        sale.TotalCGST = interState ? 0 : Math.Round(sale.TotalTax / 2, 2);
+        sale.TotalSGST = interState ? 0 : sale.TotalTax - sale.TotalCGST;
+        Settle(sale);
+    }
+
+    /// <summary>
+    /// Paid amount from the payments; payment status by the Domain's Sales.SetPaymentStatus (returns
+    /// first, then payments; a credit note by what is refunded or adjusted).
+    /// </summary>
+    public static void Settle(GetSales sale)
+    {
+        sale.PaymentHistory ??= [];
+        sale.PaidAmount = sale.TotalPaid();
+        var rules = new MELNOVO.RetailManagement.Domain.Sales
+        {
+            SalesType = sale.SalesType,
+            GrandTotal = sale.GrandTotal,
+            PaidAmount = sale.PaidAmount,
+            ReturnNoteTotal = sale.ReturnNoteTotal,
+            AdjustedToBalance = sale.AdjustedToBalance,
+        };
+        rules.SetPaymentStatus();
+        sale.PaymentStatus = rules.PaymentStatus;
+    }
 }

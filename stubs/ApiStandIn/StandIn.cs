@@ -36,6 +36,8 @@ public static class StandIn
         services.AddSingleton<Catalog>();
         services.AddSingleton<Parties>();
         services.AddSingleton<Sales>();
+        services.AddSingleton<Audit>();
+        services.AddSingleton<InvoiceShares>();
         services.AddSingleton<PurchaseBills>();
 
         services.AddCors();

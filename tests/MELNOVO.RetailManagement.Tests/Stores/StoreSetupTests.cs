@@ -46,6 +46,8 @@ public class StoreSetupTests
         app.WaitForAssertion(() => Assert.Contains("Please type numbers only", app.Markup));
         app.Find("#setup-bankmoney").Input("1,500.50");
         Next(app);
+        // A shop with no items yet is offered the catalog last ("Add your items"); saved as it is.
+        app.WaitForAssertion(() => app.Find("form:has([data-testid=setup-next])").Submit());
 
         var store = shell.Service<ApiStandIn.Stores>().All[0];
         app.WaitForAssertion(() => Assert.True(store.SetupSeen), TimeSpan.FromSeconds(5));
