@@ -93,56 +93,12 @@ public class GetSales : BaseSalesDto
     public bool IsGSTApplicable => TotalCGST > 0 || TotalSGST > 0 || TotalIGST > 0;
 
     /// <summary>
-    /// The badge text, colour and class follow GetPurchase's, with a credit note in place of a
-    /// debit note.
-    /// </summary>
-    public string StatusLabel
-    {
-        get
-        {
-            if (Status == StatusEnum.Cancelled) return "Cancelled";
-
-            if (SalesType == SalesTypeEnum.CreditNote)
-                return PaymentStatus switch
-                {
-                    PaymentStatus.PartiallyPaid => "Part. Refund",
-                    PaymentStatus.FullyPaid     => "Refunded",
-                    _                           => "Pending Refund"
-                };
-
-            return PaymentStatus switch
-            {
-                PaymentStatus.FullyReturned     => "Returned",
-                PaymentStatus.PartiallyReturned => "Part. Returned",
-                PaymentStatus.FullyPaid         => "Paid",
-                PaymentStatus.PartiallyPaid     => "Partial",
-                _                               => "Unpaid"
-            };
-        }
-    }
-
-    /// <summary>
     /// Only the returned statuses lock payments; Cancelled alone does not.
     /// </summary>
     public bool ArePaymentsLocked =>
         PaymentStatus is PaymentStatus.FullyReturned or PaymentStatus.PartiallyReturned;
 
-    public string StatusBadgeClass
-    {
-        get
-        {
-            if (Status == StatusEnum.Cancelled) return "status-badge-cancelled";
-            return PaymentStatus switch
-            {
-                PaymentStatus.FullyReturned     => "status-badge-returned",
-                PaymentStatus.PartiallyReturned => "status-badge-partial-returned",
-                PaymentStatus.FullyPaid         => "status-badge-paid",
-                PaymentStatus.PartiallyPaid     => "status-badge-partial",
-                _                               => "status-badge-unpaid"
-            };
-        }
-    }
-
+    /// <summary>The status chip's colour, in the same order as StatusLabel (as GetPurchase's).</summary>
     public string StatusColor
     {
         get
@@ -152,7 +108,7 @@ public class GetSales : BaseSalesDto
             {
                 PaymentStatus.FullyReturned     => "#5e35b1",
                 PaymentStatus.PartiallyReturned => "#7b1fa2",
-                PaymentStatus.FullyPaid         => "#2e7d32",
+                PaymentStatus.FullyPaid or PaymentStatus.OverPaid => "#2e7d32",
                 PaymentStatus.PartiallyPaid     => "#e65100",
                 _                               => "#c62828"
             };
