@@ -68,7 +68,7 @@ public static class SalesEndpoints
             var user = users.Current(context.User)!;
             if (Refusal(body, user.StoreId, store) is { } refused) return refused;
             var sale = new GetSales { Id = Guid.NewGuid() };
-            Fill(sale, body, user.StoreId, stores, parties, store);
+            Fill(sale, body, user.StoreId, stores, parties, products);
             sale.InvoiceNo = sequences.Take(user.StoreId, sale.SalesType switch
             {
                 SalesTypeEnum.CreditNote => SequenceType.CreditNote,
@@ -95,7 +95,7 @@ public static class SalesEndpoints
                 Items: sale.SalesDetails.Count, Paid: sale.PaidAmount);
             MoveStock(products, user.StoreId, sale, -1, "Sale Edited");
             Link(store, user.StoreId, sale, -1);
-            Fill(sale, body, user.StoreId, stores, parties, store);
+            Fill(sale, body, user.StoreId, stores, parties, products);
             MoveStock(products, user.StoreId, sale, 1, null);
             Link(store, user.StoreId, sale, 1);
             audit.Record(user.StoreId, "Sales", sale.Id, user.Name, "Updated", $"{TypeName(sale)} {sale.InvoiceNo}",
@@ -308,9 +308,10 @@ public static class SalesEndpoints
 
     /// <summary>
     /// Copies what the form sent onto the stored document: the party (a typed new name or mobile
-    /// becomes a new customer), the lines, payments (each given an id), notes, and the totals.
+    /// becomes a new customer), the lines (named from their items), payments (each given an id),
+    /// notes, and the totals.
     /// </summary>
-    private static void Fill(GetSales sale, AddSales body, Guid storeId, Stores stores, Parties parties, Sales store)
+    private static void Fill(GetSales sale, AddSales body, Guid storeId, Stores stores, Parties parties, Products products)
     {
         var party = body.PartyId != Guid.Empty ? parties.Find(storeId, body.PartyId) : null;
         if (party is null && (!string.IsNullOrWhiteSpace(body.PartyName) || !string.IsNullOrWhiteSpace(body.PartyMobile)))
@@ -340,6 +341,12 @@ public static class SalesEndpoints
         sale.AdditionalDiscount = body.AdditionalDiscount;
         sale.ApplyRoundOff = body.ApplyRoundOff;
         sale.SalesDetails = body.SalesDetails;
+        foreach (var line in sale.SalesDetails)
+            if (products.Find(storeId, line.ProductId) is { } product)
+            {
+                line.ProductName ??= product.ProductName;
+                line.HSNCode ??= product.HSNCode;
+            }
         sale.PaymentHistory = (body.PaymentHistory ?? []).Where(p => p.Amount > 0).ToList();
         foreach (var payment in sale.PaymentHistory.Where(p => p.Id == Guid.Empty)) payment.Id = Guid.NewGuid();
         sale.PaymentTransactions = body.PaymentTransactions ?? [];
