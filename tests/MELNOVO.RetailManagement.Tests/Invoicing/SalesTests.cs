@@ -60,7 +60,7 @@ public class SalesTests
         var body = new AddSales
         {
             PartyId = shop.Customer.Id, SalesType = type, LinkedInvoiceId = linked, ApplyRoundOff = true,
-            SalesDetails = [new AddSalesDetail { ProductId = shop.Soap.Id, ProductName = "Soap", Quantity = quantity, UnitPrice = 100 }],
+            SalesDetails = [new AddSalesDetail { ProductId = shop.Soap.Id, Quantity = quantity, UnitPrice = 100, TaxRate = 18 }],
             PaymentHistory = paid > 0 ? [new SalesPaymentHistoryDTO { Amount = paid, PaymentMode = PaymentMode.Cash }] : [],
         };
         var response = await shop.Api.PostAsync<ResponseModel<GetSales>>("api/sales/AddSales", body);
@@ -112,5 +112,128 @@ public class SalesTests
         shop.Shell.Navigation.NavigateTo("/sales");
         app.WaitForAssertion(() => Assert.Contains("-00001", app.Markup), Wait);
         app.WaitForAssertion(() => Assert.Contains("202", app.Find(".sales-list-summary").TextContent), Wait);
+    }
+
+    [Fact]
+    public async Task Voids_an_unpaid_invoice_with_a_reason_and_refuses_to_void_a_paid_one()
+    {
+        await using var shop = await OpenAsync("/sales");
+        var paid = await SellAsync(shop, 1, paid: 118);
+        var unpaid = await SellAsync(shop, 3);
+        shop.Shell.Navigation.NavigateTo("/sales?search=" + unpaid.InvoiceNo);
+        var app = shop.App;
+
+        app.WaitForAssertion(() => app.FindAll("[title='Void invoice']").Last().Click(), Wait);
+        app.WaitForAssertion(() => app.Find("textarea").Input("Customer changed mind"), Wait);
+        app.WaitForAssertion(() => Button(app, "Cancel Invoice").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Equal(StatusEnum.Cancelled, shop.Sales.Find(shop.StoreId, unpaid.Id)!.Status), Wait);
+        Assert.Equal(9m, shop.Soap.AvailableQuantity);
+        Assert.Equal("Cancelled", Assert.Single(await HistoryAsync(shop, unpaid.Id), e => e.Action == "Cancelled").Action);
+
+        shop.Shell.Navigation.NavigateTo("/sales?search=" + paid.InvoiceNo);
+        app.WaitForAssertion(() => app.FindAll("[title='Void invoice']").Last().Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Delete the recorded payments first", app.Markup), Wait);
+        Assert.Equal(StatusEnum.Confirmed, shop.Sales.Find(shop.StoreId, paid.Id)!.Status);
+        var refused = await shop.Api.PostAsync<ResponseModel<GetSales>>($"api/sales/CancelSale/{paid.Id}", new CancelSalesRequest { Reason = "x" });
+        Assert.False(refused!.IsSuccess);
+    }
+
+    [Fact]
+    public async Task Edits_an_invoice_through_the_form_and_its_stock_follows()
+    {
+        await using var shop = await OpenAsync("/sales");
+        var sale = await SellAsync(shop, 3);
+        shop.Shell.Navigation.NavigateTo($"/sales/{sale.Id}/edit");
+        var app = shop.App;
+
+        IElement Line() => app.FindAll(".tax-inv-desktop-lines tr.rm-line")[0];
+        app.WaitForAssertion(() => Assert.Contains("Soap", Line().InnerHtml), Wait);
+        app.WaitForAssertion(() =>
+        {
+            Line().QuerySelector("input[type=number]")!.Change("5");
+            Assert.Contains("₹590.00", app.Find(".tax-inv-grand-total").TextContent);
+        }, Wait);
+        app.WaitForAssertion(() => app.Find("#sales-form-submit").Submit(), Wait);
+
+        app.WaitForAssertion(() => Assert.EndsWith($"/sales/{sale.Id}/preview", shop.Shell.Navigation.Uri), Wait);
+        var stored = shop.Sales.Find(shop.StoreId, sale.Id)!;
+        Assert.Equal((sale.InvoiceNo, 590m, 5m), (stored.InvoiceNo, stored.GrandTotal, stored.SalesDetails[0].Quantity));
+        Assert.Equal(5m, shop.Soap.AvailableQuantity);
+    }
+
+    private static async Task<List<AuditHistoryEntry>> HistoryAsync(Shop shop, Guid id) =>
+        (await shop.Api.GetAsync<ResponseModel<List<AuditHistoryEntry>>>($"api/audit/History?type=Sales&id={id}"))!.Data!;
+
+    [Fact]
+    public async Task Credit_note_against_an_invoice_returns_stock_and_marks_the_invoice_returned()
+    {
+        await using var shop = await OpenAsync("/sales");
+        var invoice = await SellAsync(shop, 4, paid: 472);
+        var note = await SellAsync(shop, 1, type: SalesTypeEnum.CreditNote, linked: invoice.Id);
+
+        var original = shop.Sales.Find(shop.StoreId, invoice.Id)!;
+        Assert.Equal((118m, PaymentStatus.PartiallyReturned, true), (original.ReturnNoteTotal, original.PaymentStatus, original.ArePaymentsLocked));
+        Assert.Equal((SalesTypeEnum.CreditNote, PaymentStatus.Unpaid, "Pending Refund"), (note.SalesType, note.PaymentStatus, note.StatusLabel));
+        Assert.Equal(7m, shop.Soap.AvailableQuantity);
+        var profit = (await shop.Api.GetAsync<ResponseModel<BillProfit>>($"api/sales/ViewBillProfit/{invoice.Id}"))!.Data!;
+        Assert.Equal((300m, 180m, 120m, 1), (profit.TaxableAmount, profit.CostOfGoods, profit.Profit, profit.ReturnNotes));
+
+        // Payments of an invoice with a return are locked; the refund on the note settles it.
+        var locked = await shop.Api.DeleteAsync<ResponseModel<bool>>($"api/sales/DeletePayment/{original.PaymentHistory[0].Id}");
+        Assert.False(locked!.IsSuccess);
+        var refund = new AddNewSalesPayment { SalesId = note.Id, Amount = 118, PaymentType = PaymentType.OUT, PaymentMode = PaymentMode.Cash };
+        Assert.True((await shop.Api.PostAsync<ResponseModel<SalesPaymentHistoryDTO>>("api/sales/AddPayment", refund))!.IsSuccess);
+        Assert.Equal("Refunded", shop.Sales.Find(shop.StoreId, note.Id)!.StatusLabel);
+    }
+
+    [Fact]
+    public async Task A_sale_with_no_lines_is_refused()
+    {
+        await using var shop = await OpenAsync("/sales");
+        var response = await shop.Api.PostAsync<ResponseModel<GetSales>>("api/sales/AddSales",
+            new AddSales { PartyId = shop.Customer.Id, SalesDetails = [] });
+        Assert.False(response!.IsSuccess);
+        Assert.Contains("At least one product must be added", response.Message);
+        Assert.Empty(shop.Sales.All(shop.StoreId));
+    }
+
+    [Fact]
+    public async Task Payment_in_records_a_payment_on_an_open_invoice_and_the_list_deletes_it()
+    {
+        await using var shop = await OpenAsync("/sales");
+        var sale = await SellAsync(shop, 2);
+        shop.Shell.Navigation.NavigateTo($"/sales/payment-in?invoiceId={sale.Id}");
+        var app = shop.App;
+
+        app.WaitForAssertion(() => app.Find("form input.form-control").Change("100"), Wait);
+        app.WaitForAssertion(() => app.Find("form").Submit(), Wait);
+        app.WaitForAssertion(() => Assert.Equal(100m, shop.Sales.Find(shop.StoreId, sale.Id)!.PaidAmount), Wait);
+        Assert.Equal(PaymentStatus.PartiallyPaid, shop.Sales.Find(shop.StoreId, sale.Id)!.PaymentStatus);
+
+        shop.Shell.Navigation.NavigateTo("/sales?search=" + sale.InvoiceNo);
+        app.WaitForAssertion(() => Button(app, "Payments").Click(), Wait);
+        app.WaitForAssertion(() => app.FindAll("[title='Delete payment']").First().Click(), Wait);
+        app.WaitForAssertion(() => Button(app, "Delete").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Equal(0m, shop.Sales.Find(shop.StoreId, sale.Id)!.PaidAmount), Wait);
+        Assert.Equal(PaymentStatus.Unpaid, shop.Sales.Find(shop.StoreId, sale.Id)!.PaymentStatus);
+    }
+
+    [Fact]
+    public async Task The_share_link_opens_the_invoice_signed_out_and_downloads_its_pdf()
+    {
+        await using var shop = await OpenAsync("/sales");
+        var sale = await SellAsync(shop, 1);
+        shop.Shell.Navigation.NavigateTo($"/sales/{sale.Id}/preview");
+        var app = shop.App;
+        app.WaitForAssertion(() => Button(app, "Share link").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("/invoice/view/", app.Find(".alert-info a").GetAttribute("href")), Wait);
+        var link = new Uri(app.Find(".alert-info a").GetAttribute("href")!);
+
+        await shop.Shell.Storage.RemoveTokenAsync();
+        shop.Shell.Navigation.NavigateTo(link.PathAndQuery);
+        app.WaitForAssertion(() => Assert.Contains("Soap", app.Find("#inv-public-print-area").TextContent), Wait);
+        app.FindAll("button").First(b => b.TextContent.Contains("Download PDF")).Click();
+        app.WaitForAssertion(() => Assert.Contains(shop.Shell.Ctx.JSInterop.Invocations,
+            i => i.Identifier == "invoicePdfInterop.downloadInvoicePdf" && (string?)i.Arguments[2] == sale.InvoiceNo + ".pdf"), Wait);
     }
 }

@@ -30,8 +30,8 @@ public class StoreSetupTests
         var (shell, app) = await FirstSignInAsync();
         await using var _ = shell;
 
-        app.Find("#setup-address").Input("4 Station Road, Pune");
-        app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click();
+        app.WaitForAssertion(() => app.Find("#setup-address").Input("4 Station Road, Pune"));
+        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click());
         app.Find("#setup-gstin").Input("27AAPFU09");
         Next(app);
         app.WaitForAssertion(() => Assert.Contains("This does not look like a GSTIN", app.Markup));
