@@ -117,7 +117,7 @@ public class SalesTests
     [Fact]
     public async Task Voids_an_unpaid_invoice_with_a_reason_and_refuses_to_void_a_paid_one()
     {
-        await using var shop = await OpenAsync("/sales");
+        await using var shop = await OpenAsync("/help");
         var paid = await SellAsync(shop, 1, paid: 118);
         var unpaid = await SellAsync(shop, 3);
         shop.Shell.Navigation.NavigateTo("/sales?search=" + unpaid.InvoiceNo);
@@ -130,6 +130,7 @@ public class SalesTests
         Assert.Equal(9m, shop.Soap.AvailableQuantity);
         Assert.Equal("Cancelled", Assert.Single(await HistoryAsync(shop, unpaid.Id), e => e.Action == "Cancelled").Action);
 
+        shop.Shell.Navigation.NavigateTo("/help");
         shop.Shell.Navigation.NavigateTo("/sales?search=" + paid.InvoiceNo);
         app.WaitForAssertion(() => app.FindAll("[title='Void invoice']").Last().Click(), Wait);
         app.WaitForAssertion(() => Assert.Contains("Delete the recorded payments first", app.Markup), Wait);
@@ -141,7 +142,7 @@ public class SalesTests
     [Fact]
     public async Task Edits_an_invoice_through_the_form_and_its_stock_follows()
     {
-        await using var shop = await OpenAsync("/sales");
+        await using var shop = await OpenAsync("/help");
         var sale = await SellAsync(shop, 3);
         shop.Shell.Navigation.NavigateTo($"/sales/{sale.Id}/edit");
         var app = shop.App;
@@ -167,7 +168,7 @@ public class SalesTests
     [Fact]
     public async Task Credit_note_against_an_invoice_returns_stock_and_marks_the_invoice_returned()
     {
-        await using var shop = await OpenAsync("/sales");
+        await using var shop = await OpenAsync("/help");
         var invoice = await SellAsync(shop, 4, paid: 472);
         var note = await SellAsync(shop, 1, type: SalesTypeEnum.CreditNote, linked: invoice.Id);
 
@@ -189,7 +190,7 @@ public class SalesTests
     [Fact]
     public async Task A_sale_with_no_lines_is_refused()
     {
-        await using var shop = await OpenAsync("/sales");
+        await using var shop = await OpenAsync("/help");
         var response = await shop.Api.PostAsync<ResponseModel<GetSales>>("api/sales/AddSales",
             new AddSales { PartyId = shop.Customer.Id, SalesDetails = [] });
         Assert.False(response!.IsSuccess);
@@ -200,7 +201,7 @@ public class SalesTests
     [Fact]
     public async Task Payment_in_records_a_payment_on_an_open_invoice_and_the_list_deletes_it()
     {
-        await using var shop = await OpenAsync("/sales");
+        await using var shop = await OpenAsync("/help");
         var sale = await SellAsync(shop, 2);
         shop.Shell.Navigation.NavigateTo($"/sales/payment-in?invoiceId={sale.Id}");
         var app = shop.App;
@@ -221,7 +222,7 @@ public class SalesTests
     [Fact]
     public async Task The_share_link_opens_the_invoice_signed_out_and_downloads_its_pdf()
     {
-        await using var shop = await OpenAsync("/sales");
+        await using var shop = await OpenAsync("/help");
         var sale = await SellAsync(shop, 1);
         shop.Shell.Navigation.NavigateTo($"/sales/{sale.Id}/preview");
         var app = shop.App;
@@ -230,10 +231,84 @@ public class SalesTests
         var link = new Uri(app.Find(".alert-info a").GetAttribute("href")!);
 
         await shop.Shell.Storage.RemoveTokenAsync();
-        shop.Shell.Navigation.NavigateTo(link.PathAndQuery);
-        app.WaitForAssertion(() => Assert.Contains("Soap", app.Find("#inv-public-print-area").TextContent), Wait);
+        // A call of the signed-in page still on its way may send the visitor to sign-in: go again.
+        app.WaitForAssertion(() =>
+        {
+            if (!shop.Shell.Navigation.Uri.EndsWith(link.PathAndQuery)) shop.Shell.Navigation.NavigateTo(link.PathAndQuery);
+            Assert.Contains("Soap", app.Find("#inv-public-print-area").TextContent);
+        }, Wait);
         app.FindAll("button").First(b => b.TextContent.Contains("Download PDF")).Click();
         app.WaitForAssertion(() => Assert.Contains(shop.Shell.Ctx.JSInterop.Invocations,
             i => i.Identifier == "invoicePdfInterop.downloadInvoicePdf" && (string?)i.Arguments[2] == sale.InvoiceNo + ".pdf"), Wait);
+    }
+
+    [Fact]
+    public async Task Estimates_convert_to_an_invoice_and_delete_and_proformas_open_their_invoice()
+    {
+        await using var shop = await OpenAsync("/help");
+        var first = await SellAsync(shop, 1, type: SalesTypeEnum.Proforma);
+        var second = await SellAsync(shop, 2, type: SalesTypeEnum.Proforma);
+        shop.Shell.Navigation.NavigateTo("/sales/estimate");
+        var app = shop.App;
+
+        IElement Row(string number) => app.FindAll("tr").First(r => r.TextContent.Contains(number));
+        app.WaitForAssertion(() => Row(first.InvoiceNo!).QuerySelector("[title='Convert to Invoice']")!.Click(), Wait);
+        app.WaitForAssertion(() => Button(app, "Convert").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Null(shop.Sales.Find(shop.StoreId, first.Id)), Wait);
+        var invoice = Assert.Single(shop.Sales.All(shop.StoreId), s => s.SalesType == SalesTypeEnum.TaxInvoice);
+        Assert.Equal((118m, 9m), (invoice.GrandTotal, shop.Soap.AvailableQuantity));
+
+        app.WaitForAssertion(() => Row(second.InvoiceNo!).QuerySelectorAll("button")[2].Click(), Wait);
+        app.WaitForAssertion(() => Button(app, "Delete").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Null(shop.Sales.Find(shop.StoreId, second.Id)), Wait);
+
+        var proforma = await SellAsync(shop, 1, type: SalesTypeEnum.Proforma);
+        shop.Shell.Navigation.NavigateTo("/proforma-invoices");
+        app.WaitForAssertion(() => Row(proforma.InvoiceNo!).QuerySelector("[aria-label=View]")!.Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Soap", app.Find("#sale-preview-print-area").TextContent), Wait);
+        Assert.EndsWith($"/sales/{proforma.Id}", shop.Shell.Navigation.Uri);
+    }
+
+    [Fact]
+    public async Task The_sales_list_searches_filters_by_status_and_shows_payments_and_history()
+    {
+        await using var shop = await OpenAsync("/help");
+        var paid = await SellAsync(shop, 1, paid: 118);
+        var open = await SellAsync(shop, 2);
+        shop.Shell.Navigation.NavigateTo("/sales?paymentStatus=FullyPaid");
+        var app = shop.App;
+
+        app.WaitForAssertion(() =>
+        {
+            Assert.Contains(paid.InvoiceNo!, app.Markup);
+            Assert.DoesNotContain(open.InvoiceNo!, app.Markup);
+        }, Wait);
+        shop.Shell.Navigation.NavigateTo("/help");
+        shop.Shell.Navigation.NavigateTo("/sales?search=" + open.InvoiceNo);
+        app.WaitForAssertion(() => Assert.Contains(open.InvoiceNo!, app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.DoesNotContain(paid.InvoiceNo!, app.Markup), Wait);
+        var list = (await shop.Api.GetAsync<ResponseModel<PagedResult<List<GetSales>>>>("api/sales/ViewSalesList?page=2&size=1&paymentStatus=Unpaid"))!.Data!;
+        Assert.Equal((1, 1, 0), (list.TotalCount, list.TotalPages, list.Items!.Count));
+
+        app.WaitForAssertion(() => app.Find("[title='Who changed what, and when']").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("created", app.Find(".mud-dialog").TextContent), Wait);
+    }
+
+    [Fact]
+    public async Task WhatsApp_from_the_preview_opens_the_filled_message()
+    {
+        await using var shop = await OpenAsync("/help");
+        var sale = await SellAsync(shop, 1, paid: 18);
+        shop.Shell.Navigation.NavigateTo($"/sales/{sale.Id}/preview");
+        var app = shop.App;
+
+        app.WaitForAssertion(() => Button(app, "WhatsApp").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains(shop.Shell.Ctx.JSInterop.Invocations, i => i.Identifier == "open"), Wait);
+        var link = (string)shop.Shell.Ctx.JSInterop.Invocations.First(i => i.Identifier == "open").Arguments[0]!;
+        Assert.StartsWith("https://api.whatsapp.com/send?phone=919876543210&text=", link);
+        var text = Uri.UnescapeDataString(link[(link.IndexOf("text=") + 5)..].Replace('+', ' '));
+        Assert.Contains($"Invoice: {sale.InvoiceNo}", text);
+        Assert.Contains("Due: ₹100.00", text);
+        Assert.Contains("/invoice/view/", text);
     }
 }
