@@ -11,11 +11,13 @@ public class GetSales : BaseSalesDto
     public StatusEnum Status { get; set; }
     public PaymentStatus PaymentStatus { get; set; }
 
+    public decimal ItemTotal { get; set; }
     public decimal ItemDiscountTotal { get; set; }
     public decimal TotalTax { get; set; }
     public decimal RoundOff { get; set; }
     public decimal GrandTotal { get; set; }
     public decimal PaidAmount { get; set; }
+    public decimal ReturnNoteTotal { get; set; }
     public decimal AdjustedToBalance { get; set; }
 
     public DateTime? CreatedDate { get; set; }
@@ -73,6 +75,8 @@ public class GetSales : BaseSalesDto
     /// </summary>
     public string? PaymentLink { get; set; }
 
+    public Guid? LinkedInvoiceId { get; set; }
+
     public Guid PartyId { get; set; }
     public string PartyGSTIN { get; set; } = string.Empty;
     public PartyData? Party { get; set; }
@@ -83,4 +87,31 @@ public class GetSales : BaseSalesDto
     public decimal TotalCGST { get; set; }
     public decimal TotalSGST { get; set; }
     public decimal TotalIGST { get; set; }
+    /// <summary>
+    /// As on GetPurchase: only a positive CGST, SGST or IGST total makes GST applicable.
+    /// </summary>
+    public bool IsGSTApplicable => TotalCGST > 0 || TotalSGST > 0 || TotalIGST > 0;
+
+    /// <summary>
+    /// Only the returned statuses lock payments; Cancelled alone does not.
+    /// </summary>
+    public bool ArePaymentsLocked =>
+        PaymentStatus is PaymentStatus.FullyReturned or PaymentStatus.PartiallyReturned;
+
+    /// <summary>The status chip's colour, in the same order as StatusLabel (as GetPurchase's).</summary>
+    public string StatusColor
+    {
+        get
+        {
+            if (Status == StatusEnum.Cancelled) return "#757575";
+            return PaymentStatus switch
+            {
+                PaymentStatus.FullyReturned     => "#5e35b1",
+                PaymentStatus.PartiallyReturned => "#7b1fa2",
+                PaymentStatus.FullyPaid or PaymentStatus.OverPaid => "#2e7d32",
+                PaymentStatus.PartiallyPaid     => "#e65100",
+                _                               => "#c62828"
+            };
+        }
+    }
 }

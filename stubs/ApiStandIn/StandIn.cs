@@ -37,6 +37,8 @@ public static class StandIn
         services.AddSingleton<Catalog>();
         services.AddSingleton<Parties>();
         services.AddSingleton<Sales>();
+        services.AddSingleton<Audit>();
+        services.AddSingleton<InvoiceShares>();
         services.AddSingleton<PurchaseBills>();
         services.AddSingleton<Roles>();
 

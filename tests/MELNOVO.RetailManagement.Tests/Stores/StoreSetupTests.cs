@@ -32,8 +32,8 @@ public class StoreSetupTests
 
         app.WaitForAssertion(() => app.Find("#setup-address").Input("4 Station Road, Pune"));
         app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click());
-        app.WaitForAssertion(() => app.Find("#setup-gstin").Input("27AAPFU09"));
-        app.WaitForAssertion(() => Next(app));
+        app.Find("#setup-gstin").Input("27AAPFU09");
+        Next(app);
         app.WaitForAssertion(() => Assert.Contains("This does not look like a GSTIN", app.Markup));
 
         app.WaitForAssertion(() => app.Find("#setup-gstin").Input("27aapfu0939f1zv"));
@@ -44,8 +44,10 @@ public class StoreSetupTests
         app.WaitForAssertion(() => app.Find("#setup-bankmoney").Input("12.5.0"));
         app.WaitForAssertion(() => Next(app));
         app.WaitForAssertion(() => Assert.Contains("Please type numbers only", app.Markup));
-        app.WaitForAssertion(() => app.Find("#setup-bankmoney").Input("1,500.50"));
-        app.WaitForAssertion(() => Next(app));
+        app.Find("#setup-bankmoney").Input("1,500.50");
+        Next(app);
+        // A shop with no items yet is offered the catalog last ("Add your items"); saved as it is.
+        app.WaitForAssertion(() => app.Find("form:has([data-testid=setup-next])").Submit());
 
         var store = shell.Service<ApiStandIn.Stores>().All[0];
         app.WaitForAssertion(() => Assert.True(store.SetupSeen), TimeSpan.FromSeconds(5));

@@ -1,4 +1,3 @@
-using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
@@ -6,7 +5,6 @@ using MELNOVO.Common.Domain.APIs;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Common;
-using MELNOVO.RetailManagement.UI.Shared.Dialogs;
 using MELNOVO.RetailManagement.UI.Shared.Services;
 using System;
 using System.Collections.Generic;
@@ -18,8 +16,6 @@ using MELNOVO.RetailManagement.UI.Shared.Helpers;
 
 namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 {
-    [Authorize(Policy = "SalesFeature.View")]
-    [Route("/sales")]
     public partial class SalesList : BaseComponent, IAsyncDisposable
     {
         #region Variables
