@@ -37,6 +37,7 @@ public static class StandIn
         services.AddSingleton<Parties>();
         services.AddSingleton<Sales>();
         services.AddSingleton<PurchaseBills>();
+        services.AddSingleton<Expenses>();
 
         services.AddCors();
         services.AddOptions<CorsOptions>().Configure<IConfiguration>((options, configuration) =>
@@ -97,6 +98,7 @@ public static class StandIn
         PartyEndpoints.Map(app);
         SalesEndpoints.Map(app);
         PurchaseEndpoints.Map(app);
+        ExpenseEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>
