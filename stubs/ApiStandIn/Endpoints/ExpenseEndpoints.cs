@@ -40,11 +40,25 @@ public static class ExpenseEndpoints
         expense.MapGet("ViewExpenseDetail/{id:guid}", (Guid id, HttpContext context, Users users, Expenses expenses) =>
             expenses.Find(StoreId(context, users), id) is { } found ? Api.Ok(found) : NotFound());
 
-        expense.MapPost("AddExpense", (CreateExpense body, HttpContext context, Users users, Expenses expenses) =>
-            Api.Ok(expenses.Add(StoreId(context, users), body), "Expense created."));
+        // Each save is written to the history that the list's History button reads.
+        expense.MapPost("AddExpense", (CreateExpense body, HttpContext context, Users users, Expenses expenses, Audit audit) =>
+        {
+            var user = users.Current(context.User)!;
+            var added = expenses.Add(user.StoreId, body);
+            audit.Record(user.StoreId, "Expense", added.Id, user.Name, "Created", $"{added.Category} {added.Amount:0.00}");
+            return Api.Ok(added, "Expense created.");
+        });
 
-        expense.MapPut("EditExpense", (UpdateExpense body, HttpContext context, Users users, Expenses expenses) =>
-            expenses.Update(StoreId(context, users), body) is { } updated ? Api.Ok(updated, "Expense updated.") : NotFound());
+        expense.MapPut("EditExpense", (UpdateExpense body, HttpContext context, Users users, Expenses expenses, Audit audit) =>
+        {
+            var user = users.Current(context.User)!;
+            if (expenses.Find(user.StoreId, body.Id) is not { } stored) return NotFound();
+            var changes = Audit.Changes(("Amount", $"{stored.Amount:0.00}", $"{body.Amount:0.00}"),
+                ("Category", stored.Category, body.Category), ("Payment mode", $"{stored.PaymentMode}", $"{body.PaymentMode}"));
+            var updated = expenses.Update(user.StoreId, body)!;
+            audit.Record(user.StoreId, "Expense", updated.Id, user.Name, "Updated", $"{updated.Category} {updated.Amount:0.00}", changes);
+            return Api.Ok(updated, "Expense updated.");
+        });
 
         expense.MapDelete("DeleteExpense/{id:guid}", (Guid id, HttpContext context, Users users, Expenses expenses) =>
             expenses.Remove(StoreId(context, users), id) ? Api.Ok(null, "Expense deleted.") : NotFound());

@@ -216,6 +216,11 @@ public class ExpenseTests
         Save(app);
         Do(app, () => Assert.Null(expenses.FindBill(storeId, expense.Id)));
         Assert.Equal("", expenses.Find(storeId, expense.Id)!.AttachmentPath);
+
+        Do(app, () => Assert.Empty(app.FindAll(".mud-dialog")));
+        Do(app, () => app.Find("table.rm-table button[title=History]").Click());
+        Do(app, () => Assert.Contains("400.00", app.Find(".mud-dialog").TextContent));
+        Assert.Contains("450.00", app.Find(".mud-dialog").TextContent);
     }
 
     [Fact]
@@ -229,6 +234,10 @@ public class ExpenseTests
         {
             InvoiceNo = "INV-0042", SalesType = SalesTypeEnum.TaxInvoice, GrandTotal = 1180m, InvoiceDate = DateTime.UtcNow,
         });
+        shell.Service<ApiStandIn.Sales>().Add(storeId, new GetSales
+        {
+            InvoiceNo = "INV-0099", SalesType = SalesTypeEnum.TaxInvoice, GrandTotal = 99m, InvoiceDate = DateTime.UtcNow,
+        });
 
         Do(app, () => Button(app, "Add Expense").Click());
         Do(app, () => app.Find("input[placeholder='Search invoice no. or customer']").Input("0042"));
@@ -238,6 +247,10 @@ public class ExpenseTests
         Save(app);
         Do(app, () => Assert.Equal(sale.Id, Assert.Single(expenses.All(storeId)).SaleId));
 
+        Do(app, () => Assert.Empty(app.FindAll(".mud-dialog")));
+        Do(app, () => app.FindComponents<SecureIconButton>().First(b => b.Instance.Permission == "ExpenseFeature.Edit").Find("button").Click());
+        Do(app, () => Assert.Contains("INV-0042", app.Find(".mud-dialog .rm-bill-box .badge").TextContent));
+        Do(app, () => Button(app, "Cancel").Click());
         Do(app, () => Assert.Empty(app.FindAll(".mud-dialog")));
         Do(app, () => Button(app, "Add Expense").Click());
         Do(app, () => app.Find("input[placeholder='Search invoice no. or customer']").Input("0042"));
