@@ -174,6 +174,7 @@ public class ExpenseTests
 
         Do(app, () => app.FindAll(".stat-card").First(c => c.TextContent.Contains("Today")).Click());
         Shows(2, 1200m);
+        Assert.Contains("Showing today", app.Find(".rm-filter-summary-badge").TextContent);
         Assert.Equal("2", app.FindAll(".stat-card").First(c => c.TextContent.Contains("Count")).QuerySelector("h5")!.TextContent);
         Assert.Equal(CurrencyHelper.FormatAmount(1700m, "INR"), Card("Total Expenses"));
     }

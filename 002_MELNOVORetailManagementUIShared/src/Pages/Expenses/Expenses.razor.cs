@@ -438,6 +438,7 @@ public class Expenses : BaseComponent
             _dateFilterSummary = _selectedPeriod switch
             {
                 "ThisMonth" => "Showing current month",
+                "Today" => "Showing today",
                 "LastMonth" => "Showing last month",
                 "Last3Months" => "Showing last 3 months",
                 "ThisYear" => "Showing current year",
