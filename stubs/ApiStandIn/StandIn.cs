@@ -41,6 +41,7 @@ public static class StandIn
         services.AddSingleton<InvoiceShares>();
         services.AddSingleton<PurchaseBills>();
         services.AddSingleton<Roles>();
+        services.AddSingleton<Expenses>();
 
         services.AddCors();
         services.AddOptions<CorsOptions>().Configure<IConfiguration>((options, configuration) =>
@@ -104,6 +105,7 @@ public static class StandIn
         PurchaseEndpoints.Map(app);
         UserEndpoints.Map(app);
         RoleEndpoints.Map(app);
+        ExpenseEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>
