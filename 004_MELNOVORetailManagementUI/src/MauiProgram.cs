@@ -5,12 +5,10 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions;
 using MudBlazor.Services;
 using MELNOVO.AI.Assistant.Blazor.Client;
 using MELNOVO.AI.Assistant.Contracts;
 using MELNOVO.RetailManagement.Domain;
-using MELNOVO.RetailManagement.UI.Components;
 using MELNOVO.RetailManagement.UI.Services;
 using MELNOVO.RetailManagement.UI.Shared;
 using MELNOVO.RetailManagement.UI.Shared.Interfaces;
@@ -136,8 +134,7 @@ namespace MELNOVO.RetailManagement.UI
                 // app. To add a new mapping, edit RetailMappingProfileRegistry in the
                 // Domain project; do not create a profile here.
                 var mapperConfig = new AutoMapper.MapperConfiguration(
-                    cfg => RetailMappingProfileRegistry.RegisterAll(cfg),
-                    NullLoggerFactory.Instance);
+                    cfg => RetailMappingProfileRegistry.RegisterAll(cfg));
                 var mapper = mapperConfig.CreateMapper();
                 // One mapper instance is built from the registry and shared by the whole app.
                 builder.Services.AddSingleton<IMapper>(mapper);
