@@ -17,6 +17,16 @@ public sealed class PurchaseBills
         return bill;
     }
 
+    /// <summary>Puts <paramref name="bill"/> in the place of the stored purchase with its id.</summary>
+    public void Replace(Guid storeId, GetPurchase bill)
+    {
+        lock (_bills)
+        {
+            var index = _bills.FindIndex(b => b.StoreId == storeId && b.Bill.Id == bill.Id);
+            if (index >= 0) _bills[index] = (storeId, bill);
+        }
+    }
+
     public GetPurchase? Find(Guid storeId, Guid id)
     {
         lock (_bills) return _bills.FirstOrDefault(b => b.StoreId == storeId && b.Bill.Id == id).Bill;
@@ -57,6 +67,9 @@ public sealed class PurchaseBills
 
     /// <summary>What the purchase still leaves owing (less for a return not yet refunded).</summary>
     public static decimal Outstanding(GetPurchase bill) => Sign(bill) * (bill.GrandTotal - bill.PaidAmount);
+
+    /// <summary>What is still to be paid on one bill: less what was paid and what returns against it took off.</summary>
+    public static decimal Due(GetPurchase bill) => Math.Max(0, bill.GrandTotal - bill.PaidAmount - bill.ReturnNoteTotal);
 
     /// <summary>What the store owes one supplier over all its purchases.</summary>
     public decimal OutstandingFor(Guid partyId) => ForParty(partyId).Sum(Outstanding);

@@ -4,8 +4,6 @@ using MELNOVO.RetailManagement.Domain.DTOs;
 using MELNOVO.RetailManagement.UI.Shared.Common;
 using MELNOVO.RetailManagement.UI.Shared.Extensions;
 using MELNOVO.RetailManagement.UI.Shared.Helpers;
-using MELNOVO.RetailManagement.UI.Shared.Models;
-using MELNOVO.RetailManagement.UI.Shared.Models.MELNOVO.RetailManagement.UI.Shared.Models;
 using MudBlazor;
 using Microsoft.AspNetCore.Components;
 

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Authorization;
 using MELNOVO.Common.Domain.APIs;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
-using MELNOVO.RetailManagement.Domain.DTOs.DTOMapper;
 using MELNOVO.RetailManagement.UI.Shared.Common;
 using MELNOVO.RetailManagement.UI.Shared.Helpers;
 using MELNOVO.RetailManagement.UI.Shared.Interfaces;
@@ -490,7 +489,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
         private decimal GetReturnOriginalInvoiceDue() =>
             _selectedOriginalPurchase == null
                 ? 0m
-                : Math.Max(0, _selectedOriginalPurchase.RemainingAmount());
+                : Math.Max(0, _selectedOriginalPurchase.GrandTotal - _selectedOriginalPurchase.PaidAmount - _selectedOriginalPurchase.ReturnNoteTotal);
 
         /// <summary>
         /// Part of a return taken off the supplier's balance rather than refunded: the smaller of
@@ -505,7 +504,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
             var returnDue = Math.Max(0, _finalAmount - _payment.Amount);
             var originalDue = _selectedOriginalPurchase == null
                 ? 0m
-                : Math.Max(0, _selectedOriginalPurchase.RemainingAmount());
+                : Math.Max(0, _selectedOriginalPurchase.GrandTotal - _selectedOriginalPurchase.PaidAmount - _selectedOriginalPurchase.ReturnNoteTotal);
 
             return Math.Min(returnDue, originalDue);
         }

@@ -13,10 +13,6 @@ using System.Linq;
 
 namespace MELNOVO.RetailManagement.UI.Shared.Pages.Purchases
 {
-    [Authorize]
-    [Authorize(Policy = "PurchaseFeature.Add")]
-    [Route("/purchases/new")]
-    [Route("/purchases/{Id:guid}/edit")]
     public partial class PurchaseForm : BaseComponent
     {
         /// <summary>

@@ -120,6 +120,32 @@ public partial class PurchaseForm
         b.CloseElement();
     };
 
+    /// <summary>The pack-size box for an EXISTING item bought in a non-pack unit: how many base units one bought unit
+    /// holds. It reads <c>NewItem.PackSize</c> back and writes it via <see cref="OnExistingPackChanged"/>.</summary>
+    private RenderFragment ExistingPackFor(AddPurchaseDetail item, bool mobile) => b =>
+    {
+        b.OpenElement(1101, "div");
+        b.OpenElement(1103, "input");
+        b.AddAttribute(1104, "type", "number");
+        b.AddAttribute(1105, "inputmode", "decimal");
+        b.AddAttribute(1106, "min", "0");
+        b.AddAttribute(1107, "step", "any");
+        b.AddAttribute(1108, "class", "form-control " + (mobile ? "" : "form-control-sm"));
+        b.AddAttribute(1109, "placeholder", "e.g. 10");
+        b.AddAttribute(1110, "aria-label", ExistingPackCaption(item));
+        b.AddAttribute(1111, "value", item.NewItem is { PackSize: > 0 } n ? n.PackSize.ToString("0.####", CultureInfo.InvariantCulture) : null);
+        b.AddAttribute(1112, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => OnExistingPackChanged(item, e)));
+        b.CloseElement();
+        if (!mobile)
+        {
+            b.OpenElement(1115, "div");
+            b.AddAttribute(1116, "class", "rm-cell-note");
+            b.AddContent(1118, ExistingPackCaption(item));
+            b.CloseElement();
+        }
+        b.CloseElement();
+    };
+
     /// <summary>The <option> list for an existing item's "Sold in" — its base unit first, then the other units this
     /// kind of store sells in.</summary>
     private IEnumerable<UOMEnum> SoldInOptionsFor(AddPurchaseDetail item)

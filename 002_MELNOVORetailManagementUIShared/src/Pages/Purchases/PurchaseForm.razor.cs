@@ -684,7 +684,7 @@ public partial class PurchaseForm : BaseComponent
         await OnSupplierSearchTextChanged(e);
         // This call is not awaited, so the dropdown opens with local results while the remote
         // search runs.
-        SearchSuppliersRemoteAsync(_supplierSearchText);
+        _ = OnSupplierSearchChanged(_supplierSearchText);
         _showSupplierDropdown = true;
     }
 
