@@ -27,6 +27,50 @@ public class GetSales : BaseSalesDto
     public DateTime? DisplayDate => InvoiceDate != default ? InvoiceDate : CreatedDate;
 
     /// <summary>
+    /// The status chip's text: cancellation first, then the payment state, as GetPurchase words
+    /// it (a credit note's payments are refunds).
+    /// </summary>
+    public string StatusLabel
+    {
+        get
+        {
+            if (Status == StatusEnum.Cancelled) return "Cancelled";
+            if (SalesType == SalesTypeEnum.CreditNote)
+                return PaymentStatus switch
+                {
+                    PaymentStatus.PartiallyPaid => "Part. Refund",
+                    PaymentStatus.FullyPaid or PaymentStatus.OverPaid => "Refunded",
+                    _ => "Pending Refund"
+                };
+            return PaymentStatus switch
+            {
+                PaymentStatus.FullyReturned => "Returned",
+                PaymentStatus.PartiallyReturned => "Part. Returned",
+                PaymentStatus.FullyPaid or PaymentStatus.OverPaid => "Paid",
+                PaymentStatus.PartiallyPaid => "Partial",
+                _ => "Unpaid"
+            };
+        }
+    }
+
+    /// <summary>The status chip's class, in the same order as StatusLabel.</summary>
+    public string StatusBadgeClass
+    {
+        get
+        {
+            if (Status == StatusEnum.Cancelled) return "status-badge-cancelled";
+            return PaymentStatus switch
+            {
+                PaymentStatus.FullyReturned => "status-badge-returned",
+                PaymentStatus.PartiallyReturned => "status-badge-partial-returned",
+                PaymentStatus.FullyPaid or PaymentStatus.OverPaid => "status-badge-paid",
+                PaymentStatus.PartiallyPaid => "status-badge-partial",
+                _ => "status-badge-unpaid"
+            };
+        }
+    }
+
+    /// <summary>
     /// Link the customer can pay the invoice at; printed as a QR code on the receipt.
     /// </summary>
     public string? PaymentLink { get; set; }
