@@ -123,6 +123,8 @@ public partial class PurchaseForm : BaseComponent
         _storeBatchEnabled = GetBoolSetting("EnableBatchExpiryTracking", false);
         _storeIndustry = await Helpers.StoreIndustryLoader.LoadAsync(ApiService, (await AuthStateTask).User);
         _canUseCatalog = await Helpers.CatalogApi.CanUseAsync(AuthorizationService, (await AuthStateTask).User);
+        // The type this start-up initializes for, so OnParametersSetAsync does not start the form again.
+        _previousPurchaseType = GetPurchaseTypeFromParameters();
         await InitializeFormAsync();
     }
 
