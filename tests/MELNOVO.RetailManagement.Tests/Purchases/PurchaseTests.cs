@@ -223,4 +223,55 @@ public class PurchaseTests
         Assert.Equal((StatusEnum.Cancelled, "Wrong supplier"), (voided.Status, voided.CancelReason));
         Assert.Equal(21m, shop.Item.AvailableQuantity);
     }
+
+    [Fact]
+    public async Task Pack_sizes_turn_bought_boxes_into_stock_units_for_an_existing_item_and_a_new_one()
+    {
+        var shop = await OpenAsync("/purchases/new?Type=1");
+        var (shell, app) = (shop.Shell, shop.App);
+        await using var _ = shell;
+
+        PickItem(app, 0, "Paracetamol");
+        app.WaitForAssertion(() => Line(app, 0).QuerySelector("select")!.Change("Box"), Wait);
+        app.WaitForAssertion(() => Line(app, 0).QuerySelector("input[min='0.001']")!.Change("2"), Wait);
+        PickSupplier(app, "Ravi Supplies");
+        // An existing item bought in a unit it has no pack for needs the pack size first.
+        app.WaitForAssertion(() => Assert.True(Button(app, "Save Invoice").HasAttribute("disabled")), Wait);
+        app.WaitForAssertion(() => Line(app, 0).QuerySelector("input[placeholder='e.g. 10']")!.Change("12"), Wait);
+
+        app.WaitForAssertion(() => app.Find(".tax-inv-add-row-btn").Click(), Wait);
+        app.WaitForAssertion(() => Line(app, 1).QuerySelector("input[placeholder='Search item...']")!.Input("Cotton Pack"), Wait);
+        Line(app, 1).QuerySelector("input[placeholder='Search item...']")!.Blur();
+        app.WaitForAssertion(() => Line(app, 1).QuerySelector("select")!.Change("Box"), Wait);
+        app.WaitForAssertion(() => Line(app, 1).QuerySelector("select[aria-label='Sold in']")!.Change("Pieces"), Wait);
+        app.WaitForAssertion(() => Line(app, 1).QuerySelector("input[placeholder='e.g. 10']")!.Change("10"), Wait);
+        app.WaitForAssertion(() => Line(app, 1).QuerySelector("input[min='0.001']")!.Change("3"), Wait);
+        Save(app, "Save Invoice");
+
+        app.WaitForAssertion(() => Assert.EndsWith("/preview", shell.Navigation.Uri), Wait);
+        Assert.Equal(24m, shop.Item.AvailableQuantity);
+        var cotton = shell.Service<ApiStandIn.Products>().FindByName(shop.StoreId, "Cotton Pack")!;
+        Assert.Equal(("Pieces", "Box", 10m, 30m), (cotton.UOM, cotton.SecondaryUOM, cotton.SecondaryConversionFactor, cotton.AvailableQuantity));
+    }
+
+    [Fact]
+    public void Purchase_totals_take_line_then_additional_discount_before_gst_then_round_off()
+    {
+        var purchase = new AddPurchase
+        {
+            AdditionalDiscount = 5,
+            PurchaseDetails =
+            [
+                new() { Quantity = 2, UnitPrice = 100, DiscountPercentage = 10, TaxRate = 12 },
+                new() { Quantity = 1, UnitPrice = 49.99m, TaxRate = 5 },
+            ],
+            PaymentHistory = [],
+        };
+
+        // 200 - 20 + 49.99 = 229.99, less 5% = 218.4905; GST 20.52 + 2.374525 = 22.894525.
+        Assert.Equal((229.99m, 218.4905m, 22.894525m), (purchase.SubtotalAfterItemDiscount(), purchase.TaxableAmount(), purchase.CalculateTotalTax()));
+        Assert.Equal((-0.385025m, 241m), (purchase.CalculateRoundOff(), purchase.FinalTotal()));
+        purchase.ApplyRoundOff = false;
+        Assert.Equal(241.385025m, purchase.FinalTotal());
+    }
 }
