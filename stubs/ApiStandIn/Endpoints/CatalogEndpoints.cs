@@ -1,7 +1,7 @@
 // A plain stand-in for the product's API server, for running and testing the UI on this machine.
-// The catalog of ready-made items (api/Catalog): segments, categories, search with paging, and
-// the import of chosen items into the signed-in user's store. Everyday (common) items belong to
-// every segment.
+// The catalog of ready-made items (api/Catalog): segments, categories, search with paging, the
+// import of chosen items into the signed-in user's store and their export as an .xlsx sheet.
+// Everyday (common) items belong to every segment.
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
 
@@ -89,7 +89,25 @@ public static class CatalogEndpoints
             }
             return Api.Ok(result, $"{result.Imported} item(s) added.");
         });
+
+        // The chosen items, in the order chosen, as a sheet of the products' import format whose
+        // price cells (yellow) are left for the owner to fill before uploading it.
+        catalog.MapPost("ExportSelected", (ImportFromCatalogRequest? body, Catalog all) =>
+        {
+            var rows = (body?.Ids ?? []).Distinct().Select(all.Find).OfType<CatalogEntry>()
+                .Select(i => (IReadOnlyList<object?>)
+                [
+                    i.Name, nameof(ItemTypeEnum.Product), null, i.HSN, i.Category, i.Uom, null, null, null,
+                    i.GstRate, null, null, i.Composition,
+                ])
+                .ToList();
+            if (rows.Count == 0) return Api.Fail("Choose the items to export.");
+            return Results.File(Xlsx.Table("Products", ProductEndpoints.ImportHeaders, rows, PriceHeaders),
+                Xlsx.ContentType, "catalog-items.xlsx");
+        });
     }
+
+    private static readonly string[] PriceHeaders = ["Purchase Price", "Sale Price", "MRP"];
 
     private static IEnumerable<CatalogEntry> Filter(Catalog all, string? term, string? segment, string? category,
         bool commonOnly) =>
