@@ -62,7 +62,7 @@ public class BarcodeAndCatalogTests
     public async Task The_setup_dialog_of_a_shop_without_items_offers_the_catalog_and_adds_two_items()
     {
         await using var shell = await StockPages.StartPaidAsync();
-        var store = shell.Service<Stores>().All[0];
+        var store = shell.Service<ApiStandIn.Stores>().All[0];
         (store.Address, store.StateCode, store.IsGSTRegistered, store.GSTIN, store.PAN) = ("", "22", true, "22AAAAA0000A1Z5", "ABCDE1234F");
         var app = shell.Ctx.Render<Routes>();
 

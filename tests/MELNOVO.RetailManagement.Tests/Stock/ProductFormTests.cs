@@ -31,7 +31,7 @@ public class ProductFormTests
     public async Task With_batch_tracking_an_item_is_saved_with_its_batches_and_an_expired_new_batch_is_refused()
     {
         await using var shell = await StockPages.StartPaidAsync();
-        shell.Service<Stores>().All[0].Settings["EnableBatchExpiryTracking"] = "true";
+        shell.Service<ApiStandIn.Stores>().All[0].Settings["EnableBatchExpiryTracking"] = "true";
         var app = shell.Ctx.Render<Routes>();
         shell.Navigation.NavigateTo("/products/new");
 

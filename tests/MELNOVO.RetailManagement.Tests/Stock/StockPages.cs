@@ -19,7 +19,7 @@ internal static class StockPages
         return shell;
     }
 
-    public static Guid StoreId(ShellHarness shell) => shell.Service<Stores>().All[0].Id;
+    public static Guid StoreId(ShellHarness shell) => shell.Service<ApiStandIn.Stores>().All[0].Id;
 
     /// <summary>An item of the signed-in owner's store, stored straight into the stand-in.</summary>
     public static Product AddItem(ShellHarness shell, string name, decimal quantity = 0, decimal minStock = 0,
