@@ -19,7 +19,7 @@ public class BillingTests
         await Click(app, () => app.FindAll(".card").Single(c => c.TextContent.Contains("Standard Yearly") && c.QuerySelector("button") is not null)
             .QuerySelector("button")!);
         app.WaitForAssertion(() => Assert.Contains("Payment Not Confirmed", app.Markup), Wait);
-        var checkout = Assert.Single(shell.Service<Purchases>().All);
+        var checkout = Assert.Single(shell.Service<ApiStandIn.Endpoints.Purchases>().All);
         Assert.Equal($"http://localhost/purchase/return?reference={checkout.Reference}", shell.Navigation.Uri);
 
         await Click(app, () => app.FindAll("button").First(b => b.TextContent.Contains("Check Again")));
@@ -49,7 +49,7 @@ public class BillingTests
         await using var _ = shell;
         var owner = shell.Service<Users>().FindByEmail("owner@shop.test")!;
         var plan = shell.Service<PriceList>().Plans[1];
-        shell.Service<Purchases>().Start("plan", plan.Id, 1, owner.Id);
+        shell.Service<ApiStandIn.Endpoints.Purchases>().Start("plan", plan.Id, 1, owner.Id);
 
         shell.Navigation.NavigateTo("/profile/billing");
         app.WaitForAssertion(() => Assert.Contains("Unpaid", app.Find("tbody").TextContent), Wait);
@@ -67,7 +67,7 @@ public class BillingTests
         var users = shell.Service<Users>();
         var owner = users.FindByEmail("owner@shop.test")!;
         var monthly = shell.Service<PriceList>().Plans[0];
-        shell.Service<Billing>().MarkCompleted(shell.Service<Purchases>().Start("plan", monthly.Id, 1, owner.Id));
+        shell.Service<Billing>().MarkCompleted(shell.Service<ApiStandIn.Endpoints.Purchases>().Start("plan", monthly.Id, 1, owner.Id));
         for (var i = 0; i < 3; i++) users.Add($"staff{i}@shop.test", "Staff@123", $"Staff {i}", null, ["Cashier"], []);
         shell.Service<Roles>().Add("Cashier", ["SalesFeature.View"]);
 
@@ -84,7 +84,7 @@ public class BillingTests
         Assert.Null(users.FindByEmail("more@shop.test"));
         await Click(app, () => app.Find(".flb-addon-row button"));
         app.WaitForAssertion(() => Assert.Contains("Payment Not Confirmed", app.Markup), Wait);
-        var addon = shell.Service<Purchases>().All.Single(p => p.Kind == "addon");
+        var addon = shell.Service<ApiStandIn.Endpoints.Purchases>().All.Single(p => p.Kind == "addon");
         Assert.Null(addon.Completed);
     }
 
@@ -95,7 +95,7 @@ public class BillingTests
         await using var _ = shell;
         app.WaitForAssertion(() => Assert.Contains("Subscription Expired", app.Markup), Wait);
         var owner = shell.Service<Users>().FindByEmail("owner@shop.test")!;
-        var checkout = shell.Service<Purchases>().Start("plan", shell.Service<PriceList>().Plans[1].Id, 1, owner.Id);
+        var checkout = shell.Service<ApiStandIn.Endpoints.Purchases>().Start("plan", shell.Service<PriceList>().Plans[1].Id, 1, owner.Id);
         shell.Service<Billing>().MarkCompleted(checkout);
         var token = shell.Storage.Token;
         await Task.Delay(1100); // a token issued in the same second would be the same
