@@ -14,6 +14,7 @@ public class BarcodeAndCatalogTests
         var paste = StockPages.AddItem(shell, "Toothpaste");
         StockPages.AddItem(shell, "Coded Oil", barcode: "8901234567890");
         var app = shell.Ctx.Render<Routes>();
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/products/bulk-barcodes");
 
         app.WaitForAssertion(() => Assert.Contains("Toothpaste", app.Markup), StockPages.Wait);
@@ -37,6 +38,7 @@ public class BarcodeAndCatalogTests
         await using var shell = await StockPages.StartPaidAsync();
         StockPages.AddItem(shell, "Toor Dal 1 kg");
         var app = shell.Ctx.Render<Routes>();
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/products");
 
         app.WaitForAssertion(() => Assert.Contains("Toor Dal 1 kg", app.Markup), StockPages.Wait);

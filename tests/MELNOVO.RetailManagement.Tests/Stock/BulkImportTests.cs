@@ -14,6 +14,8 @@ public class BulkImportTests
         await using var shell = await StockPages.StartPaidAsync();
         var sugar = StockPages.AddItem(shell, "Sugar", quantity: 5);
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/products");
         app.WaitForAssertion(() => Assert.Contains("Sugar", app.Markup), StockPages.Wait);
 

@@ -14,6 +14,8 @@ public class CategoryTests
         var storeId = StockPages.StoreId(shell);
         categories.Add(storeId, "Snacks", null);
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/categories");
         app.WaitForAssertion(() => Assert.Contains("Snacks", app.Markup), StockPages.Wait);
 
@@ -47,6 +49,8 @@ public class CategoryTests
     {
         await using var shell = await StockPages.StartPaidAsync();
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/products/new");
 
         app.WaitForAssertion(() => app.Find("button[title='Add category']").Click(), StockPages.Wait);

@@ -13,6 +13,8 @@ public class ProductFormTests
     {
         await using var shell = await StockPages.StartPaidAsync();
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/products/new");
 
         StockPages.ClickUntil(app, "button[type=submit]", () => Assert.Contains("Item name is required", app.Markup));
@@ -33,6 +35,8 @@ public class ProductFormTests
         await using var shell = await StockPages.StartPaidAsync();
         shell.Service<ApiStandIn.Stores>().All[0].Settings["EnableBatchExpiryTracking"] = "true";
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/products/new");
 
         app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("table tbody tr input")), StockPages.Wait);
@@ -57,6 +61,8 @@ public class ProductFormTests
     {
         await using var shell = await StockPages.StartPaidAsync();
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/products/new");
 
         StockPages.Set(app, "Item Name", "Loose Tea");

@@ -18,6 +18,8 @@ public class ProductsPageTests
         var batched = products.Add(new Product { StoreId = StockPages.StoreId(shell), ProductName = "Cough Syrup", EnableBatchTracking = true },
             [new ProductBatch { BatchNo = "CS-7", Quantity = 12, ExpiryDate = DateTime.Today.AddYears(1) }]);
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/products");
 
         app.WaitForAssertion(() => Assert.Equal(20, app.FindAll(".list-item-card").Count), StockPages.Wait);
@@ -47,6 +49,8 @@ public class ProductsPageTests
         await using var shell = await StockPages.StartPaidAsync();
         var item = StockPages.AddItem(shell, "Sugar", quantity: 10);
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/products");
 
         app.WaitForAssertion(() => app.Find("button[title='Edit']").Click(), StockPages.Wait);

@@ -10,6 +10,8 @@ public class UnitsPageTests
     {
         await using var shell = await StockPages.StartPaidAsync();
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
         shell.Navigation.NavigateTo("/items/units");
 
         app.WaitForAssertion(() => Assert.Contains("1 Kilogram = 1000 Gram", app.Markup), StockPages.Wait);
