@@ -246,11 +246,13 @@ public class PartiesTests
         shell.Navigation.NavigateTo("/customers");
 
         app.WaitForAssertion(() => Assert.Equal(4, Cards(app).Count), Wait);
-        var (toCollect, toPay) = (app.FindAll(".sales-list-stat-card")[0], app.FindAll(".sales-list-stat-card")[1]);
-        Assert.Contains("₹500.00", toCollect.TextContent);
-        Assert.Contains("₹300.00", toPay.TextContent);
+        app.WaitForAssertion(() =>
+        {
+            Assert.Contains("₹500.00", app.FindAll(".sales-list-stat-card")[0].TextContent);
+            Assert.Contains("₹300.00", app.FindAll(".sales-list-stat-card")[1].TextContent);
+        }, Wait);
 
-        toCollect.Click();
+        app.FindAll(".sales-list-stat-card")[0].Click();
         app.WaitForAssertion(() => Assert.Equal(["Asha Traders"], Cards(app)), Wait);
         Assert.Contains("Showing: To Collect (customer receivables)", app.Markup);
         app.FindAll(".sales-list-stat-card")[1].Click();
