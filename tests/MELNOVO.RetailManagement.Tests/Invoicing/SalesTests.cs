@@ -311,4 +311,23 @@ public class SalesTests
         Assert.Contains("Due: ₹100.00", text);
         Assert.Contains("/invoice/view/", text);
     }
+    [Fact]
+    public async Task Global_search_finds_a_sale_by_its_invoice_number_and_opens_it()
+    {
+        await using var shop = await OpenAsync("/help");
+        var app = shop.App;
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), Wait);
+        var sale = await SellAsync(shop, 1);
+
+        app.WaitForAssertion(() => app.Find(".desktop-search-trigger").Click(), Wait);
+        app.WaitForAssertion(() => app.Find("input.mobile-search-input").Input(sale.InvoiceNo), Wait);
+        app.WaitForAssertion(() => app.FindAll("button.mobile-search-result").Single(b => b.TextContent.Contains(sale.InvoiceNo!)).Click(), Wait);
+
+        app.WaitForAssertion(() => Assert.Contains("/sales?search=", shop.Shell.Navigation.Uri), Wait);
+        app.WaitForAssertion(() =>
+        {
+            Assert.Empty(app.FindAll(".global-search-overlay"));
+            Assert.Contains(sale.InvoiceNo!, app.Markup);
+        }, Wait);
+    }
 }
