@@ -330,4 +330,24 @@ public class SalesTests
             Assert.Contains(sale.InvoiceNo!, app.Markup);
         }, Wait);
     }
+
+    [Fact]
+    public async Task Payment_in_collects_two_open_invoices_in_one_go()
+    {
+        await using var shop = await OpenAsync("/help");
+        var app = shop.App;
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), Wait);
+        var first = await SellAsync(shop, 1);
+        var second = await SellAsync(shop, 2, paid: 36);
+        shop.Shell.Navigation.NavigateTo("/sales/payment-in");
+
+        app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody input[type=checkbox]").Count), Wait);
+        app.Find("thead input[type=checkbox]").Change(true);
+        app.WaitForAssertion(() => Button(app, "Bulk Payment (2)").Click(), Wait);
+        app.WaitForAssertion(() => Button(app, "Confirm").Click(), Wait);
+
+        app.WaitForAssertion(() => Assert.Equal(PaymentStatus.FullyPaid, shop.Sales.Find(shop.StoreId, second.Id)!.PaymentStatus), Wait);
+        Assert.Equal((118m, PaymentStatus.FullyPaid), (shop.Sales.Find(shop.StoreId, first.Id)!.PaidAmount, shop.Sales.Find(shop.StoreId, first.Id)!.PaymentStatus));
+        Assert.Equal(236m, shop.Sales.Find(shop.StoreId, second.Id)!.PaidAmount);
+    }
 }
