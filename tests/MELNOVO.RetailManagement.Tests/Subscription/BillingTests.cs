@@ -105,4 +105,18 @@ public class BillingTests
         Assert.NotEqual(token, shell.Storage.Token);
         app.WaitForAssertion(() => Assert.DoesNotContain("Subscription Expired", app.Markup), Wait);
     }
+    [Fact]
+    public async Task A_status_that_is_neither_completed_nor_failed_polls_to_its_limit_and_ends_still_processing()
+    {
+        // The stand-in answers "failed" for an unpaid checkout; a reference it never started gets no
+        // status at all, which the page keeps polling: 36 checks 5 s apart, about three minutes.
+        var (shell, app) = await OpenAsync("/purchase/return?reference=SP-000000000000");
+        await using var _ = shell;
+
+        app.WaitForAssertion(() => Assert.Contains("Confirming your payment", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Still Processing", app.Markup), TimeSpan.FromMinutes(4));
+        Assert.DoesNotContain("Payment Not Confirmed", app.Markup);
+        await Click(app, () => app.FindAll("button").First(b => b.TextContent.Contains("Check Again")));
+        app.WaitForAssertion(() => Assert.Contains("Confirming your payment", app.Markup), Wait);
+    }
 }
