@@ -38,6 +38,7 @@ public class ExpenseTests
     private static IRenderedComponent<Routes> Open(ShellHarness shell, int rows = 0)
     {
         var app = shell.Ctx.Render<Routes>();
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), Wait);
         shell.Navigation.NavigateTo("/expenses");
         app.WaitForAssertion(() =>
         {

@@ -49,6 +49,7 @@ public class SalesTests
             StoreId = store.Id, ProductName = "Syrup", PricePerUnit = 80, EnableBatchTracking = true, GSTPercentage = GSTEnum.GST_12,
         }, [new ProductBatch { BatchNo = "B1", ExpiryDate = DateTime.UtcNow.AddYears(1), Quantity = 5, PurchasePrice = 40, SalePrice = 80 }]);
         var app = shell.Ctx.Render<Routes>();
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), Wait);
         shell.Navigation.NavigateTo(url);
         return new Shop(shell, app, store.Id, customer, soap, syrup);
     }

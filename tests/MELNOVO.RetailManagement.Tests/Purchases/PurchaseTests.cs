@@ -23,6 +23,7 @@ public class PurchaseTests
     {
         var shell = await ShellHarness.StartAsync();
         shell.Service<Billing>().MarkPaid();
+        shell.Service<ApiStandIn.Stores>().All[0].SetupSeen = true;
         await shell.SignInAsync();
         var storeId = shell.Service<ApiStandIn.Stores>().All[0].Id;
         var supplier = shell.Service<ApiStandIn.Parties>().Add(storeId,
@@ -33,6 +34,8 @@ public class PurchaseTests
         });
         if (seed is not null) await seed(shell, storeId, supplier, item);
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), Wait);
         shell.Navigation.NavigateTo(url);
         return new Shop(shell, app, storeId, supplier, item);
     }
