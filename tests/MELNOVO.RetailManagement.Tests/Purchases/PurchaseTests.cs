@@ -65,14 +65,24 @@ public class PurchaseTests
     private static void Pick(IRenderedComponent<Routes> app, Func<IElement> box, Action<IElement> type, string name)
     {
         app.WaitForAssertion(() => Assert.Matches("value=\"[^\"]*-\\d{5}\"", app.Markup), Wait);
-        app.WaitForAssertion(() =>
+        // A step that lands while the form is still starting renders nothing, so each try waits a second.
+        var until = DateTime.UtcNow + Wait;
+        while (true)
         {
-            if (box().GetAttribute("value") == name) return;
-            var choice = box().ParentElement!.QuerySelectorAll(".tax-inv-dropdown-item").FirstOrDefault(d => d.TextContent.Contains(name));
-            if (choice is not null) choice.Click();
-            else if (string.IsNullOrEmpty(box().GetAttribute("value"))) type(box());
-            Assert.Equal(name, box().GetAttribute("value"));
-        }, Wait);
+            try
+            {
+                app.WaitForAssertion(() =>
+                {
+                    if (box().GetAttribute("value") == name) return;
+                    var choice = box().ParentElement!.QuerySelectorAll(".tax-inv-dropdown-item").FirstOrDefault(d => d.TextContent.Contains(name));
+                    if (choice is not null) choice.Click();
+                    else if (string.IsNullOrEmpty(box().GetAttribute("value"))) type(box());
+                    Assert.Equal(name, box().GetAttribute("value"));
+                }, TimeSpan.FromSeconds(1));
+                return;
+            }
+            catch (Exception) when (DateTime.UtcNow < until) { }
+        }
     }
 
     private static void PickSupplier(IRenderedComponent<Routes> app, string name) =>
