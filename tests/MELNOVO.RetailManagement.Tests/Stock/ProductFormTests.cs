@@ -21,7 +21,7 @@ public class ProductFormTests
 
         StockPages.Set(app, "Item Name", "Toor Dal");
         StockPages.Set(app, "Opening Quantity", "40");
-        app.Find("button[type=submit]").Click();
+        StockPages.ClickUntil(app, "button[type=submit]", () => Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell))));
         app.WaitForAssertion(() => Assert.EndsWith("/products", shell.Navigation.Uri), StockPages.Wait);
         var item = Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell)));
         Assert.Equal("Toor Dal", item.ProductName);
@@ -48,7 +48,7 @@ public class ProductFormTests
         Assert.Empty(shell.Service<Products>().All(StockPages.StoreId(shell)));
 
         StockPages.SetInput(app, "table tbody tr td:nth-child(3) input", DateTime.Today.AddMonths(6).ToString("yyyy-MM-dd"));
-        app.Find("button[type=submit]").Click();
+        StockPages.ClickUntil(app, "button[type=submit]", () => Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell))));
         app.WaitForAssertion(() => Assert.EndsWith("/products", shell.Navigation.Uri), StockPages.Wait);
         var item = Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell)));
         var batch = Assert.Single(item.Batches);
