@@ -8,6 +8,7 @@ public sealed class OpeningBalance
 {
     public decimal? Cash { get; set; }
     public decimal? Bank { get; set; }
+    public DateTime Date { get; set; }
 }
 
 public sealed class OpeningBalances
@@ -24,6 +25,7 @@ public sealed class OpeningBalances
         {
             entry.Cash = cash ?? entry.Cash;
             entry.Bank = bank ?? entry.Bank;
+            entry.Date = MELNOVO.RetailManagement.Domain.BusinessClock.Today;
         }
     }
 }

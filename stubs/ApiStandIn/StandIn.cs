@@ -42,6 +42,7 @@ public static class StandIn
         services.AddSingleton<PurchaseBills>();
         services.AddSingleton<Roles>();
         services.AddSingleton<Expenses>();
+        services.AddSingleton<Ledger>();
 
         services.AddCors();
         services.AddOptions<CorsOptions>().Configure<IConfiguration>((options, configuration) =>
@@ -106,6 +107,7 @@ public static class StandIn
         UserEndpoints.Map(app);
         RoleEndpoints.Map(app);
         ExpenseEndpoints.Map(app);
+        AccountingEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>

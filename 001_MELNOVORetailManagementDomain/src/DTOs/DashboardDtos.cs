@@ -24,9 +24,20 @@ public class CashBankBalance
 }
 
 /// <summary>
-/// Profit and loss over a period.
+/// Profit and loss over a period. Purchases are expensed when billed: PurchaseCost is the purchase
+/// account's part of TotalExpenses, OperatingExpenses the rest. NetProfit or NetLoss is set, the
+/// other is zero.
 /// </summary>
 public class ProfitAndLossReport
 {
+    public DateTime FromDate { get; set; }
+    public DateTime ToDate { get; set; }
+    public List<ReportItem> IncomeItems { get; set; } = new();
+    public decimal TotalIncome { get; set; }
+    public List<ReportItem> ExpenseItems { get; set; } = new();
+    public decimal TotalExpenses { get; set; }
+    public decimal PurchaseCost { get; set; }
     public decimal OperatingExpenses { get; set; }
+    public decimal NetProfit { get; set; }
+    public decimal NetLoss { get; set; }
 }

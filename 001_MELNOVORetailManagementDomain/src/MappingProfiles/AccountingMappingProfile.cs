@@ -1,10 +1,16 @@
 using AutoMapper;
+using MELNOVO.RetailManagement.Domain.DTOs;
 
 namespace MELNOVO.RetailManagement.Domain.MappingProfiles;
 
 /// <summary>
-/// Holds the maps that a caller in this repository uses; none does yet.
+/// The edit forms of the chart of accounts and of journal entries start from the detail read.
 /// </summary>
 public class AccountingMappingProfile : Profile
 {
+    public AccountingMappingProfile()
+    {
+        CreateMap<GetAccount, UpdateAccount>();
+        CreateMap<GetJournalEntry, UpdateJournalEntry>();
+    }
 }

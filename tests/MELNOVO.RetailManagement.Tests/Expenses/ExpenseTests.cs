@@ -30,6 +30,8 @@ public class ExpenseTests
         var store = shell.Service<ApiStandIn.Stores>().All[0];
         store.SetupSeen = true;
         store.IndustryType = industry;
+        // Money in the books, so that paying an expense meets no low-balance question.
+        shell.Service<OpeningBalances>().Save(store.Id, 100000, 100000);
         await shell.SignInAsync();
         return (shell, store.Id);
     }

@@ -26,6 +26,8 @@ public class PurchaseTests
         shell.Service<ApiStandIn.Stores>().All[0].SetupSeen = true;
         await shell.SignInAsync();
         var storeId = shell.Service<ApiStandIn.Stores>().All[0].Id;
+        // Money in the books, so that paying a bill meets no low-balance question.
+        shell.Service<OpeningBalances>().Save(storeId, 100000, 100000);
         var supplier = shell.Service<ApiStandIn.Parties>().Add(storeId,
             new CreateParty { Name = "Ravi Supplies", Type = Party.TypeEnum.Supplier, Mobile = "9876543210" });
         var item = shell.Service<ApiStandIn.Products>().Add(new Product

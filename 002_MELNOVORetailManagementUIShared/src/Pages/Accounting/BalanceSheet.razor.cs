@@ -40,7 +40,7 @@ public partial class BalanceSheet : BaseComponent
             try
             {
                 var endpoint = $"api/accountingreport/ViewBalanceSheet?asOnDate={_asOnDate.Value:yyyy-MM-dd}";
-                var response = await ApiService.GetAsync<Common.Domain.APIs.ResponseModel<BalanceSheetReport>>(endpoint);
+                var response = await ApiService.GetAsync<MELNOVO.Common.Domain.APIs.ResponseModel<BalanceSheetReport>>(endpoint);
                 // A success flag with no data counts as a failure, and the last report stays on
                 // screen.
                 if (response?.IsSuccess == true && response.Data != null)

@@ -67,7 +67,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
                     if (_selectedIsApproved.HasValue) queryParams += $"&isApproved={_selectedIsApproved.Value}";
                     if (_selectedIsManual.HasValue) queryParams += $"&isManual={_selectedIsManual.Value}";
 
-                    var response = await ApiService.GetAsync<Common.Domain.APIs.ResponseModel<PagedResult<List<JournalEntryListItem>>>>($"api/journalentry/ViewJournalEntryList?{queryParams}");
+                    var response = await ApiService.GetAsync<MELNOVO.Common.Domain.APIs.ResponseModel<PagedResult<List<JournalEntryListItem>>>>($"api/journalentry/ViewJournalEntryList?{queryParams}");
                     // A response that reports success but has null Data counts as a failure.
                     if (response?.IsSuccess == true && response.Data != null)
                     {
@@ -169,7 +169,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
         {
             // The list item does not carry the full entry, so the detail is fetched and mapped to
             // UpdateJournalEntry before the dialog opens.
-            var response = await ApiService.GetAsync<Common.Domain.APIs.ResponseModel<GetJournalEntry>>($"api/journalentry/ViewJournalEntryDetail/{entry.Id}");
+            var response = await ApiService.GetAsync<MELNOVO.Common.Domain.APIs.ResponseModel<GetJournalEntry>>($"api/journalentry/ViewJournalEntryDetail/{entry.Id}");
             if (response?.IsSuccess == true && response.Data != null)
             {
                 var updateModel = Mapper.Map<UpdateJournalEntry>(response.Data);
@@ -204,7 +204,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
 
         private async Task ViewEntry(Guid id)
         {
-            var response = await ApiService.GetAsync<Common.Domain.APIs.ResponseModel<GetJournalEntry>>($"api/journalentry/ViewJournalEntryDetail/{id}");
+            var response = await ApiService.GetAsync<MELNOVO.Common.Domain.APIs.ResponseModel<GetJournalEntry>>($"api/journalentry/ViewJournalEntryDetail/{id}");
             if (response?.IsSuccess == true && response.Data != null)
             {
                 var parameters = new DialogParameters<JournalEntryViewDialog>
@@ -244,7 +244,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
                 {
                     try
                     {
-                        var response = await ApiService.PostAsync<Common.Domain.APIs.ResponseModel<object>>($"api/journalentry/ApproveJournalEntry/{id}", null);
+                        var response = await ApiService.PostAsync<MELNOVO.Common.Domain.APIs.ResponseModel<object>>($"api/journalentry/ApproveJournalEntry/{id}", null);
                         if (response?.IsSuccess == true)
                         {
                             ShowSuccess("Journal entry approved successfully", 1500);
@@ -278,7 +278,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
                 {
                     try
                     {
-                        var response = await ApiService.DeleteAsync<Common.Domain.APIs.ResponseModel<object>>($"api/journalentry/DeleteJournalEntry/{id}");
+                        var response = await ApiService.DeleteAsync<MELNOVO.Common.Domain.APIs.ResponseModel<object>>($"api/journalentry/DeleteJournalEntry/{id}");
                         if (response?.IsSuccess == true)
                         {
                             ShowSuccess("Journal entry deleted successfully", 1500);
