@@ -136,7 +136,7 @@ public sealed class Ledger(Sales sales, PurchaseBills bills, Expenses expenses, 
     public GetJournalEntry AddEntry(Guid storeId, CreateJournalEntry entry)
     {
         var stored = new GetJournalEntry { Id = Guid.NewGuid(), IsManual = true };
-        Copy(entry, stored);
+        Copy(entry.EntryDate, entry.Reference, entry.Narration, entry.Lines, stored);
         var books = Of(storeId);
         lock (books) books.Manual.Add(stored);
         return stored;
@@ -149,7 +149,8 @@ public sealed class Ledger(Sales sales, PurchaseBills bills, Expenses expenses, 
         lock (books) return books.Manual.FirstOrDefault(e => e.Id == id);
     }
 
-    public void UpdateEntry(GetJournalEntry stored, CreateJournalEntry entry) => Copy(entry, stored);
+    public void UpdateEntry(GetJournalEntry stored, UpdateJournalEntry entry) =>
+        Copy(entry.EntryDate, entry.Reference, entry.Narration, entry.Lines, stored);
 
     public bool RemoveEntry(Guid storeId, Guid id)
     {
@@ -157,12 +158,13 @@ public sealed class Ledger(Sales sales, PurchaseBills bills, Expenses expenses, 
         lock (books) return books.Manual.RemoveAll(e => e.Id == id) > 0;
     }
 
-    private static void Copy(CreateJournalEntry from, GetJournalEntry to)
+    private static void Copy(DateTime? date, string? reference, string? narration, List<JournalEntryLineDto> lines,
+        GetJournalEntry to)
     {
-        to.EntryDate = from.EntryDate.Date;
-        to.Reference = from.Reference;
-        to.Narration = from.Narration;
-        to.Lines = from.Lines.Select(l => new JournalEntryLineDto
+        to.EntryDate = (date ?? BusinessClock.Today).Date;
+        to.Reference = reference;
+        to.Narration = narration;
+        to.Lines = lines.Select(l => new JournalEntryLineDto
         {
             AccountId = l.AccountId, DebitAmount = l.DebitAmount, CreditAmount = l.CreditAmount, Narration = l.Narration,
         }).ToList();
@@ -176,7 +178,8 @@ public sealed class Ledger(Sales sales, PurchaseBills bills, Expenses expenses, 
         var books = Of(storeId);
         List<GetOwnerTransaction> owner;
         lock (books) owner = books.Owner.ToList();
-        return Openings(storeId).Concat(owner).OrderByDescending(t => t.TransactionDate).ToList();
+        // Newest first; on one day the later entry first and the opening balances last.
+        return Openings(storeId).Concat(owner).Reverse().OrderByDescending(t => t.TransactionDate).ToList();
     }
 
     public GetOwnerTransaction AddOwnerTransaction(Guid storeId, CreateOwnerTransaction transaction)

@@ -110,11 +110,12 @@ public class GetJournalEntry : JournalEntryListItem
 }
 
 /// <summary>
-/// A new manual journal entry.
+/// A new manual journal entry. EntryDate is nullable as the form's date picker binds it; no date
+/// means today.
 /// </summary>
 public class CreateJournalEntry
 {
-    public DateTime EntryDate { get; set; } = BusinessClock.Today;
+    public DateTime? EntryDate { get; set; } = BusinessClock.Today;
 
     [MaxLength(100)]
     public string? Reference { get; set; }
@@ -126,11 +127,21 @@ public class CreateJournalEntry
 }
 
 /// <summary>
-/// An edited manual journal entry.
+/// An edited manual journal entry. Not a CreateJournalEntry: the entry dialog tells the two apart
+/// by type.
 /// </summary>
-public class UpdateJournalEntry : CreateJournalEntry
+public class UpdateJournalEntry
 {
     public Guid Id { get; set; }
+    public DateTime? EntryDate { get; set; }
+
+    [MaxLength(100)]
+    public string? Reference { get; set; }
+
+    [MaxLength(500)]
+    public string? Narration { get; set; }
+
+    public List<JournalEntryLineDto> Lines { get; set; } = new();
 }
 
 /// <summary>

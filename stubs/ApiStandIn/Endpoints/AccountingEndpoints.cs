@@ -94,7 +94,7 @@ public static class AccountingEndpoints
         entry.MapPost("AddJournalEntry", (CreateJournalEntry body, HttpContext context, Users users, Ledger ledger) =>
         {
             var storeId = StoreId(context, users);
-            if (Unposted(body, ledger, storeId) is { } refused) return Api.Fail(refused);
+            if (Unposted(body.Lines, ledger, storeId) is { } refused) return Api.Fail(refused);
             return Api.Ok(ledger.AddEntry(storeId, body), "Journal entry created. It waits for approval.");
         });
 
@@ -103,7 +103,7 @@ public static class AccountingEndpoints
         {
             var storeId = StoreId(context, users);
             if (Pending(ledger, storeId, body.Id, out var stored) is { } failed) return failed;
-            if (Unposted(body, ledger, storeId) is { } refused) return Api.Fail(refused);
+            if (Unposted(body.Lines, ledger, storeId) is { } refused) return Api.Fail(refused);
             ledger.UpdateEntry(stored!, body);
             return Api.Ok(null, "Journal entry updated.");
         });
@@ -336,9 +336,9 @@ public static class AccountingEndpoints
     }
 
     /// <summary>Why the entry cannot be kept, or null: two lines or more, each on a known account and one side, balanced.</summary>
-    private static string? Unposted(CreateJournalEntry entry, Ledger ledger, Guid storeId)
+    private static string? Unposted(List<JournalEntryLineDto>? lines, Ledger ledger, Guid storeId)
     {
-        var lines = entry.Lines ?? [];
+        lines ??= [];
         if (lines.Count < 2) return "At least 2 line items are required";
         if (lines.Any(l => ledger.FindAccount(storeId, l.AccountId) is null)) return "Please select an account for all lines";
         if (lines.Any(l => (l.DebitAmount > 0) == (l.CreditAmount > 0) || l.DebitAmount < 0 || l.CreditAmount < 0))

@@ -193,6 +193,8 @@ public class PurchaseTests
         app.WaitForAssertion(() => Row(bills[0]).QuerySelector("button")!.Click(), Wait);
         app.WaitForAssertion(() => app.Find(".modal input[step='0.01']").Change("2000"), Wait);
         app.Find(".modal form").Submit();
+        // The refusal comes after the cash/bank check and the post, not with the first render.
+        app.WaitForAssertion(() => Assert.Contains("The payment is more than", app.Markup), Wait);
         app.WaitForAssertion(() => Assert.False(app.Find(".modal button[type='submit']").HasAttribute("disabled")), Wait);
         Assert.Equal(0m, Stored(bills[0]).PaidAmount);
 
