@@ -26,6 +26,8 @@ public class PurchaseTests
         shell.Service<ApiStandIn.Stores>().All[0].SetupSeen = true;
         await shell.SignInAsync();
         var storeId = shell.Service<ApiStandIn.Stores>().All[0].Id;
+        // Money in the books, so that paying a bill meets no low-balance question.
+        shell.Service<OpeningBalances>().Save(storeId, 100000, 100000);
         var supplier = shell.Service<ApiStandIn.Parties>().Add(storeId,
             new CreateParty { Name = "Ravi Supplies", Type = Party.TypeEnum.Supplier, Mobile = "9876543210" });
         var item = shell.Service<ApiStandIn.Products>().Add(new Product
@@ -191,6 +193,8 @@ public class PurchaseTests
         app.WaitForAssertion(() => Row(bills[0]).QuerySelector("button")!.Click(), Wait);
         app.WaitForAssertion(() => app.Find(".modal input[step='0.01']").Change("2000"), Wait);
         app.Find(".modal form").Submit();
+        // The refusal comes after the cash/bank check and the post, not with the first render.
+        app.WaitForAssertion(() => Assert.Contains("The payment is more than", app.Markup), Wait);
         app.WaitForAssertion(() => Assert.False(app.Find(".modal button[type='submit']").HasAttribute("disabled")), Wait);
         Assert.Equal(0m, Stored(bills[0]).PaidAmount);
 
