@@ -39,10 +39,13 @@ public static class SalesEndpoints
         sales.MapGet("GetTotalOutstanding", (HttpContext context, Users users, Sales store) =>
             Api.Ok(store.All(users.Current(context.User)!.StoreId).Sum(Sales.Outstanding)));
 
-        // SalesSummary of the tax invoices dated in the range (either end may be left open).
+        // SalesSummary of the tax invoices dated in the range (either end may be left open), with
+        // their totals of today, this month and last month (business days, BusinessClock).
         sales.MapGet("ViewSalesSummary", (DateTime? fromDate, DateTime? toDate, Guid? partyId,
             HttpContext context, Users users, Sales store) =>
         {
+            var today = BusinessClock.Today;
+            var month = new DateTime(today.Year, today.Month, 1);
             var invoices = store.All(users.Current(context.User)!.StoreId)
                 .Where(s => Sales.Sign(s) > 0 && (partyId is null || s.PartyId == partyId))
                 .Where(s => InRange(s.InvoiceDate, fromDate, toDate))
@@ -56,6 +59,9 @@ public static class SalesEndpoints
                 PaidInvoices = invoices.Count(s => Sales.Outstanding(s) <= 0),
                 PendingInvoices = invoices.Count(s => Sales.Outstanding(s) > 0),
                 AverageInvoiceValue = invoices.Count == 0 ? 0 : invoices.Average(s => s.GrandTotal),
+                TodaySales = invoices.Where(s => InRange(s.InvoiceDate, today, today)).Sum(s => s.GrandTotal),
+                ThisMonthSales = invoices.Where(s => InRange(s.InvoiceDate, month, month.AddMonths(1).AddDays(-1))).Sum(s => s.GrandTotal),
+                LastMonthSales = invoices.Where(s => InRange(s.InvoiceDate, month.AddMonths(-1), month.AddDays(-1))).Sum(s => s.GrandTotal),
             });
         });
 
