@@ -53,14 +53,15 @@ public class DashboardTests
     }
 
     /// <summary>A tax invoice of the soap at 100 + 18%, dated as the form dates it, through the stand-in's endpoint.</summary>
-    private static async Task<GetSales> SellAsync(Shop shop, decimal quantity, decimal paid, DateTime? date = null)
+    private static async Task<GetSales> SellAsync(Shop shop, decimal quantity, decimal paid, DateTime? date = null,
+        PaymentMode mode = PaymentMode.Cash)
     {
         var response = await shop.Api.PostAsync<ResponseModel<GetSales>>("api/sales/AddSales", new AddSales
         {
             PartyId = shop.Customer.Id, SalesType = SalesTypeEnum.TaxInvoice, ApplyRoundOff = true,
             InvoiceDate = date ?? BusinessClock.Today,
             SalesDetails = [new AddSalesDetail { ProductId = shop.Soap.Id, Quantity = quantity, UnitPrice = 100, TaxRate = 18 }],
-            PaymentHistory = paid > 0 ? [new SalesPaymentHistoryDTO { Amount = paid, PaymentMode = PaymentMode.Cash }] : [],
+            PaymentHistory = paid > 0 ? [new SalesPaymentHistoryDTO { Amount = paid, PaymentMode = mode }] : [],
         });
         Assert.True(response!.IsSuccess, response.Message);
         return response.Data!;
@@ -79,7 +80,7 @@ public class DashboardTests
         var shell = shop.Shell;
         var today = BusinessClock.Today;
         var paid = await SellAsync(shop, 2, 236);
-        var partPaid = await SellAsync(shop, 1, 50);
+        var partPaid = await SellAsync(shop, 1, 50, mode: PaymentMode.Online);
         await SellAsync(shop, 1, 118, new DateTime(today.Year, today.Month, 1).AddMonths(-1));
         var supplier = shell.Service<ApiStandIn.Parties>().Add(shop.StoreId,
             new CreateParty { Name = "Ravi Supplies", Type = Party.TypeEnum.Supplier, Mobile = "9876500000" });
@@ -90,6 +91,8 @@ public class DashboardTests
         });
         Assert.True(bill!.IsSuccess, bill.Message);
         shell.Service<ApiStandIn.Products>().Add(new Product { StoreId = shop.StoreId, ProductName = "Syrup", AvailableQuantity = 4 });
+        shell.Service<ApiStandIn.Expenses>().Add(shop.StoreId,
+            new CreateExpense { Amount = 150, Category = "Rent", PaymentMode = PaymentMode.Cash, ExpenseDate = today });
 
         var app = shop.Open();
 
@@ -101,6 +104,11 @@ public class DashboardTests
         Assert.Contains("₹354.00", Card(app, "Current Month Sales").TextContent);
         Assert.Contains("▲ +200.0% MOM", Card(app, "Current Month Sales").TextContent);
         Assert.Contains("₹472.00", Card(app, "Total Sales").TextContent);
+        // Cash: 236 + 118 received less the 150 rent; bank: the 50 paid online. The year's running costs: the rent.
+        app.WaitForAssertion(() => Assert.Contains("₹254.00", Card(app, "Cash + Bank").TextContent), Wait);
+        Assert.Contains("Cash ₹204.00 · Bank ₹50.00", Card(app, "Cash + Bank").TextContent);
+        Assert.Contains("₹150.00", Card(app, "Expenses (this FY)").TextContent);
+        Assert.Contains("FY " + FinancialYear.LabelOf(today), Card(app, "Expenses (this FY)").TextContent);
 
         app.WaitForAssertion(() => Assert.Contains(paid.InvoiceNo!, app.Find(".dashboard-compact-table").TextContent), Wait);
         Assert.Contains(partPaid.InvoiceNo!, app.Find(".dashboard-compact-table").TextContent);
@@ -139,6 +147,7 @@ public class DashboardTests
                  {
                      ("Today Sales", "/sales"), ("Received", "/sales"), ("Outstanding", "/sales?paymentStatus=Unpaid"),
                      ("Current Month Sales", "/sales"), ("Total Sales", "/sales"),
+                     ("Cash + Bank", "/accounting/balance-sheet"), ("Expenses (this FY)", "/expenses"),
                  })
             Opens(() => Card(app, label), url);
 
