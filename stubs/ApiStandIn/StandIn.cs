@@ -106,6 +106,7 @@ public static class StandIn
         UserEndpoints.Map(app);
         RoleEndpoints.Map(app);
         ExpenseEndpoints.Map(app);
+        ReportEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>

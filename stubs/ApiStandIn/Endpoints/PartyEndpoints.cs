@@ -199,7 +199,7 @@ public static class PartyEndpoints
     /// each entry in the range with the running balance, and the closing balance. For a customer
     /// what raises the balance is a debit; for a supplier it is a credit.
     /// </summary>
-    private static PartyStatement Statement(GetParty party, DateTime fromDate, DateTime toDate, Sales sales, PurchaseBills bills)
+    internal static PartyStatement Statement(GetParty party, DateTime fromDate, DateTime toDate, Sales sales, PurchaseBills bills)
     {
         var isSupplier = party.Type == Party.TypeEnum.Supplier;
         var statement = new PartyStatement { PartyId = party.Id, PartyName = party.Name, FromDate = fromDate, ToDate = toDate };

@@ -19,13 +19,16 @@ public static class PurchaseEndpoints
         // type (its name or number) when purchaseType is given, matching the search in number,
         // supplier name or mobile, dated in the range when given.
         purchase.MapGet("ViewPurchaseList", (int? page, int? size, Guid? partyId, string? purchaseType, string? searchTerm,
-            DateTime? fromDate, DateTime? toDate, HttpContext context, Users users, PurchaseBills store) =>
+            string? paymentStatus, DateTime? fromDate, DateTime? toDate, Guid? storeId, HttpContext context, Users users,
+            PurchaseBills store) =>
         {
             var text = searchTerm?.Trim();
             PurchaseTypeEnum? type = Enum.TryParse<PurchaseTypeEnum>(purchaseType, true, out var parsed) ? parsed : null;
-            var list = store.All(users.Current(context.User)!.StoreId)
+            PaymentStatus? status = Enum.TryParse<PaymentStatus>(paymentStatus, true, out var paid) ? paid : null;
+            var list = store.All(storeId ?? users.Current(context.User)!.StoreId)
                 .Where(b => partyId is null || b.PartyId == partyId)
                 .Where(b => type is null || b.PurchaseType == type)
+                .Where(b => status is null || b.PaymentStatus == status)
                 .Where(b => string.IsNullOrEmpty(text)
                     || (b.InvoiceNo?.Contains(text, StringComparison.OrdinalIgnoreCase) ?? false)
                     || (b.Party?.Name?.Contains(text, StringComparison.OrdinalIgnoreCase) ?? false)

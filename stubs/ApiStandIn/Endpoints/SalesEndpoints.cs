@@ -18,11 +18,11 @@ public static class SalesEndpoints
         // PagedResult<List<GetSales>>, newest first: of one party, matching the search (number, party
         // name or mobile), of one payment status (its name), with payments received, dated in range.
         sales.MapGet("ViewSalesList", (int? page, int? size, Guid? partyId, string? searchTerm, string? paymentStatus,
-            bool? hasReceipts, DateTime? fromDate, DateTime? toDate, HttpContext context, Users users, Sales store) =>
+            bool? hasReceipts, DateTime? fromDate, DateTime? toDate, Guid? storeId, HttpContext context, Users users, Sales store) =>
         {
             var text = searchTerm?.Trim();
             PaymentStatus? status = Enum.TryParse<PaymentStatus>(paymentStatus, true, out var parsed) ? parsed : null;
-            var list = store.All(users.Current(context.User)!.StoreId)
+            var list = store.All(storeId ?? users.Current(context.User)!.StoreId)
                 .Where(s => partyId is null || s.PartyId == partyId)
                 .Where(s => string.IsNullOrEmpty(text)
                     || (s.InvoiceNo?.Contains(text, StringComparison.OrdinalIgnoreCase) ?? false)

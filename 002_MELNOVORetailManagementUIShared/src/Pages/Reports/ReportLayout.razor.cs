@@ -46,6 +46,8 @@ public class ReportLayout : BaseComponent
             // replace: true keeps "/reports" out of history, so going back does not land on it and
             // redirect again.
             Navigation.NavigateTo("/reports/Sale", forceLoad: false, replace: true);
+            // The same instance then gets ReportType "Sale", which is no change, so load it here.
+            await ReloadSummaryAsync();
             return;
         }
 
