@@ -33,10 +33,10 @@ public class ReportTests
         public IRenderedComponent<Routes> App { get; private set; } = null!;
         private IAPIService Api => Shell.Ctx.Services.GetRequiredService<IAPIService>();
 
-        public static async Task<Shop> StartAsync()
+        public static async Task<Shop> StartAsync(bool paid = true)
         {
             var shell = await ShellHarness.StartAsync();
-            shell.Service<Billing>().MarkPaid();
+            if (paid) shell.Service<Billing>().MarkPaid();
             var store = shell.Service<ApiStandIn.Stores>().All[0];
             store.SetupSeen = true;
             (store.StateCode, store.GSTIN) = ("27", "27AAAAA0000A1Z5");
@@ -138,7 +138,8 @@ public class ReportTests
         var old = await shop.SellAsync(shop.Asha, 3, daysAgo: 40);
         var paidBill = await shop.BuyAsync(1, paid: 112);
         var dueBill = await shop.BuyAsync(2);
-        var app = shop.Open("/reports/Sale");
+        // The bare route, as the global search opens it, goes on to the Sale tab with its cards.
+        var app = shop.Open("/reports");
 
         app.WaitForAssertion(() => Assert.All(new[] { paid, trader, old }, s => Assert.Contains(s.InvoiceNo!, Rows(app))), Wait);
         app.WaitForAssertion(() => Assert.Equal(["₹708.00", "₹118.00", "₹590.00", "3"], Cards(app)), Wait);
@@ -288,5 +289,19 @@ public class ReportTests
         shop.Shell.Navigation.NavigateTo("/reports/AllParties");
         app.WaitForAssertion(() => Assert.Contains("/reports/AllParties", shop.Shell.Navigation.Uri), Wait);
         app.WaitForAssertion(() => Assert.Contains("This report tab will load its dedicated component.", app.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task An_unpaid_store_meets_the_expiry_message_on_the_gst_returns_and_on_a_download()
+    {
+        await using var shop = await Shop.StartAsync(paid: false);
+        var app = shop.Open("/reports/GSTReport");
+
+        app.WaitForAssertion(() => Assert.Contains("Your subscription has expired", app.Find(".alert-danger").TextContent), Wait);
+        shop.Shell.Navigation.NavigateTo("/reports/Sale");
+        app.WaitForAssertion(() => Assert.Contains("No Transaction Found", app.Markup), Wait);
+        app.FindAll("button").First(b => b.TextContent.Trim().EndsWith("Excel")).Click();
+        app.WaitForAssertion(() => Assert.Contains("HTTP 403: Your subscription has expired", app.Find(".mud-snackbar").TextContent), Wait);
+        Assert.Empty(shop.Saved);
     }
 }
