@@ -108,6 +108,7 @@ public static class StandIn
         RoleEndpoints.Map(app);
         ExpenseEndpoints.Map(app);
         AccountingEndpoints.Map(app);
+        ReportEndpoints.Map(app);
     }
 
     /// <summary>The owner from "SeedOwner" and one store of theirs.</summary>
