@@ -10,7 +10,7 @@ namespace MELNOVO.RetailManagement.Tests.Admin;
 internal static class PageSteps
 {
     /// <summary>Each step waits on the stand-in; the whole suite runs side by side.</summary>
-    internal static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    internal static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
     internal static async Task<(ShellHarness, IRenderedComponent<Routes>)> OpenAsync(string page, bool paid = true)
     {

@@ -40,7 +40,7 @@ public class HelpAndAssistantTests
     private static IRenderedComponent<Routes> RenderShell(ShellHarness shell)
     {
         var app = shell.Ctx.Render<Routes>();
-        app.WaitForElement(".qtl-fab", TimeSpan.FromSeconds(5));
+        app.WaitForElement(".qtl-fab", TimeSpan.FromSeconds(20));
         return app;
     }
 

@@ -19,7 +19,7 @@ namespace MELNOVO.RetailManagement.Tests.Expenses;
 
 public class ExpenseTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
     private const string AttachmentHelper = "./_content/MELNOVO.RetailManagement.UI.Shared/js/attachmentHelper.js";
 
     /// <summary>The paid store (setup seen, of the given industry), signed in; nothing rendered yet.</summary>

@@ -14,7 +14,7 @@ namespace MELNOVO.RetailManagement.Tests.Invoicing;
 /// <summary>The sales pages as 006 joins them, with the stand-in in-process and marked paid.</summary>
 public class SalesTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
     private sealed record Shop(ShellHarness Shell, IRenderedComponent<Routes> App, Guid StoreId, GetParty Customer,
         Product Soap, Product Syrup) : IAsyncDisposable

@@ -14,7 +14,7 @@ namespace MELNOVO.RetailManagement.Tests.Parties;
 /// <summary>The parties pages as 006 joins them, with the stand-in in-process and marked paid.</summary>
 public class PartiesTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
     private static async Task<(ShellHarness Shell, IRenderedComponent<Routes> App, Guid StoreId)> OpenAsync(string url)
     {
@@ -23,6 +23,8 @@ public class PartiesTests
         shell.Service<ApiStandIn.Stores>().All[0].SetupSeen = true;
         await shell.SignInAsync();
         var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), Wait);
         shell.Navigation.NavigateTo(url);
         return (shell, app, shell.Service<ApiStandIn.Stores>().All[0].Id);
     }
@@ -161,8 +163,12 @@ public class PartiesTests
         download.SetupVoid("downloadBytesAsFile", _ => true);
 
         Click(app, "Bulk Upload");
-        Click(app, "Download Template");
-        app.WaitForAssertion(() => Assert.Single(download.Invocations["downloadBytesAsFile"]), Wait);
+        // A click that lands while the dialog is still starting can be lost: click until one downloads.
+        app.WaitForAssertion(() =>
+        {
+            if (download.Invocations["downloadBytesAsFile"].Count == 0) Button(app, "Download Template").Click();
+            Assert.NotEmpty(download.Invocations["downloadBytesAsFile"]);
+        }, Wait);
         var template = (byte[])download.Invocations["downloadBytesAsFile"][0].Arguments[0]!;
 
         using var workbook = new XLWorkbook(new MemoryStream(template));

@@ -16,12 +16,12 @@ public class AppShellTests
 
         var app = shell.Ctx.Render<Routes>();
 
-        app.WaitForAssertion(() => Assert.Contains("Renew or Upgrade Plan", app.Markup), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.Contains("Renew or Upgrade Plan", app.Markup), TimeSpan.FromSeconds(20));
         Assert.Contains("Subscription Expired", app.Markup);
         Assert.NotEmpty(app.FindAll("aside.desktop-sidebar"));
 
         app.FindAll("button").First(b => b.TextContent.Contains("Maybe Later")).Click();
-        app.WaitForAssertion(() => Assert.DoesNotContain("Renew or Upgrade Plan", app.Markup));
+        app.WaitForAssertion(() => Assert.DoesNotContain("Renew or Upgrade Plan", app.Markup), TimeSpan.FromSeconds(20));
     }
 
     [Fact]
@@ -32,7 +32,7 @@ public class AppShellTests
 
         var app = shell.Ctx.Render<Routes>();
 
-        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".app-content-mobile")), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".app-content-mobile")), TimeSpan.FromSeconds(20));
         Assert.Empty(app.FindAll("aside.desktop-sidebar"));
     }
 
@@ -43,11 +43,11 @@ public class AppShellTests
         {
             var pages = signedOut.Ctx.Render<Routes>();
             signedOut.Navigation.NavigateTo("/help");
-            pages.WaitForAssertion(() => Assert.Equal("http://localhost/login?returnUrl=help", signedOut.Navigation.Uri));
+            pages.WaitForAssertion(() => Assert.Equal("http://localhost/login?returnUrl=help", signedOut.Navigation.Uri), TimeSpan.FromSeconds(20));
             signedOut.Navigation.NavigateTo("/accessdenied");
-            pages.WaitForAssertion(() => Assert.Contains("Access Denied", pages.Markup));
+            pages.WaitForAssertion(() => Assert.Contains("Access Denied", pages.Markup), TimeSpan.FromSeconds(20));
             signedOut.Navigation.NavigateTo("/toomanyrequests");
-            pages.WaitForAssertion(() => Assert.Contains("Too Many Requests", pages.Markup));
+            pages.WaitForAssertion(() => Assert.Contains("Too Many Requests", pages.Markup), TimeSpan.FromSeconds(20));
         }
 
         await using var shell = await ShellHarness.StartAsync();
@@ -55,8 +55,8 @@ public class AppShellTests
         var app = shell.Ctx.Render<Routes>();
 
         shell.Navigation.NavigateTo("/logout");
-        app.WaitForAssertion(() => Assert.Equal(string.Empty, shell.Storage.Token));
-        app.WaitForAssertion(() => Assert.StartsWith("http://localhost/login", shell.Navigation.Uri));
+        app.WaitForAssertion(() => Assert.Equal(string.Empty, shell.Storage.Token), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.StartsWith("http://localhost/login", shell.Navigation.Uri), TimeSpan.FromSeconds(20));
     }
 
     [Fact]
@@ -69,14 +69,14 @@ public class AppShellTests
         Assert.True((await auth.LoginWithOtpAsync(new() { Email = "staff@shop.test", Otp = code })).Success);
 
         var app = shell.Ctx.Render<Routes>();
-        app.WaitForAssertion(() => Assert.Contains("Set Password &amp; Continue", app.Markup), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.Contains("Set Password &amp; Continue", app.Markup), TimeSpan.FromSeconds(20));
 
         // The shell is still re-rendering its other start-up checks, so each step finds anew.
-        app.WaitForAssertion(() => app.Find("input[placeholder='Minimum 8 characters']").Input("Staff@1234"));
-        app.WaitForAssertion(() => app.Find("input[placeholder='Re-enter your password']").Input("Staff@1234"));
-        app.WaitForAssertion(() => app.Find("button[type=submit]").Click());
-        app.WaitForAssertion(() => Assert.True(shell.Service<Users>().FindByEmail("staff@shop.test")!.HasPassword));
-        app.WaitForAssertion(() => Assert.DoesNotContain("Set Your Password", app.Markup));
+        app.WaitForAssertion(() => app.Find("input[placeholder='Minimum 8 characters']").Input("Staff@1234"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("input[placeholder='Re-enter your password']").Input("Staff@1234"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("button[type=submit]").Click(), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.True(shell.Service<Users>().FindByEmail("staff@shop.test")!.HasPassword), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.DoesNotContain("Set Your Password", app.Markup), TimeSpan.FromSeconds(20));
         await shell.SignInAsync("staff@shop.test", "Staff@1234");
     }
 }

@@ -49,8 +49,6 @@ public sealed class ShellHarness : IAsyncDisposable
     /// <summary><paramref name="routes"/> adds a test's own routes to the stand-in before it starts.</summary>
     public static async Task<ShellHarness> StartAsync(int viewportWidth = 1280, Action<WebApplication>? routes = null)
     {
-        // A loaded machine (as CI's can be) may take longer than bUnit's default second to answer.
-        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(20);
         var api = StandIn.Build([], b => b.WebHost.UseTestServer());
         routes?.Invoke(api);
         await api.StartAsync();

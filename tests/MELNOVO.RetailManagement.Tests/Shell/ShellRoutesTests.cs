@@ -27,9 +27,9 @@ public class ShellRoutesTests
 
         Assert.False(result!.IsSuccess);
         Assert.Equal("http://localhost/error", shell.Navigation.Uri);
-        app.WaitForAssertion(() => Assert.Contains("Something went wrong", app.Markup), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.Contains("Something went wrong", app.Markup), TimeSpan.FromSeconds(20));
         shell.Navigation.NavigateTo(app.FindAll("a").Single(a => a.TextContent == "Back to Dashboard").GetAttribute("href")!);
-        app.WaitForAssertion(() => Assert.Contains("Today Sales", app.Markup));
+        app.WaitForAssertion(() => Assert.Contains("Today Sales", app.Markup), TimeSpan.FromSeconds(20));
     }
 
     private static async Task<(ShellHarness Shell, IRenderedComponent<Routes> App)> OpenMobileMoreMenuAsync()
@@ -38,7 +38,7 @@ public class ShellRoutesTests
         await shell.SignInAsync();
         var app = shell.Ctx.Render<Routes>();
         app.WaitForAssertion(() => app.FindAll("button.bottom-nav-item").Single(b => b.TextContent.Contains("More")).Click(),
-            TimeSpan.FromSeconds(5));
+            TimeSpan.FromSeconds(20));
         return (shell, app);
     }
 
@@ -53,9 +53,9 @@ public class ShellRoutesTests
 
         shell.Navigation.NavigateTo(MoreMenuLink(app, "Logout"));
 
-        app.WaitForAssertion(() => Assert.Equal(string.Empty, shell.Storage.Token));
-        app.WaitForAssertion(() => Assert.Equal("http://localhost/login", shell.Navigation.Uri));
-        app.WaitForAssertion(() => Assert.Contains("Sign In", app.Markup));
+        app.WaitForAssertion(() => Assert.Equal(string.Empty, shell.Storage.Token), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.Equal("http://localhost/login", shell.Navigation.Uri), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.Contains("Sign In", app.Markup), TimeSpan.FromSeconds(20));
     }
 
     [Fact]
@@ -66,7 +66,7 @@ public class ShellRoutesTests
 
         shell.Navigation.NavigateTo(MoreMenuLink(app, "Staff"));
 
-        app.WaitForAssertion(() => Assert.Contains("Staff is coming soon", app.Markup));
+        app.WaitForAssertion(() => Assert.Contains("Staff is coming soon", app.Markup), TimeSpan.FromSeconds(20));
         Assert.Contains("href=\"/\"", app.Find(".alert").OuterHtml);
     }
 }

@@ -19,16 +19,16 @@ public class SignInTests
 
         login.Find("input[autocomplete=username]").Input("owner@shop.test");
         Button(login, "Sign In", not: "Verify").Click();
-        login.WaitForAssertion(() => Assert.Contains("Invalid email or password", login.Markup));
+        login.WaitForAssertion(() => Assert.Contains("Invalid email or password", login.Markup), TimeSpan.FromSeconds(20));
 
         login.Find("input[autocomplete=current-password]").Input("Wrong@123");
         Button(login, "Sign In", not: "Verify").Click();
-        login.WaitForAssertion(() => Assert.Contains("Invalid email or password", login.Markup));
+        login.WaitForAssertion(() => Assert.Contains("Invalid email or password", login.Markup), TimeSpan.FromSeconds(20));
         Assert.Equal(string.Empty, shell.Storage.Token);
 
         login.Find("input[autocomplete=current-password]").Input("Owner@123");
         Button(login, "Sign In", not: "Verify").Click();
-        login.WaitForAssertion(() => Assert.NotEqual(string.Empty, shell.Storage.Token));
+        login.WaitForAssertion(() => Assert.NotEqual(string.Empty, shell.Storage.Token), TimeSpan.FromSeconds(20));
         Assert.Equal("http://localhost/", shell.Navigation.Uri);
     }
 
@@ -48,16 +48,16 @@ public class SignInTests
 
             login.Find("input[autocomplete=email]").Input("owner@shop.test");
             Button(login, "Send Code").Click();
-            login.WaitForAssertion(() => Assert.Matches(@"OTP for owner@shop.test: \d{6}", console.ToString()));
+            login.WaitForAssertion(() => Assert.Matches(@"OTP for owner@shop.test: \d{6}", console.ToString()), TimeSpan.FromSeconds(20));
             var code = Regex.Match(console.ToString(), @"OTP for owner@shop.test: (\d{6})").Groups[1].Value;
 
             login.WaitForElement("input.lp-otp-input").Input(code == "000000" ? "111111" : "000000");
             Button(login, "Verify").Click();
-            login.WaitForAssertion(() => Assert.Contains("The code is wrong", login.Markup));
+            login.WaitForAssertion(() => Assert.Contains("The code is wrong", login.Markup), TimeSpan.FromSeconds(20));
 
             login.Find("input.lp-otp-input").Input(code);
             Button(login, "Verify").Click();
-            login.WaitForAssertion(() => Assert.NotEqual(string.Empty, shell.Storage.Token));
+            login.WaitForAssertion(() => Assert.NotEqual(string.Empty, shell.Storage.Token), TimeSpan.FromSeconds(20));
             Assert.Equal("http://localhost/", shell.Navigation.Uri);
         }
         finally

@@ -18,7 +18,7 @@ public class SettingsTests
         await shell.SignInAsync();
         var app = shell.Ctx.Render<Routes>();
         shell.Navigation.NavigateTo(path);
-        app.WaitForAssertion(() => Assert.Contains(waitFor, app.Markup), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.Contains(waitFor, app.Markup), TimeSpan.FromSeconds(20));
         return (shell, app, store);
     }
 

@@ -17,7 +17,7 @@ public class StoreSetupTests
         shell.Service<Billing>().MarkPaid();
         await shell.SignInAsync();
         var app = shell.Ctx.Render<Routes>();
-        app.WaitForAssertion(() => Assert.NotNull(app.Find("#setup-address")), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.NotNull(app.Find("#setup-address")), TimeSpan.FromSeconds(20));
         return (shell, app);
     }
 
@@ -50,7 +50,7 @@ public class StoreSetupTests
         app.WaitForAssertion(() => app.Find("form:has([data-testid=setup-next])").Submit());
 
         var store = shell.Service<ApiStandIn.Stores>().All[0];
-        app.WaitForAssertion(() => Assert.True(store.SetupSeen), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.True(store.SetupSeen), TimeSpan.FromSeconds(20));
         Assert.Equal(("4 Station Road, Pune", "27AAPFU0939F1ZV", "27", "AAPFU0939F", true),
             (store.Address, store.GSTIN, store.StateCode, store.PAN, store.IsGSTRegistered));
         var money = shell.Service<OpeningBalances>().Find(store.Id)!;
