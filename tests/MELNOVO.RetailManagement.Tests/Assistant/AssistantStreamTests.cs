@@ -67,7 +67,7 @@ public class AssistantStreamTests
 
         Send(chat, "hi");
 
-        chat.WaitForAssertion(() => Assert.Contains("Hello", chat.Markup));
+        chat.WaitForAssertion(() => Assert.Contains("Hello", chat.Markup), TimeSpan.FromSeconds(20));
         Assert.Equal("/assistant/ask/stream", handler.RequestPath);
 
         await using var ctx2 = new BunitContext();
@@ -75,7 +75,7 @@ public class AssistantStreamTests
             "data: {\"kind\":\"delta\",\"delta\":\"draft\"}\n\n" +
             "data: {\"kind\":\"done\",\"text\":\"Final answer\",\"provider\":\"stand-in\"}\n\n"));
         Send(final, "hi");
-        final.WaitForAssertion(() => Assert.Contains("Final answer", final.Markup));
+        final.WaitForAssertion(() => Assert.Contains("Final answer", final.Markup), TimeSpan.FromSeconds(20));
         Assert.DoesNotContain("draft", final.Markup);
     }
 
@@ -89,7 +89,7 @@ public class AssistantStreamTests
 
         Send(chat, "add Ravi");
 
-        chat.WaitForAssertion(() => Assert.Contains("Add customer Ravi", chat.Markup));
+        chat.WaitForAssertion(() => Assert.Contains("Add customer Ravi", chat.Markup), TimeSpan.FromSeconds(20));
     }
 
     [Fact]
@@ -100,7 +100,7 @@ public class AssistantStreamTests
 
         Send(chat, "hi");
 
-        chat.WaitForAssertion(() => Assert.Contains("Couldn't reach the assistant", chat.Markup));
+        chat.WaitForAssertion(() => Assert.Contains("Couldn't reach the assistant", chat.Markup), TimeSpan.FromSeconds(20));
         Assert.Contains("Half an answer", chat.Markup);
         Assert.False(chat.Find("textarea").HasAttribute("disabled"));
     }

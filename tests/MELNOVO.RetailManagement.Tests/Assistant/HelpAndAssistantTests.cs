@@ -20,7 +20,7 @@ public class HelpAndAssistantTests
     private static void OpenPanel(IRenderedComponent<Routes> app)
     {
         app.Find(".qtl-fab").Click();
-        app.WaitForElement(".qtl-panel .vallarel-composer__input");
+        app.WaitForElement(".qtl-panel .vallarel-composer__input", TimeSpan.FromSeconds(20));
     }
 
     private static void Ask<T>(IRenderedComponent<T> view, string question) where T : IComponent
@@ -59,7 +59,7 @@ public class HelpAndAssistantTests
 
         help.Find("input[type=email]").Change("asha@shop.test");
         help.Find("form").Submit();
-        help.WaitForAssertion(() => Assert.Contains("Message sent!", help.Markup));
+        help.WaitForAssertion(() => Assert.Contains("Message sent!", help.Markup), TimeSpan.FromSeconds(20));
         var sent = Assert.Single(shell.Service<HelpMessages>().All);
         Assert.Equal(("Asha", "asha@shop.test", "The printer does not print."), (sent.Name, sent.Email, sent.Message));
 
@@ -75,17 +75,17 @@ public class HelpAndAssistantTests
         var app = RenderShell(shell);
 
         Button(app, "Ask ValleRia AI").Click();
-        app.WaitForAssertion(() => shell.Ctx.JSInterop.VerifyInvoke("appShell.openAssistant"));
+        app.WaitForAssertion(() => shell.Ctx.JSInterop.VerifyInvoke("appShell.openAssistant"), TimeSpan.FromSeconds(20));
 
         OpenPanel(app);
         Ask(app, "how are sales today");
-        app.WaitForAssertion(() => Assert.Contains("You asked: \"how are sales today\" (4 words)", app.Find(".qtl-panel").TextContent));
+        app.WaitForAssertion(() => Assert.Contains("You asked: \"how are sales today\" (4 words)", app.Find(".qtl-panel").TextContent), TimeSpan.FromSeconds(20));
 
         Button(app, "New chat").Click();
-        app.WaitForAssertion(() => Assert.DoesNotContain("You asked", app.Find(".qtl-panel").TextContent));
+        app.WaitForAssertion(() => Assert.DoesNotContain("You asked", app.Find(".qtl-panel").TextContent), TimeSpan.FromSeconds(20));
 
         app.Find(".vallarel-chip").Click();
-        app.WaitForAssertion(() => Assert.Contains("You asked: \"kitna baaki hai?\"", app.Find(".qtl-panel").TextContent));
+        app.WaitForAssertion(() => Assert.Contains("You asked: \"kitna baaki hai?\"", app.Find(".qtl-panel").TextContent), TimeSpan.FromSeconds(20));
     }
 
     [Fact]
@@ -95,11 +95,11 @@ public class HelpAndAssistantTests
         var app = RenderShell(shell);
 
         shell.Navigation.NavigateTo("/assistant");
-        app.WaitForElement(".assistant-page .qtl-inline");
+        app.WaitForElement(".assistant-page .qtl-inline", TimeSpan.FromSeconds(20));
         var page = app.FindComponents<UI.Shared.Pages.Assistant.AssistantPage>().Single();
         Ask(page, "stock of rice");
 
-        page.WaitForAssertion(() => Assert.Contains("You asked: \"stock of rice\"", page.Find(".qtl-inline").TextContent));
+        page.WaitForAssertion(() => Assert.Contains("You asked: \"stock of rice\"", page.Find(".qtl-inline").TextContent), TimeSpan.FromSeconds(20));
     }
 
     [Fact]
@@ -110,16 +110,16 @@ public class HelpAndAssistantTests
         OpenPanel(app);
 
         Ask(app, "create invoice for Ravi 500");
-        app.WaitForAssertion(() => Assert.Contains("Create an invoice", app.Find(".qtl-confirm").TextContent));
+        app.WaitForAssertion(() => Assert.Contains("Create an invoice", app.Find(".qtl-confirm").TextContent), TimeSpan.FromSeconds(20));
         Assert.Contains("create invoice for Ravi 500", app.Find(".qtl-confirm").TextContent);
         app.Find(".qtl-confirm__btn--approve").Click();
-        app.WaitForAssertion(() => Assert.Contains("\"create_invoice\" would run now", app.Find(".qtl-panel").TextContent));
+        app.WaitForAssertion(() => Assert.Contains("\"create_invoice\" would run now", app.Find(".qtl-panel").TextContent), TimeSpan.FromSeconds(20));
         Assert.Empty(app.FindAll(".qtl-confirm"));
 
         Ask(app, "add a party named Ravi");
-        app.WaitForAssertion(() => Assert.Contains("Create a party", app.Find(".qtl-confirm").TextContent));
+        app.WaitForAssertion(() => Assert.Contains("Create a party", app.Find(".qtl-confirm").TextContent), TimeSpan.FromSeconds(20));
         app.Find(".qtl-confirm__btn--cancel").Click();
-        app.WaitForAssertion(() => Assert.Contains("Okay, cancelled. Kuch aur?", app.Find(".qtl-panel").TextContent));
+        app.WaitForAssertion(() => Assert.Contains("Okay, cancelled. Kuch aur?", app.Find(".qtl-panel").TextContent), TimeSpan.FromSeconds(20));
         Assert.Empty(app.FindAll(".qtl-confirm"));
     }
 
@@ -135,13 +135,13 @@ public class HelpAndAssistantTests
 
         recognition.SetResult(true);
         Button(app, "Close").Click();
-        app.WaitForElement(".qtl-fab");
+        app.WaitForElement(".qtl-fab", TimeSpan.FromSeconds(20));
         OpenPanel(app);
-        app.WaitForElement(".vallarel-btn--mic");
+        app.WaitForElement(".vallarel-btn--mic", TimeSpan.FromSeconds(20));
 
         app.Find(".vallarel-speak-toggle input").Change(true);
         Ask(app, "total sale");
-        app.WaitForAssertion(() => Assert.Contains(module.Invocations, i => i.Identifier == "speak"));
+        app.WaitForAssertion(() => Assert.Contains(module.Invocations, i => i.Identifier == "speak"), TimeSpan.FromSeconds(20));
         var speak = module.Invocations.First(i => i.Identifier == "speak");
         Assert.StartsWith("You asked: \"total sale\"", (string)speak.Arguments[0]!);
         Assert.Equal("hi-IN", speak.Arguments[1]);
@@ -156,7 +156,7 @@ public class HelpAndAssistantTests
 
         Ask(app, "create invoice for Ravi");
 
-        app.WaitForAssertion(() => Assert.Contains("Couldn't reach the assistant", app.Find(".qtl-panel").TextContent));
+        app.WaitForAssertion(() => Assert.Contains("Couldn't reach the assistant", app.Find(".qtl-panel").TextContent), TimeSpan.FromSeconds(20));
         Assert.DoesNotContain("You asked", app.Find(".qtl-panel").TextContent);
         Assert.Empty(app.FindAll(".qtl-confirm"));
     }

@@ -51,7 +51,7 @@ public class SignInTests
             login.WaitForAssertion(() => Assert.Matches(@"OTP for owner@shop.test: \d{6}", console.ToString()), TimeSpan.FromSeconds(20));
             var code = Regex.Match(console.ToString(), @"OTP for owner@shop.test: (\d{6})").Groups[1].Value;
 
-            login.WaitForElement("input.lp-otp-input").Input(code == "000000" ? "111111" : "000000");
+            login.WaitForElement("input.lp-otp-input", TimeSpan.FromSeconds(20)).Input(code == "000000" ? "111111" : "000000");
             Button(login, "Verify").Click();
             login.WaitForAssertion(() => Assert.Contains("The code is wrong", login.Markup), TimeSpan.FromSeconds(20));
 

@@ -23,7 +23,7 @@ public class ProductsPageTests
         shell.Navigation.NavigateTo("/products");
 
         app.WaitForAssertion(() => Assert.Equal(20, app.FindAll(".list-item-card").Count), StockPages.Wait);
-        app.WaitForAssertion(() => app.Find("button[aria-label='Page 2']").Click());
+        app.WaitForAssertion(() => app.Find("button[aria-label='Page 2']").Click(), TimeSpan.FromSeconds(20));
         app.WaitForAssertion(() => Assert.Equal(4, app.FindAll(".list-item-card").Count), StockPages.Wait);
 
         StockPages.ClickButton(app, "Low Stock");

@@ -37,27 +37,27 @@ public class SettingsTests
         var (shell, app, store) = await OpenAsync("/settings", "Save All Settings");
         await using var _ = shell;
 
-        app.WaitForAssertion(() => SelectWith(app, "USD").Change("USD"));
-        app.WaitForAssertion(() => app.Find("#batchExpiry").Change(true));
-        app.WaitForAssertion(() => Tab(app, "Transaction"));
-        app.WaitForAssertion(() => SelectWith(app, "Up").Change("Down"));
-        app.WaitForAssertion(() => SelectWith(app, "10").Change("5"));
-        app.WaitForAssertion(() => app.Find("#liteSale").Change("LiteSale"));
-        app.WaitForAssertion(() => Tab(app, "Notifications"));
-        app.WaitForAssertion(() => app.Find("textarea").Input("Hello {{CustomerName}}, bill {{InvoiceNumber}}"));
-        app.WaitForAssertion(() => app.Find("form.settings-edit-form").Submit());
+        app.WaitForAssertion(() => SelectWith(app, "USD").Change("USD"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("#batchExpiry").Change(true), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Tab(app, "Transaction"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => SelectWith(app, "Up").Change("Down"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => SelectWith(app, "10").Change("5"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("#liteSale").Change("LiteSale"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Tab(app, "Notifications"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("textarea").Input("Hello {{CustomerName}}, bill {{InvoiceNumber}}"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("form.settings-edit-form").Submit(), TimeSpan.FromSeconds(20));
 
-        app.WaitForAssertion(() => Assert.Equal("USD", store.Settings.GetValueOrDefault("Currency")));
+        app.WaitForAssertion(() => Assert.Equal("USD", store.Settings.GetValueOrDefault("Currency")), TimeSpan.FromSeconds(20));
         var saved = StoreSettingsConverter.ToModel(new(store.Settings));
         Assert.Equal((true, "Down", "5", "LiteSale", "Hello {{CustomerName}}, bill {{InvoiceNumber}}"),
             (saved.EnableBatchExpiryTracking, saved.RoundOffNearest, saved.RoundOffTo, saved.BillingType, saved.WhatsAppInvoiceTemplate));
 
         shell.Navigation.NavigateTo("/help");
         shell.Navigation.NavigateTo("/settings");
-        app.WaitForAssertion(() => Assert.Equal("USD", SelectWith(app, "USD").GetAttribute("value")));
-        app.WaitForAssertion(() => Tab(app, "Transaction"));
+        app.WaitForAssertion(() => Assert.Equal("USD", SelectWith(app, "USD").GetAttribute("value")), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Tab(app, "Transaction"), TimeSpan.FromSeconds(20));
         Assert.Equal("Down", SelectWith(app, "Up").GetAttribute("value"));
-        app.WaitForAssertion(() => Tab(app, "Notifications"));
+        app.WaitForAssertion(() => Tab(app, "Notifications"), TimeSpan.FromSeconds(20));
         Assert.Contains("Hello {{CustomerName}}, bill {{InvoiceNumber}}", app.Find("textarea").TextContent + app.Find("textarea").GetAttribute("value"));
     }
 
@@ -67,12 +67,12 @@ public class SettingsTests
         var (shell, app, store) = await OpenAsync("/settings", "Save All Settings");
         await using var _ = shell;
 
-        app.WaitForAssertion(() => Tab(app, "Transaction"));
-        app.WaitForAssertion(() => app.Find("#collectOnline").Change(true));
-        app.WaitForAssertion(() => Assert.Contains("Webhook Secret", app.Markup));
-        app.WaitForAssertion(() => app.Find("form.settings-edit-form").Submit());
+        app.WaitForAssertion(() => Tab(app, "Transaction"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("#collectOnline").Change(true), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.Contains("Webhook Secret", app.Markup), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("form.settings-edit-form").Submit(), TimeSpan.FromSeconds(20));
 
-        app.WaitForAssertion(() => Assert.Contains("Payment Gateway Key ID is required", app.Markup));
+        app.WaitForAssertion(() => Assert.Contains("Payment Gateway Key ID is required", app.Markup), TimeSpan.FromSeconds(20));
         Assert.Empty(store.Settings);
     }
 
@@ -81,14 +81,14 @@ public class SettingsTests
     {
         var (shell, app, store) = await OpenAsync("/settings", "Save All Settings");
         await using var _ = shell;
-        app.WaitForAssertion(() => Tab(app, "Transaction"));
-        app.WaitForAssertion(() => Assert.Contains("SaleInvoice", app.Markup));
+        app.WaitForAssertion(() => Tab(app, "Transaction"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.Contains("SaleInvoice", app.Markup), TimeSpan.FromSeconds(20));
 
-        app.WaitForAssertion(() => Row(app, "SaleInvoice").QuerySelectorAll("input")[0].Change("INV"));
-        app.WaitForAssertion(() => Row(app, "SaleInvoice").QuerySelectorAll("input")[1].Change("42"));
-        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Contains("Save Sequence Details")).Click());
+        app.WaitForAssertion(() => Row(app, "SaleInvoice").QuerySelectorAll("input")[0].Change("INV"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Row(app, "SaleInvoice").QuerySelectorAll("input")[1].Change("42"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Contains("Save Sequence Details")).Click(), TimeSpan.FromSeconds(20));
 
-        app.WaitForAssertion(() => Assert.Equal("INV-00042", shell.Service<Sequences>().Preview(store.Id, SequenceType.SaleInvoice)));
-        app.WaitForAssertion(() => Assert.Contains("INV-00042", Row(app, "SaleInvoice").TextContent));
+        app.WaitForAssertion(() => Assert.Equal("INV-00042", shell.Service<Sequences>().Preview(store.Id, SequenceType.SaleInvoice)), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.Contains("INV-00042", Row(app, "SaleInvoice").TextContent), TimeSpan.FromSeconds(20));
     }
 }

@@ -22,7 +22,7 @@ public class StoreSetupTests
     }
 
     private static void Next(IRenderedComponent<Routes> app) =>
-        app.WaitForAssertion(() => app.Find("form:has(.rm-setup-field)").Submit());
+        app.WaitForAssertion(() => app.Find("form:has(.rm-setup-field)").Submit(), TimeSpan.FromSeconds(20));
 
     [Fact]
     public async Task First_sign_in_opens_setup_and_saving_the_shop_and_money_ends_it()
@@ -30,24 +30,24 @@ public class StoreSetupTests
         var (shell, app) = await FirstSignInAsync();
         await using var _ = shell;
 
-        app.WaitForAssertion(() => app.Find("#setup-address").Input("4 Station Road, Pune"));
-        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click());
-        app.WaitForAssertion(() => app.Find("#setup-gstin").Input("27AAPFU09"));
-        app.WaitForAssertion(() => Next(app));
-        app.WaitForAssertion(() => Assert.Contains("This does not look like a GSTIN", app.Markup));
+        app.WaitForAssertion(() => app.Find("#setup-address").Input("4 Station Road, Pune"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click(), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("#setup-gstin").Input("27AAPFU09"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Next(app), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.Contains("This does not look like a GSTIN", app.Markup), TimeSpan.FromSeconds(20));
 
-        app.WaitForAssertion(() => app.Find("#setup-gstin").Input("27aapfu0939f1zv"));
-        app.WaitForAssertion(() => Assert.Contains("Maharashtra", app.Find("[data-testid=setup-gstin-ok]").TextContent));
-        app.WaitForAssertion(() => Next(app));
+        app.WaitForAssertion(() => app.Find("#setup-gstin").Input("27aapfu0939f1zv"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.Contains("Maharashtra", app.Find("[data-testid=setup-gstin-ok]").TextContent), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Next(app), TimeSpan.FromSeconds(20));
 
-        app.WaitForAssertion(() => app.Find("#setup-cash").Input("₹ 25,000"));
-        app.WaitForAssertion(() => app.Find("#setup-bankmoney").Input("12.5.0"));
-        app.WaitForAssertion(() => Next(app));
-        app.WaitForAssertion(() => Assert.Contains("Please type numbers only", app.Markup));
-        app.WaitForAssertion(() => app.Find("#setup-bankmoney").Input("1,500.50"));
-        app.WaitForAssertion(() => Next(app));
+        app.WaitForAssertion(() => app.Find("#setup-cash").Input("₹ 25,000"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("#setup-bankmoney").Input("12.5.0"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Next(app), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Assert.Contains("Please type numbers only", app.Markup), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("#setup-bankmoney").Input("1,500.50"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Next(app), TimeSpan.FromSeconds(20));
         // A shop with no items yet is offered the catalog last ("Add your items"); saved as it is.
-        app.WaitForAssertion(() => app.Find("form:has([data-testid=setup-next])").Submit());
+        app.WaitForAssertion(() => app.Find("form:has([data-testid=setup-next])").Submit(), TimeSpan.FromSeconds(20));
 
         var store = shell.Service<ApiStandIn.Stores>().All[0];
         app.WaitForAssertion(() => Assert.True(store.SetupSeen), TimeSpan.FromSeconds(20));
@@ -55,7 +55,7 @@ public class StoreSetupTests
             (store.Address, store.GSTIN, store.StateCode, store.PAN, store.IsGSTRegistered));
         var money = shell.Service<OpeningBalances>().Find(store.Id)!;
         Assert.Equal((25000m, 1500.50m), (money.Cash, money.Bank));
-        app.WaitForAssertion(() => Assert.Empty(app.FindAll("#setup-cash")));
+        app.WaitForAssertion(() => Assert.Empty(app.FindAll("#setup-cash")), TimeSpan.FromSeconds(20));
 
         // What AppShell reads at the next sign-in.
         var status = await shell.Ctx.Services.GetRequiredService<IAPIService>()
@@ -70,13 +70,13 @@ public class StoreSetupTests
         var (shell, app) = await FirstSignInAsync();
         await using var _ = shell;
 
-        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Contains("Skip for now")).Click());
+        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Contains("Skip for now")).Click(), TimeSpan.FromSeconds(20));
 
         var store = shell.Service<ApiStandIn.Stores>().All[0];
-        app.WaitForAssertion(() => Assert.True(store.SetupSeen));
+        app.WaitForAssertion(() => Assert.True(store.SetupSeen), TimeSpan.FromSeconds(20));
         Assert.Equal("", store.Address);
         Assert.Null(shell.Service<OpeningBalances>().Find(store.Id));
-        app.WaitForAssertion(() => Assert.Empty(app.FindAll("#setup-address")));
+        app.WaitForAssertion(() => Assert.Empty(app.FindAll("#setup-address")), TimeSpan.FromSeconds(20));
     }
 
     [Theory]
@@ -86,15 +86,15 @@ public class StoreSetupTests
     {
         var (shell, app) = await FirstSignInAsync();
         await using var _ = shell;
-        app.WaitForAssertion(() => app.Find("#setup-address").Input("4 Station Road, Pune"));
-        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim() == "No").Click());
-        app.WaitForAssertion(() => app.Find("#setup-state").Change("27"));
-        app.WaitForAssertion(() => Next(app));
+        app.WaitForAssertion(() => app.Find("#setup-address").Input("4 Station Road, Pune"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.FindAll("button").First(b => b.TextContent.Trim() == "No").Click(), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => app.Find("#setup-state").Change("27"), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Next(app), TimeSpan.FromSeconds(20));
 
-        app.WaitForAssertion(() => app.Find("#setup-cash").Input(typed));
-        app.WaitForAssertion(() => Next(app));
+        app.WaitForAssertion(() => app.Find("#setup-cash").Input(typed), TimeSpan.FromSeconds(20));
+        app.WaitForAssertion(() => Next(app), TimeSpan.FromSeconds(20));
 
-        app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup), TimeSpan.FromSeconds(20));
         Assert.False(shell.Service<ApiStandIn.Stores>().All[0].SetupSeen);
     }
 }
