@@ -52,7 +52,9 @@ internal static class StockPages
         app.WaitForAssertion(() =>
         {
             try { outcome(); return; } catch (Exception) { }
-            app.Find(selector).Click();
+            // A button that is disabled while a save runs is not clicked again.
+            var button = app.Find(selector);
+            if (!button.HasAttribute("disabled")) button.Click();
             outcome();
         }, Wait);
 
