@@ -359,14 +359,14 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages
         {
             if (s.Status == StatusEnum.Cancelled)
             {
-                return "badge badge-secondary";
+                return "badge text-bg-secondary";
             }
 
             return s.PaymentStatus switch
             {
-                Domain.PaymentStatus.PartiallyPaid => "badge badge-warning",
-                Domain.PaymentStatus.FullyPaid => "badge badge-success",
-                _ => "badge badge-danger"
+                Domain.PaymentStatus.PartiallyPaid => "badge text-bg-warning",
+                Domain.PaymentStatus.FullyPaid => "badge text-bg-success",
+                _ => "badge text-bg-danger"
             };
         }
 
@@ -376,9 +376,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages
         /// </summary>
         private static string GetAlertBadgeClass(string alertLevel) => alertLevel switch
         {
-            "Out of Stock" => "badge badge-danger",
-            "Critical" => "badge badge-warning",
-            _ => "badge badge-info"
+            "Out of Stock" => "badge text-bg-danger",
+            "Critical" => "badge text-bg-warning",
+            _ => "badge text-bg-info"
         };
     }
 }

@@ -305,7 +305,7 @@ public static class AccountingEndpoints
             .ToList();
 
     /// <summary>Debits less credits of one account.</summary>
-    private static decimal Balance(IEnumerable<Posting> postings, Guid accountId) =>
+    internal static decimal Balance(IEnumerable<Posting> postings, Guid accountId) =>
         postings.Where(p => p.AccountId == accountId).Sum(p => p.Amount);
 
     private static DateTime From(DateTime? date) => (date ?? FinancialYear.CurrentStart).Date;

@@ -189,8 +189,8 @@ public static class PartyEndpoints
     /// <summary>The invoice (customer) or bill (supplier) date and what is still owed, of each open one.</summary>
     private static IEnumerable<(DateTime Date, decimal Owed)> OpenDocuments(GetParty party, Sales sales, PurchaseBills bills) =>
         party.Type == Party.TypeEnum.Supplier
-            ? bills.ForParty(party.Id).Where(b => PurchaseBills.Sign(b) > 0 && PurchaseBills.Outstanding(b) > 0)
-                .Select(b => (b.InvoiceDate, PurchaseBills.Outstanding(b)))
+            ? bills.ForParty(party.Id).Where(b => PurchaseBills.Sign(b) > 0 && PurchaseBills.Due(b) > 0)
+                .Select(b => (b.InvoiceDate, PurchaseBills.Due(b)))
             : sales.ForParty(party.Id).Where(s => Sales.Sign(s) > 0 && Sales.Outstanding(s) > 0)
                 .Select(s => (s.InvoiceDate, Sales.Outstanding(s)));
 

@@ -51,10 +51,10 @@ public static class PurchaseEndpoints
             {
                 TotalPurchases = bills.Sum(b => b.GrandTotal),
                 TotalPaid = bills.Sum(b => b.PaidAmount),
-                TotalOutstanding = bills.Sum(PurchaseBills.Outstanding),
+                TotalOutstanding = bills.Sum(PurchaseBills.Due),
                 TotalBills = bills.Count,
-                PaidBills = bills.Count(b => PurchaseBills.Outstanding(b) <= 0),
-                PendingBills = bills.Count(b => PurchaseBills.Outstanding(b) > 0),
+                PaidBills = bills.Count(b => PurchaseBills.Due(b) <= 0),
+                PendingBills = bills.Count(b => PurchaseBills.Due(b) > 0),
                 AverageBillValue = bills.Count == 0 ? 0 : bills.Average(b => b.GrandTotal),
             });
         });
@@ -94,6 +94,7 @@ public static class PurchaseEndpoints
             bill.CreatedDate = old.CreatedDate;
             bill.ModifiedDate = DateTime.UtcNow;
             bill.ReturnNoteTotal = old.ReturnNoteTotal;
+            bill.PaymentStatus = StatusOf(bill);
             store.Replace(storeId, bill);
             ApplyToLinked(storeId, bill, store, +1);
             MoveStock(storeId, bill, products, +1, null);
@@ -364,18 +365,23 @@ public static class PurchaseEndpoints
         }
     }
 
-    /// <summary>A confirmed return adds its total to its bill's ReturnNoteTotal; <paramref name="direction"/> -1 takes it off.</summary>
+    /// <summary>
+    /// A confirmed return adds its total to its bill's ReturnNoteTotal, which settles the bill's
+    /// status anew; <paramref name="direction"/> -1 takes it off.
+    /// </summary>
     private static void ApplyToLinked(Guid storeId, GetPurchase bill, PurchaseBills store, int direction)
     {
         if (bill.Status != StatusEnum.Confirmed || PurchaseBills.Sign(bill) >= 0
             || bill.LinkedPurchaseId is not { } linkedId || store.Find(storeId, linkedId) is not { } linked) return;
         linked.ReturnNoteTotal += direction * bill.GrandTotal;
+        linked.PaymentStatus = StatusOf(linked);
     }
 
+    /// <summary>Paid once nothing is due (PurchaseBills.Due, returns taken off), else part paid or unpaid.</summary>
     private static PaymentStatus StatusOf(GetPurchase bill) =>
-        bill.PaidAmount <= 0 ? (bill.GrandTotal <= 0 ? PaymentStatus.FullyPaid : PaymentStatus.Unpaid)
-        : bill.PaidAmount >= bill.GrandTotal ? PaymentStatus.FullyPaid
-        : PaymentStatus.PartiallyPaid;
+        PurchaseBills.Due(bill) <= 0 ? PaymentStatus.FullyPaid
+        : bill.PaidAmount > 0 ? PaymentStatus.PartiallyPaid
+        : PaymentStatus.Unpaid;
 
     private static SequenceType SequenceFor(PurchaseTypeEnum type) => type switch
     {

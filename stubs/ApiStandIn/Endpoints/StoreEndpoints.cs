@@ -100,19 +100,25 @@ public static class StoreEndpoints
             return Api.Ok(sequences.Preview(id, sequenceType));
         });
 
-        // OpeningBalanceStatus of the signed-in user's store. The stand-in posts nothing to books,
-        // so the books hold just what was entered.
-        app.MapGet("api/ownermoney/ViewOpeningBalanceStatus", (HttpContext context, Users users, Stores stores, OpeningBalances openingBalances) =>
+        // OpeningBalanceStatus of the signed-in user's store: what was entered, and the cash and bank
+        // that the ledger holds now (as ViewCashBankBalance reads them). It has transactions once
+        // the books move cash or bank other than by the opening money, which posts one line each.
+        app.MapGet("api/ownermoney/ViewOpeningBalanceStatus", (HttpContext context, Users users, Stores stores,
+            OpeningBalances openingBalances, Ledger ledger) =>
         {
             if (CurrentStore(context, users, stores) is not { } store) return Api.NotFound("Your account has no store.");
             var entered = openingBalances.Find(store.Id);
+            var postings = ledger.Postings(store.Id);
+            var cash = Ledger.System(store.Id, "Cash");
+            var bank = Ledger.System(store.Id, "Bank");
+            var openingLines = (entered?.Cash is null or 0 ? 0 : 1) + (entered?.Bank is null or 0 ? 0 : 1);
             return Api.Ok(new
             {
                 enteredCash = entered?.Cash ?? 0,
                 enteredBank = entered?.Bank ?? 0,
-                hasTransactions = false,
-                booksCash = entered?.Cash ?? 0,
-                booksBank = entered?.Bank ?? 0,
+                hasTransactions = postings.Count(p => p.AccountId == cash || p.AccountId == bank) > openingLines,
+                booksCash = AccountingEndpoints.Balance(postings, cash),
+                booksBank = AccountingEndpoints.Balance(postings, bank),
             });
         });
 

@@ -218,6 +218,46 @@ public class AccountingTests
     }
 
     [Fact]
+    public async Task An_entry_added_from_the_header_is_refused_until_balanced_then_waits_for_approval_and_reaches_the_trial_balance()
+    {
+        var books = await OpenAsync("/journal-entries", (shell, storeId) =>
+            shell.Service<Ledger>().AddAccount(storeId, new CreateAccount { Code = "5100", Name = "Rent", Type = AccountType.Expense }));
+        await using var _ = books.Shell;
+        var app = books.App;
+
+        Click(app, "Add Entry");
+        Do(app, () => Assert.Contains("Add Journal Entry", app.Find(".mud-dialog").TextContent));
+        Click(app, "Add Line");
+        Click(app, "Add Line");
+        IElement LineField(int line, string label) =>
+            app.FindAll(".mud-dialog tbody tr")[line].QuerySelectorAll("label").First(l => l.TextContent.Trim().StartsWith(label)).ParentElement!.QuerySelector("input")!;
+        foreach (var (line, account) in new[] { (0, "Rent"), (1, "Cash") })
+        {
+            Do(app, () => LineField(line, "Account").Input(account));
+            Do(app, () => app.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(account)).Click());
+        }
+        Do(app, () => LineField(0, "Debit").Change("500"));
+        Do(app, () =>
+        {
+            Assert.Contains("Difference: 500.00", app.Find(".mud-dialog").TextContent);
+            Assert.True(app.FindAll(".mud-dialog button[type='submit']").Single().HasAttribute("disabled"));
+        });
+        Do(app, () => LineField(1, "Credit").Change("500"));
+        Do(app, () => Assert.Contains("Difference: 0.00", app.Find(".mud-dialog").TextContent));
+        Submit(app);
+
+        Do(app, () => Assert.Contains("500.00", Row(app, "Pending").TextContent));
+        var entry = books.Ledger.Entries(books.StoreId).Single(e => e.IsManual);
+        Assert.Equal((false, 500m), (entry.IsApproved, entry.TotalDebit));
+        RowButton(app, "Pending", "Approve");
+        Answer(app, "Approve");
+        Do(app, () => Assert.True(books.Ledger.FindManual(books.StoreId, entry.Id)!.IsApproved));
+
+        books.Shell.Navigation.NavigateTo("/accounting/trial-balance");
+        Do(app, () => Assert.Contains("500.00", app.FindAll("tbody tr").First(r => r.TextContent.Contains("Rent")).TextContent));
+    }
+
+    [Fact]
     public async Task Owner_money_is_added_and_taken_out_asking_first_beyond_the_cash_and_an_entry_is_deleted()
     {
         var books = await OpenAsync("/owner-money");

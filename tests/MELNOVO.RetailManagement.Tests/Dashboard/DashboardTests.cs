@@ -113,9 +113,12 @@ public class DashboardTests
         app.WaitForAssertion(() => Assert.Contains(paid.InvoiceNo!, app.Find(".dashboard-compact-table").TextContent), Wait);
         Assert.Contains(partPaid.InvoiceNo!, app.Find(".dashboard-compact-table").TextContent);
         Assert.Contains("Partial", app.Find(".dashboard-compact-table").TextContent);
+        // The badges are coloured by Bootstrap 5's class names, as the rest of the program writes them.
+        Assert.NotEmpty(app.FindAll(".dashboard-compact-table .badge.text-bg-warning"));
         var lowStock = app.Find(".dashboard-low-stock-list").TextContent;
         Assert.Contains("Syrup", lowStock);
         Assert.Contains("Critical", lowStock);
+        Assert.NotEmpty(app.FindAll(".dashboard-low-stock-list .badge.text-bg-warning"));
         Assert.DoesNotContain("Soap", lowStock);
 
         // Today's points: two invoices worth 354; this month's income 354 against the bill's 560.

@@ -246,11 +246,25 @@ public class SalesTests
     [Fact]
     public async Task Estimates_convert_to_an_invoice_and_delete_and_proformas_open_their_invoice()
     {
-        await using var shop = await OpenAsync("/help");
-        var first = await SellAsync(shop, 1, type: SalesTypeEnum.Proforma);
+        await using var shop = await OpenAsync("/sales/estimate");
+        var app = shop.App;
+
+        // New Estimate opens the proforma form, and what it saves is listed as an estimate.
+        app.WaitForAssertion(() => Button(app, "+ New Estimate").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("New Proforma Invoice", app.Markup), Wait);
+        Assert.EndsWith("/sales/new?type=0", shop.Shell.Navigation.Uri);
+        app.WaitForAssertion(() => app.Find("input[placeholder='Type mobile or name']").Input("Ash"), Wait);
+        app.WaitForAssertion(() => app.FindAll(".tax-inv-dropdown-item").First(i => i.TextContent.Contains("Asha")).Click(), Wait);
+        app.WaitForAssertion(() => app.Find(".tax-inv-desktop-lines input[placeholder='Search item...']").Input("Soa"), Wait);
+        app.WaitForAssertion(() => app.FindAll(".tax-inv-desktop-lines .tax-inv-dropdown-item").First(i => i.TextContent.Contains("Soap")).Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("₹118.00", app.Find(".tax-inv-grand-total").TextContent), Wait);
+        app.WaitForAssertion(() => app.Find("#sales-form-submit").Submit(), Wait);
+        app.WaitForAssertion(() => Assert.EndsWith("/preview", shop.Shell.Navigation.Uri), Wait);
+        var first = Assert.Single(shop.Sales.All(shop.StoreId));
+        Assert.Equal(SalesTypeEnum.Proforma, first.SalesType);
+
         var second = await SellAsync(shop, 2, type: SalesTypeEnum.Proforma);
         shop.Shell.Navigation.NavigateTo("/sales/estimate");
-        var app = shop.App;
 
         IElement Row(string number) => app.FindAll("tr").First(r => r.TextContent.Contains(number));
         app.WaitForAssertion(() => Row(first.InvoiceNo!).QuerySelector("[title='Convert to Invoice']")!.Click(), Wait);

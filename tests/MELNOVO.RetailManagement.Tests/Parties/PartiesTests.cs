@@ -268,6 +268,24 @@ public class PartiesTests
     }
 
     [Fact]
+    public async Task A_customers_sales_card_lists_that_customers_sales_alone()
+    {
+        var (shell, app, storeId) = await OpenAsync("/");
+        await using var _ = shell;
+        var asha = AddParty(shell, storeId, "Asha Traders");
+        var bala = AddParty(shell, storeId, "Bala Stores");
+        var sales = shell.Service<ApiStandIn.Sales>();
+        sales.Add(storeId, new GetSales { InvoiceNo = "INV-A1", PartyId = asha.Id, SalesType = SalesTypeEnum.TaxInvoice, GrandTotal = 500 });
+        sales.Add(storeId, new GetSales { InvoiceNo = "INV-B1", PartyId = bala.Id, SalesType = SalesTypeEnum.TaxInvoice, GrandTotal = 800 });
+        shell.Navigation.NavigateTo($"/customers/{asha.Id}");
+
+        app.WaitForAssertion(() => app.FindAll(".split-detail-pane .mud-paper").First(c => c.TextContent.Contains("Total Sales")).Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains($"/sales?partyId={asha.Id}", shell.Navigation.Uri), Wait);
+        app.WaitForAssertion(() => Assert.Contains("INV-A1", app.Markup), Wait);
+        Assert.DoesNotContain("INV-B1", app.Markup);
+    }
+
+    [Fact]
     public async Task A_suppliers_statement_credits_bills_and_reads_to_pay_and_an_overpaid_customers_reads_advance_credit()
     {
         var (shell, app, storeId) = await OpenAsync("/");

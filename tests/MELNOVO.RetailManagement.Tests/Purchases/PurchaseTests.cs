@@ -184,13 +184,21 @@ public class PurchaseTests
         {
             foreach (var quantity in new[] { 10m, 1m, 2m })
                 bills.Add(await SaveAsync(shell, supplier, item, quantity, 0));
+            // An order, and a return of 224 against the first bill of 1120, which then owes 896.
+            await SaveAsync(shell, supplier, item, 3, 0, PurchaseTypeEnum.PurchaseOrder);
+            await SaveAsync(shell, supplier, item, 2, 0, PurchaseTypeEnum.PurchaseReturn, bills[0].Id);
         });
         var (shell, app) = (shop.Shell, shop.App);
         await using var _ = shell;
         IElement Row(GetPurchase bill) => app.FindAll("table tbody tr").First(r => r.TextContent.Contains(bill.InvoiceNo!));
         GetPurchase Stored(GetPurchase bill) => shell.Service<PurchaseBills>().Find(shop.StoreId, bill.Id)!;
+        decimal Prefilled() => decimal.Parse(app.Find(".modal input[step='0.01']").GetAttribute("value")!);
 
+        // The bills alone are offered: not the order, nor the return.
+        app.WaitForAssertion(() => Assert.Equal(3, app.FindAll("table tbody tr").Count), Wait);
+        Assert.Contains("₹896.00", Row(bills[0]).TextContent);
         app.WaitForAssertion(() => Row(bills[0]).QuerySelector("button")!.Click(), Wait);
+        app.WaitForAssertion(() => Assert.Equal(896m, Prefilled()), Wait);
         app.WaitForAssertion(() => app.Find(".modal input[step='0.01']").Change("2000"), Wait);
         app.Find(".modal form").Submit();
         // The refusal comes after the cash/bank check and the post, not with the first render.
@@ -209,6 +217,17 @@ public class PurchaseTests
         app.WaitForAssertion(() => Button(app, "Confirm").Click(), Wait);
         app.WaitForAssertion(() => Assert.Equal([112m, 224m], bills.Skip(1).Select(b => Stored(b).PaidAmount)), Wait);
         Assert.Equal(500m, Stored(bills[0]).PaidAmount);
+
+        // What the first bill still owes after its return is offered and taken; then it is paid,
+        // and the suppliers' To Pay and the supplier's balance agree with it.
+        app.WaitForAssertion(() => Row(bills[0]).QuerySelector("button")!.Click(), Wait);
+        app.WaitForAssertion(() => Assert.Equal(396m, Prefilled()), Wait);
+        app.Find(".modal form").Submit();
+        app.WaitForAssertion(() => Assert.Equal((896m, PaymentStatus.FullyPaid), (Stored(bills[0]).PaidAmount, Stored(bills[0]).PaymentStatus)), Wait);
+        var api = shell.Ctx.Services.GetRequiredService<IAPIService>();
+        var summary = (await api.GetAsync<ResponseModel<PurchaseSummary>>("api/purchase/ViewPurchaseSummary"))!.Data!;
+        Assert.Equal((0m, 3), (summary.TotalOutstanding, summary.PaidBills));
+        Assert.Equal(0m, shell.Service<ApiStandIn.Parties>().Find(shop.StoreId, shop.Supplier.Id)!.Balance);
     }
 
     [Fact]

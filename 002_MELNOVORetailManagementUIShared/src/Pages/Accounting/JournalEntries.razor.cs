@@ -165,6 +165,21 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
             await OnIsManualChanged(parsed);
         }
 
+        private async Task OpenAddDialog()
+        {
+            var parameters = new DialogParameters<JournalEntryDialog>
+            {
+                { x => x.IsEdit, false },
+                { x => x.JournalEntry, new CreateJournalEntry() }
+            };
+            var options = new DialogOptions { MaxWidth = MaxWidth.ExtraExtraLarge, FullWidth = true };
+
+            var dialog = await DialogService.ShowAsync<JournalEntryDialog>("Add Journal Entry", parameters, options);
+            var result = await dialog.Result;
+            if (result is not null && !result.Canceled)
+                await LoadEntries();
+        }
+
         private async Task OpenEditDialog(JournalEntryListItem entry)
         {
             // The list item does not carry the full entry, so the detail is fetched and mapped to
@@ -317,7 +332,23 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
 
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "card p-3 module-shell");
-            builder.AddMarkupContent(5, "<div class=\"d-flex justify-content-between align-items-center mb-2 gap-2 flex-wrap\"><h6 class=\"mb-0 font-weight-medium\">Journal Entries</h6>\r\n        <span class=\"text-muted small\">Auto-generated from your transactions</span></div>");
+            // The header holds the Add button, so it opens as an element in a region of its own.
+            builder.OpenRegion(5);
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "d-flex justify-content-between align-items-center mb-2 gap-2 flex-wrap");
+            builder.AddMarkupContent(2, "<h6 class=\"mb-0 font-weight-medium\">Journal Entries</h6>\r\n        <span class=\"text-muted small\">Auto-generated from your transactions</span>");
+            builder.OpenComponent<SecureButton>(3);
+            builder.AddComponentParameter(4, "Permission", "JournalEntryFeature.Add");
+            builder.AddComponentParameter(5, "ButtonClass", "btn btn-primary btn-sm mobile-fixed-button");
+            builder.AddComponentParameter(6, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenAddDialog));
+            builder.AddAttribute(7, "ChildContent", (RenderFragment)(content =>
+            {
+                content.AddMarkupContent(8, "<span class=\"material-symbols-outlined mobile-only\" style=\"font-size: 22px;\">add</span>");
+                content.AddMarkupContent(9, "<span class=\"desktop-only\">Add Entry</span>");
+            }));
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseRegion();
 
             builder.OpenElement(6, "div");
             builder.AddAttribute(7, "class", "sales-list-filter-toolbar mb-2");

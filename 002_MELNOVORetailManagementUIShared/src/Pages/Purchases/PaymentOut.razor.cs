@@ -88,10 +88,10 @@ public partial class PaymentOut : BaseComponent
         }
 
         var bill = resp.Data;
-        // The deep link subtracts ReturnNoteTotal and clamps at zero, unlike the list rows.
+        // The deep link subtracts ReturnNoteTotal and clamps at zero, as the list rows do.
         // Example: total 1000, paid 600, returns 500 gives due 0, so the bill is reported as fully
         // paid.
-        var due = Math.Max(0, bill.GrandTotal - bill.PaidAmount - bill.ReturnNoteTotal);
+        var due = DueOf(bill);
 
         // Only active documents of the Purchase type can take a payment; the status check runs
         // before the due check.
@@ -130,7 +130,7 @@ public partial class PaymentOut : BaseComponent
             if (response?.IsSuccess == true && response.Data?.Items != null)
             {
                 IEnumerable<GetPurchase> q = response.Data.Items
-                    .Where(b => b.Status == StatusEnum.Confirmed
+                    .Where(b => b.Status == StatusEnum.Confirmed && b.PurchaseType == PurchaseTypeEnum.PurchaseInvoice
                                 && (b.PaymentStatus == PaymentStatus.Unpaid || b.PaymentStatus == PaymentStatus.PartiallyPaid));
                 if (_selectedPaymentStatus.HasValue)
                     q = q.Where(b => b.PaymentStatus == _selectedPaymentStatus.Value);
@@ -258,12 +258,15 @@ public partial class PaymentOut : BaseComponent
 
     private void CalculateSummary()
     {
-        // Totals cover the filtered list and ignore return notes. Example: totals 1000 and 500
-        // with 300 paid give a balance of 1200.
+        // Totals cover the filtered list; the balance is what the bills still owe after their
+        // return notes. Example: totals 1000 and 500 with 300 paid give a balance of 1200.
         _summaryTotalInvoiceValue = _bills.Sum(b => b.GrandTotal);
         _summaryPaid = _bills.Sum(b => b.PaidAmount);
-        _summaryBalance = _summaryTotalInvoiceValue - _summaryPaid;
+        _summaryBalance = _bills.Sum(DueOf);
     }
+
+    /// <summary>What is still owed on a bill: its total less what was paid and what returns took off, never below zero.</summary>
+    private static decimal DueOf(GetPurchase bill) => Math.Max(0, bill.GrandTotal - bill.PaidAmount - bill.ReturnNoteTotal);
 
     private async Task OnBillRowClick(TableRowClickEventArgs<GetPurchase> args)
     {
@@ -277,7 +280,7 @@ public partial class PaymentOut : BaseComponent
         _paymentModel.PurchaseId = bill.Id;
         // Prefills the outstanding amount, with a floor of 0.01 so zero or a negative value is
         // never offered.
-        _paymentModel.Amount = Math.Max(0.01m, bill.GrandTotal - bill.PaidAmount);
+        _paymentModel.Amount = Math.Max(0.01m, DueOf(bill));
         await LoadPaymentHistory(bill.Id);
         StateHasChanged();
     }
@@ -330,7 +333,7 @@ public partial class PaymentOut : BaseComponent
                 {
                     _selectedBill = refreshResponse.Data;
                     // Once a bill is fully paid, the prefilled amount falls back to 0.01.
-                    _paymentModel.Amount = Math.Max(0.01m, _selectedBill.GrandTotal - _selectedBill.PaidAmount);
+                    _paymentModel.Amount = Math.Max(0.01m, DueOf(_selectedBill));
                 }
             }
             else
@@ -412,7 +415,7 @@ public partial class PaymentOut : BaseComponent
     {
         // Only bills with a positive outstanding amount count, matching the rows that show a
         // checkbox; with none, the header stays unchecked.
-        var eligibleIds = _bills.Where(b => b.GrandTotal - b.PaidAmount > 0).Select(b => b.Id).ToList();
+        var eligibleIds = _bills.Where(b => DueOf(b) > 0).Select(b => b.Id).ToList();
         return eligibleIds.Any() && eligibleIds.All(id => _selectedBillIds.Contains(id));
     }
 
@@ -420,7 +423,7 @@ public partial class PaymentOut : BaseComponent
     {
         var isChecked = args.Value is bool value && value;
         // Touches only eligible bills in the current list.
-        var eligibleIds = _bills.Where(b => b.GrandTotal - b.PaidAmount > 0).Select(b => b.Id).ToList();
+        var eligibleIds = _bills.Where(b => DueOf(b) > 0).Select(b => b.Id).ToList();
         if (isChecked)
             foreach (var id in eligibleIds) _selectedBillIds.Add(id);
         else
@@ -447,7 +450,7 @@ public partial class PaymentOut : BaseComponent
         if (!selectedBills.Any()) return;
 
         // Each bill adds at least zero, so an overpaid bill cannot lower the total.
-        var totalOutstanding = selectedBills.Sum(b => Math.Max(0m, b.GrandTotal - b.PaidAmount));
+        var totalOutstanding = selectedBills.Sum(DueOf);
         if (totalOutstanding <= 0)
         {
             ShowInfo("Selected bills are already fully paid.");
@@ -479,7 +482,7 @@ public partial class PaymentOut : BaseComponent
 
             foreach (var bill in bills)
             {
-                var due = bill.GrandTotal - bill.PaidAmount;
+                var due = DueOf(bill);
                 if (due <= 0) continue;
 
                 var paymentModel = new AddNewPayment

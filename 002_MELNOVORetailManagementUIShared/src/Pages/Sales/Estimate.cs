@@ -120,7 +120,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 
         private void NavigateToNewEstimate()
         {
-            Navigation.NavigateTo("/sales/new?type=1");
+            Navigation.NavigateTo("/sales/new?type=0");
         }
 
         private void EditEstimate(Guid id)

@@ -41,6 +41,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         private PagedResult<List<GetSales>>? _sales;
         private string? _appliedSearchQuery;
         private PaymentStatus? _selectedPaymentStatus;
+        private Guid? _partyId;
         private bool _receivedOnly;
 
         private DateTime? _fromDate;
@@ -67,6 +68,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             {
                 _selectedPaymentStatus = parsedPs;
             }
+            // /sales?partyId=... (a party's "View sales") lists that party's sales alone.
+            if (q.TryGetValue("partyId", out var partyRaw) && Guid.TryParse(partyRaw.FirstOrDefault(), out var parsedParty))
+                _partyId = parsedParty;
 
             await LoadStoreSettingsAsync(ApiService);
             LoadStoreWhatsAppNumber();
@@ -134,6 +138,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
                     queryParams += $"&searchTerm={Uri.EscapeDataString(_searchTerm)}";
                 if (_selectedPaymentStatus.HasValue)
                     queryParams += $"&paymentStatus={_selectedPaymentStatus}";
+                if (_partyId.HasValue)
+                    queryParams += $"&partyId={_partyId}";
                 if (_receivedOnly)
                     queryParams += "&hasReceipts=true";
                 
@@ -244,6 +250,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             return !string.IsNullOrEmpty(_searchTerm) ||
                    !string.IsNullOrEmpty(_selectedPeriod) ||
                    _selectedPaymentStatus.HasValue ||
+                   _partyId.HasValue ||
                    _receivedOnly ||
                    _fromDate.HasValue ||
                    _toDate.HasValue;
@@ -280,6 +287,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         private async Task ClearFilters()
         {
             _selectedPaymentStatus = null;
+            _partyId = null;
             _receivedOnly = false;
             _selectedPeriod = string.Empty;
             _fromDate = null;
