@@ -52,7 +52,7 @@ public class ChartPanelTests : IAsyncDisposable
             Sale(Today, 100), Sale(Today, 50), Sale(Today.AddDays(-29), 30), Sale(Today.AddDays(-30), 1000),
             Sale(Today, 7, status: StatusEnum.Cancelled), Sale(Today, 9, type: SalesTypeEnum.Proforma),
             // No invoice date: the created date counts.
-            new() { CreatedDate = Today.AddDays(-1), GrandTotal = 20, Status = StatusEnum.Confirmed, SalesType = SalesTypeEnum.TaxInvoice },
+            new() { InvoiceDate = default, CreatedDate = Today.AddDays(-1), GrandTotal = 20, Status = StatusEnum.Confirmed, SalesType = SalesTypeEnum.TaxInvoice },
         ];
 
         var trend = Render<ExpLineChart>(sales);
