@@ -143,7 +143,6 @@
 
     // ── Printing ── BarcodePreviewDialog: printBarcodeLabels(html, labelWidthMm) prints the label
     // sheet (a whole HTML document whose @page rule sizes the labels) from a hidden frame.
-    window.invoicePdfInterop = window.invoicePdfInterop || {};
     window.invoicePdfInterop.printBarcodeLabels = function (html, labelWidthMm) {
         var frame = document.createElement('iframe');
         frame.setAttribute('aria-hidden', 'true');

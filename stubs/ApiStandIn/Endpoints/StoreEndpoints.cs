@@ -43,7 +43,7 @@ public static class StoreEndpoints
             .Ungated();
 
         app.MapGet("api/store/ViewStoreList", (Stores stores, int? page, int? size) =>
-            Api.Ok(Page(stores.All, page, size)));
+            Api.Ok(Paging.Page(stores.All, page, size)));
 
         app.MapPost("api/store/AddStore", (StoreInput input, HttpContext context, Users users, Stores stores) =>
         {
@@ -128,19 +128,6 @@ public static class StoreEndpoints
             openingBalances.Save(store.Id, input.CashToday, input.BankToday);
             return Api.Ok(null, "Opening money saved.");
         });
-    }
-
-    /// <summary>PagedResult { items, totalCount, totalPages } of one page (page from 1).</summary>
-    public static object Page<T>(IReadOnlyList<T> all, int? page, int? size)
-    {
-        var pageSize = Math.Max(1, size ?? 10);
-        var pageNumber = Math.Max(1, page ?? 1);
-        return new
-        {
-            items = all.Skip((pageNumber - 1) * pageSize).Take(pageSize).ToList(),
-            totalCount = all.Count,
-            totalPages = (all.Count + pageSize - 1) / pageSize,
-        };
     }
 
     public sealed record SettingsInput(Guid StoreId, Dictionary<string, string>? Settings);

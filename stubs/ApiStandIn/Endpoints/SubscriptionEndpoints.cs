@@ -191,7 +191,7 @@ public static class SubscriptionEndpoints
             }));
         });
 
-        // The invoice of a completed checkout as a one-page PDF; an unpaid checkout has none.
+        // The invoice of a completed checkout as a PDF (Pdf.cs); an unpaid checkout has none.
         purchase.MapGet("DownloadInvoice", (string? reference, HttpContext context, Users users, Stores stores,
             PriceList prices, Purchases purchases) =>
         {
@@ -199,8 +199,8 @@ public static class SubscriptionEndpoints
             var found = OfStore(purchases, users, store).FirstOrDefault(p => p.Reference == reference);
             if (found is null) return Api.NotFound("No checkout has this reference.");
             if (found.Completed is null) return Results.Bytes([], "application/pdf");
-            return Results.Bytes(Pdf($"Invoice {found.Reference}: {Name(found, prices)}, {Amount(found, prices):0.00}, " +
-                $"paid {found.Completed:yyyy-MM-dd}"), "application/pdf");
+            return Results.Bytes(Pdf.Table($"Invoice {found.Reference}", $"paid {found.Completed:yyyy-MM-dd}",
+                ["Item", "Amount"], [[Name(found, prices), Amount(found, prices)]]), Pdf.ContentType);
         });
 
         purchase.Map("{**rest}", NotServed);
@@ -249,33 +249,6 @@ public static class SubscriptionEndpoints
     private static string Period(Plan plan) => plan.BillingCycle == "Yearly"
         ? (plan.BillingCycleCount == 1 ? "1 year" : $"{plan.BillingCycleCount} years")
         : (plan.BillingCycleCount == 1 ? "1 month" : $"{plan.BillingCycleCount} months");
-
-    /// <summary>A one-page PDF with one line of text.</summary>
-    private static byte[] Pdf(string line)
-    {
-        var text = line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
-        var content = $"BT /F1 12 Tf 50 780 Td ({text}) Tj ET";
-        string[] objects =
-        [
-            "<< /Type /Catalog /Pages 2 0 R >>",
-            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
-            $"<< /Length {content.Length} >>\nstream\n{content}\nendstream",
-            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
-        ];
-        var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        for (var i = 0; i < objects.Length; i++)
-        {
-            offsets.Add(pdf.Length);
-            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
-        }
-        var xref = pdf.Length;
-        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
-        foreach (var offset in offsets) pdf.Append($"{offset:D10} 00000 n \n");
-        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-        return System.Text.Encoding.ASCII.GetBytes(pdf.ToString());
-    }
 
     private static IResult NotServed(HttpContext context) =>
         Api.NotFound($"{context.Request.Method} {context.Request.Path} is not served by the stand-in.");

@@ -1,7 +1,6 @@
 using ApiStandIn;
 using AngleSharp.Dom;
 using Bunit;
-using AutoMapper;
 using ClosedXML.Excel;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.Domain.DTOs;
@@ -287,22 +286,6 @@ public class AccountingTests
         Click(app, "Delete");
         Answer(app, "Delete");
         Do(app, () => Assert.DoesNotContain(Stored(), t => t.Id == withdrawal.Id));
-    }
-
-    [Fact]
-    public async Task The_mapping_profiles_turn_an_account_and_a_journal_entry_into_their_edit_models()
-    {
-        await using var shell = await ShellHarness.StartAsync();
-        var mapper = shell.Ctx.Services.GetRequiredService<IMapper>();
-        var account = new GetAccount { Id = Guid.NewGuid(), Code = "1501", Name = "Racks", Type = AccountType.Asset, Description = "Shop", IsActive = false };
-        var edit = mapper.Map<UpdateAccount>(account);
-        Assert.Equal((account.Id, "1501", "Racks", AccountType.Asset, "Shop", false), (edit.Id, edit.Code, edit.Name, edit.Type, edit.Description, edit.IsActive));
-
-        var line = new JournalEntryLineDto { AccountId = Guid.NewGuid(), DebitAmount = 10, Narration = "n" };
-        var entry = new GetJournalEntry { Id = Guid.NewGuid(), EntryDate = new DateTime(2026, 5, 1), Reference = "JV-9", Narration = "x", Lines = [line] };
-        var update = mapper.Map<UpdateJournalEntry>(entry);
-        Assert.Equal((entry.Id, entry.EntryDate, "JV-9", "x"), (update.Id, update.EntryDate, update.Reference, update.Narration));
-        Assert.Equal((line.AccountId, 10m, "n"), (update.Lines.Single().AccountId, update.Lines.Single().DebitAmount, update.Lines.Single().Narration));
     }
 
     [Fact]

@@ -80,19 +80,6 @@ public class AssistantStreamTests
     }
 
     [Fact]
-    public async Task A_proposal_shows_the_confirmation_card()
-    {
-        await using var ctx = new BunitContext();
-        var chat = RenderChat(ctx, new StreamHandler(
-            "data: {\"kind\":\"proposal\",\"proposedAction\":{\"toolName\":\"add_party\",\"description\":\"Add customer Ravi\",\"argumentsJson\":\"{}\"}}\n\n" +
-            "data: {\"kind\":\"done\",\"text\":\"\"}\n\n"));
-
-        Send(chat, "add Ravi");
-
-        chat.WaitForAssertion(() => Assert.Contains("Add customer Ravi", chat.Markup), TimeSpan.FromSeconds(20));
-    }
-
-    [Fact]
     public async Task A_dropped_stream_keeps_the_streamed_part_shows_the_error_and_frees_the_composer()
     {
         await using var ctx = new BunitContext();

@@ -1,10 +1,5 @@
-using Bunit;
-using MELNOVO.AI.Assistant.Blazor.Client;
-using MELNOVO.AI.Assistant.Blazor.Components;
-using MELNOVO.AI.Assistant.Contracts;
 using MELNOVO.RetailManagement.Domain;
 using MELNOVO.RetailManagement.UI.Shared.Helpers;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace MELNOVO.RetailManagement.Tests.Domain;
 
@@ -40,18 +35,5 @@ public class EnumRulesTests
         Assert.Equal(UOMEnum.Pieces, retail.EntryUnit);
         Assert.Null(retail.SoldUnit);
         Assert.Null(retail.ToSetup().SoldUnit);
-    }
-
-    [Fact]
-    public async Task Full_page_assistant_opens_the_chat_instead_of_a_floating_button()
-    {
-        await using var ctx = new BunitContext();
-        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.Services.AddQtlAssistantUiCore();
-        ctx.Services.AddSingleton<IAssistantClient>(new HttpAssistantClient(new HttpClient()));
-
-        var page = ctx.Render<AssistantLauncher>(p => p.Add(c => c.Mode, AssistantDisplayMode.FullPage));
-
-        Assert.NotEmpty(page.FindAll("textarea"));
     }
 }

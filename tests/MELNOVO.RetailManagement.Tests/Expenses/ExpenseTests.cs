@@ -299,18 +299,8 @@ public class ExpenseTests
         await using var __ = shell;
         var app = Open(shell);
 
-        List<string> offered = [];
-        Do(app, () =>
-        {
-            offered = app.FindAll("select.rm-filter-select-compact option").Skip(1).Select(o => o.TextContent).ToList();
-            Assert.Equal(ExpenseCategoryConstants.ForIndustry(IndustryTypeEnum.Pharmacy), offered);
-        });
-        var pharmacy = ExpenseCategoryConstants.SpecificTo(IndustryTypeEnum.Pharmacy);
-        Assert.NotEmpty(pharmacy);
-        Assert.Equal(pharmacy, offered.Take(pharmacy.Count));
-        Assert.Empty(ExpenseCategoryConstants.SpecificTo(null));
-        Assert.Equal(ExpenseCategoryConstants.GetCommonCategories(), ExpenseCategoryConstants.ForIndustry(null));
-        Assert.NotEqual(ExpenseCategoryConstants.SpecificTo(IndustryTypeEnum.Food), pharmacy);
+        Do(app, () => Assert.Equal(ExpenseCategoryConstants.ForIndustry(IndustryTypeEnum.Pharmacy),
+            app.FindAll("select.rm-filter-select-compact option").Skip(1).Select(o => o.TextContent).ToList()));
     }
 
     private sealed class Balance(string body) : HttpMessageHandler

@@ -47,7 +47,7 @@ public class PermissionTests
         ClaimsPrincipal User(params Claim[] claims) => new(new ClaimsIdentity(claims, "jwt"));
 
         Assert.True((await authorization.AuthorizeAsync(User(Admin), "ReportsFeature.AccountingReport")).Succeeded);
-        Assert.True((await authorization.AuthorizeAsync(User(ViewSales), "SalesFeature.View")).Succeeded);
+        // A claim grants its own policy (UserAdminTests checks each one), never another's.
         Assert.False((await authorization.AuthorizeAsync(User(ViewSales), "PurchaseFeature.View")).Succeeded);
         Assert.False((await authorization.AuthorizeAsync(User(new Claim(ClaimTypes.Role, "admin")), "SalesFeature.View")).Succeeded);
     }
