@@ -93,9 +93,9 @@ public static class BusinessClock
         var monthStart = new DateTime(today.Year, today.Month, 1); // IST month start (Unspecified)
         // AddMonths(-1) on the 1st rolls January back to the previous year's December 1.
         return new BusinessPeriods(
-            DateTime.SpecifyKind(today, DateTimeKind.Utc),                       // IST midnight as a UTC instant
-            DateTime.SpecifyKind(monthStart, DateTimeKind.Utc),                  // IST month start, UTC instant
-            DateTime.SpecifyKind(monthStart.AddMonths(-1), DateTimeKind.Utc));   // Previous IST month start
+            TimeZoneInfo.ConvertTimeToUtc(today, Zone),                          // IST midnight as a UTC instant
+            TimeZoneInfo.ConvertTimeToUtc(monthStart, Zone),                     // IST month start, UTC instant
+            TimeZoneInfo.ConvertTimeToUtc(monthStart.AddMonths(-1), Zone));      // Previous IST month start
     }
 
     /// <summary>Pinned periods for the current instant — thin wrapper over <see cref="PeriodsAt"/>.</summary>

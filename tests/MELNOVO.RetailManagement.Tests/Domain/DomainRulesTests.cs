@@ -12,8 +12,8 @@ public class DomainRulesTests
 
         Assert.Equal(new DateTime(2026, 2, 1, 1, 30, 0), BusinessClock.NowAt(utc));
         var periods = BusinessClock.PeriodsAt(utc);
-        Assert.Equal(new DateTime(2026, 2, 1), periods.MonthStart);
-        Assert.Equal(new DateTime(2026, 1, 1), periods.LastMonthStart);
+        Assert.Equal(new DateTime(2026, 1, 31, 18, 30, 0, DateTimeKind.Utc), periods.MonthStart);
+        Assert.Equal(new DateTime(2025, 12, 31, 18, 30, 0, DateTimeKind.Utc), periods.LastMonthStart);
     }
 
     [Fact]
