@@ -302,10 +302,10 @@ public abstract class BaseComponent : ComponentBase, IAsyncDisposable
         {
             await action();
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException oce) when (oce.InnerException is not TimeoutException)
         {
             // TaskCanceledException derives from OperationCanceledException, so it returns to the
-            // caller here with no snackbar.
+            // caller here with no snackbar, unless it wraps a request timeout.
             throw;
         }
         catch (Exception ex)
@@ -328,7 +328,7 @@ public abstract class BaseComponent : ComponentBase, IAsyncDisposable
         {
             return await action();
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException oce) when (oce.InnerException is not TimeoutException)
         {
             throw;
         }
