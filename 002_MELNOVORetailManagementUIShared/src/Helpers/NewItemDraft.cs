@@ -44,6 +44,7 @@ public sealed class NewItemDraft
         // purchases.
         var draft = new NewItemDraft(isPurchase, medical) { EntryUnit = medical ? UOMEnum.Strip : UOMEnum.Pieces };
         draft.ApplyDefaultSoldUnit();
+        draft.RefreshPackSuggestion();
         return draft;
     }
 
