@@ -59,7 +59,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Layout
             SubscriptionState.OnExpiredCleared += HandleSubscriptionRestored;
             SubscriptionState.OnPlanChanged += HandlePlanChanged;
             // This is a static hook, so the shell assigned last is the one it calls. DisposeAsync
-            // clears it again.
+            // clears it if it still points at this shell.
             HybridPullRefreshBridge.RefreshFromBlazorAsync = ExecuteNativePullRefreshAsync;
         }
 
@@ -432,7 +432,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Layout
         {
             // Every subscription made in OnInitialized and InitializeAppUpdateAsync is detached,
             // so the services no longer call into a disposed shell.
-            HybridPullRefreshBridge.RefreshFromBlazorAsync = null;
+            if (ReferenceEquals(HybridPullRefreshBridge.RefreshFromBlazorAsync?.Target, this))
+                HybridPullRefreshBridge.RefreshFromBlazorAsync = null;
             AppUpdateService.OnUpdateReady -= HandleUpdateReady;
             SubscriptionState.OnWarning -= HandleSubscriptionWarning;
             SubscriptionState.OnExpired -= HandleSubscriptionExpired;
