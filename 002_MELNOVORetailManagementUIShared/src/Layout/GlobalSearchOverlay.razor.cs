@@ -132,6 +132,11 @@ public partial class GlobalSearchOverlay : BaseComponent
             // Menu matches come first, then invoices, then customers, so the cap of 24 trims
             // customers before invoices. With an empty query no API call runs, and all 23 menu
             // items fit under the cap.
+            if (token.IsCancellationRequested)
+            {
+                return;
+            }
+
             _searchResults = results.Take(24).ToList();
             await InvokeAsync(StateHasChanged);
         }
