@@ -221,7 +221,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Account
 
             // Backslashes are normalised, so a stored "photos\a.png" becomes "photos/a.png".
             var normalized = photoPath.Replace('\\', '/').Trim();
-            if (Uri.TryCreate(normalized, UriKind.Absolute, out var absoluteUri))
+            if (!normalized.StartsWith("/", StringComparison.Ordinal)
+                && Uri.TryCreate(normalized, UriKind.Absolute, out var absoluteUri))
                 return absoluteUri.ToString();
 
             if (normalized.StartsWith("data:", StringComparison.OrdinalIgnoreCase))
