@@ -139,10 +139,10 @@ public class AccountingTests
             Do(app, () => Assert.Equal(rows, Rows()));
         }
         const string search = "input[placeholder='Search accounts...']", type = ".sales-list-filter-toolbar select";
-        Do(app, () => app.Find(search).Change("cash"));
+        // As in a browser: each keystroke sends input, and Enter's keydown comes before change.
+        Do(app, () => app.Find(search).Input("cash"));
         Step(input => input.KeyDown("Enter"), search, 1);
-        Do(app, () => app.Find(search).Change(""));
-        Step(input => input.KeyDown("Backspace"), search, 11);
+        Step(input => input.Input(""), search, 11);
         Step(select => select.Change("Equity"), type, 2);
         Step(select => select.Change(""), type, 11);
 

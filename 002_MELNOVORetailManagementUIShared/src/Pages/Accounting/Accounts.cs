@@ -104,12 +104,23 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
 
         private async Task OnSearchChanged(KeyboardEventArgs e)
         {
-            // Reloads on Enter, or on any key press while the stored term is blank. Clearing the
-            // box therefore brings back the unfiltered list without pressing Enter.
-            if (e.Key == "Enter" || string.IsNullOrWhiteSpace(_searchTerm))
+            // Reloads on Enter. Clearing the box is handled by OnSearchInput, which brings back
+            // the unfiltered list without pressing Enter.
+            if (e.Key == "Enter")
             {
                 // Back to page 1 because the narrowed result may have fewer pages than the current
                 // page number.
+                _currentPage = 1;
+                await LoadAccounts();
+            }
+        }
+
+        private async Task OnSearchInput(ChangeEventArgs e)
+        {
+            var wasBlank = string.IsNullOrWhiteSpace(_searchTerm);
+            _searchTerm = e.Value?.ToString();
+            if (!wasBlank && string.IsNullOrWhiteSpace(_searchTerm))
+            {
                 _currentPage = 1;
                 await LoadAccounts();
             }
@@ -360,9 +371,12 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Accounting
             builder.AddComponentParameter(25, "placeholder", "Search accounts...");
             builder.AddComponentParameter(26, "class", "form-control form-control-sm");
             builder.AddComponentParameter(27, "Value", _searchTerm);
-            // Typing only stores the term. Reloading is left to the keydown handler.
+            // The change event only stores the term. Reloading is left to the keydown and input
+            // handlers.
             builder.AddComponentParameter(28, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { _searchTerm = value; }));
             builder.AddComponentParameter(29, "ValueExpression", searchExpression);
+            // Stores the term on every input, so it is current before the Enter keydown.
+            builder.AddComponentParameter(30, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, OnSearchInput));
             builder.CloseComponent();
             builder.CloseElement();
 
