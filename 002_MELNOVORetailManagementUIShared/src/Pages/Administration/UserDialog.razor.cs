@@ -285,6 +285,7 @@ public class UserDialog : BaseComponent
             formData.Add(new StringContent(_editModel.Email ?? string.Empty), "Email");
             formData.Add(new StringContent(_editModel.PhoneNumber ?? string.Empty), "PhoneNumber");
             formData.Add(new StringContent(_editModel.Address ?? string.Empty), "Address");
+            formData.Add(new StringContent(_selectedStoreId?.ToString() ?? string.Empty), "StoreId");
             foreach (var role in _selectedRoles)
             {
                 formData.Add(new StringContent(role), "Roles");
