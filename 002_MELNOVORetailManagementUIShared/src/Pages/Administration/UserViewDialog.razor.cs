@@ -40,7 +40,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Administration
             // segments.
             string normalizedPath = photoPath.Replace('\\', '/').Trim();
 
-            if (Uri.TryCreate(normalizedPath, UriKind.Absolute, out var absoluteUri))
+            if (!normalizedPath.StartsWith('/') && Uri.TryCreate(normalizedPath, UriKind.Absolute, out var absoluteUri))
             {
                 return absoluteUri.ToString();
             }
@@ -133,7 +133,12 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Administration
                 stack.AddComponentParameter(1, "Size", Size.Large);
                 if (hasPhoto)
                 {
-                    stack.AddComponentParameter(2, "src", GetPhotoUrl(User.Photo));
+                    stack.AddAttribute(2, "ChildContent", (RenderFragment)(image =>
+                    {
+                        image.OpenComponent<MudImage>(0);
+                        image.AddComponentParameter(1, "Src", GetPhotoUrl(User.Photo));
+                        image.CloseComponent();
+                    }));
                 }
                 else
                 {
