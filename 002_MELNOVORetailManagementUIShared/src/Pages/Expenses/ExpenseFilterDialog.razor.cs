@@ -149,7 +149,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Expenses
             builder.AddComponentParameter(1, "Label", label);
             builder.AddComponentParameter(2, "Variant", Variant.Outlined);
             builder.AddComponentParameter(3, "Margin", Margin.None);
-            builder.AddComponentParameter(4, "FullWidth", "true");
+            builder.AddComponentParameter(4, "FullWidth", true);
             builder.AddComponentParameter(5, "ShrinkLabel", true);
             builder.AddComponentParameter(6, "Date", date);
             builder.AddComponentParameter(7, "DateChanged", EventCallback.Factory.Create(this, setDate));
