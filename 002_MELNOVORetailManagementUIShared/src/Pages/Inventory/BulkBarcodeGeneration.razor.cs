@@ -456,11 +456,12 @@ public class BulkBarcodeGeneration : BaseComponent
         {
             // Example query: page=2&size=10&searchTerm=red%20cup&category=<category Id>. The
             // search term is escaped so spaces or '&' cannot split the query string.
-            var queryParams = $"page={_currentPage}&size={PageSize}";
+            var filterParams = string.Empty;
             if (!string.IsNullOrEmpty(_searchTerm))
-                queryParams += $"&searchTerm={Uri.EscapeDataString(_searchTerm)}";
+                filterParams += $"&searchTerm={Uri.EscapeDataString(_searchTerm)}";
             if (_selectedCategory.HasValue)
-                queryParams += $"&category={_selectedCategory.Value}";
+                filterParams += $"&category={_selectedCategory.Value}";
+            var queryParams = $"page={_currentPage}&size={PageSize}{filterParams}";
 
             var response = await ApiService.GetAsync<ResponseModel<PagedResult<List<GetProduct>>>>(
                 $"api/products/ViewProductList?{queryParams}");
@@ -471,12 +472,27 @@ public class BulkBarcodeGeneration : BaseComponent
                 
                 if (_showOnlyWithoutBarcode && _products.Items != null)
                 {
-                    _products.Items = _products.Items
-                        .Where(p => string.IsNullOrWhiteSpace(p.Barcode))
-                        .ToList();
-                    
-                    _products.TotalCount = _products.Items.Count;
+                    // Collects barcode-less products from every server page, then pages them here.
+                    var serverPages = _products.TotalPages;
+                    var withoutBarcode = new List<GetProduct>();
+                    for (var page = 1; page <= serverPages; page++)
+                    {
+                        var pageItems = page == _currentPage
+                            ? _products.Items
+                            : (await ApiService.GetAsync<ResponseModel<PagedResult<List<GetProduct>>>>(
+                                $"api/products/ViewProductList?page={page}&size={PageSize}{filterParams}")) is { IsSuccess: true } pageResponse
+                                ? pageResponse.Data?.Items
+                                : null;
+                        if (pageItems != null)
+                            withoutBarcode.AddRange(pageItems.Where(p => string.IsNullOrWhiteSpace(p.Barcode)));
+                    }
+
+                    _products.TotalCount = withoutBarcode.Count;
                     _products.TotalPages = (int)Math.Ceiling(_products.TotalCount / (double)PageSize);
+                    _products.Items = withoutBarcode
+                        .Skip((_currentPage - 1) * PageSize)
+                        .Take(PageSize)
+                        .ToList();
                 }
             }
             else
