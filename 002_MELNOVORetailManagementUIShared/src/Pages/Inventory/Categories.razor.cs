@@ -212,6 +212,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
             // InputText passes unmatched parameters such as onkeydown and placeholder through to
             // the rendered input element.
             builder.AddComponentParameter(17, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnSearchChanged));
+            // oninput keeps the search term current while typing, before the change event fires.
+            builder.AddComponentParameter(13, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, new Action<ChangeEventArgs>(e => { _searchTerm = e.Value?.ToString() ?? string.Empty; })));
             builder.AddComponentParameter(18, "placeholder", "Search Categories...");
             builder.AddComponentParameter(19, "class", "form-control mt-1");
             builder.AddComponentParameter(20, "Value", _searchTerm);
