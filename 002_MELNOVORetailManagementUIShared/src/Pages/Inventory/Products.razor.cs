@@ -144,6 +144,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
 
             var response = await ApiService.GetAsync<ResponseModel<GetProduct>>(
                 $"api/products/ViewProductDetail/{product.Id}");
+            if (_selectedProduct?.Id != product.Id) return;
             if (response?.IsSuccess == true && response.Data != null)
             {
                 // If the detail fetch fails, the list row stays selected and isService keeps its
@@ -172,8 +173,11 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
 
             var response = await ApiService.GetAsync<ResponseModel<List<StockHistory>>>(
                 $"api/products/ViewStockHistory/{product.Id}");
+            if (_selectedProduct?.Id != product.Id) return;
             if (response?.IsSuccess == true && response.Data != null)
                 _stockHistory = response.Data.OrderByDescending(sh => sh.Date).ToList();
+            else
+                _stockHistory = new List<StockHistory>();
         }
 
         private async Task LoadRecentSales()
@@ -183,8 +187,11 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
 
             var response = await ApiService.GetAsync<ResponseModel<PagedResult<List<GetSales>>>>(
                 $"api/sales/ViewSalesList?productId={product.Id}&includeDetails=true&size=25");
+            if (_selectedProduct?.Id != product.Id) return;
             if (response?.IsSuccess == true && response.Data != null)
                 _recentSales = response.Data.Items?.Where(s => s.Status != StatusEnum.Cancelled).Take(10).ToList() ?? new List<GetSales>();
+            else
+                _recentSales = new List<GetSales>();
         }
 
         private async Task LoadProductBatches()
@@ -194,6 +201,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
 
             var response = await ApiService.GetAsync<ResponseModel<List<GetItemBatch>>>(
                 $"api/products/ViewProductBatches/{product.Id}?includeExpired=true");
+            if (_selectedProduct?.Id != product.Id) return;
             if (response?.IsSuccess == true && response.Data != null)
                 _productBatches = response.Data;
             else
