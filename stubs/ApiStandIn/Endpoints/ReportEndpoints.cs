@@ -41,13 +41,14 @@ public static class ReportEndpoints
             File(format, "Purchase Report", Range(fromDate, toDate), DocumentHeaders,
                 PurchaseRows(bills.All(users.Current(context.User)!.StoreId), fromDate, toDate, searchTerm, paymentStatus)));
 
-        // Sales and purchases together, newest first.
+        // Sales and purchases together, newest first; transactionType is the Type column's text.
         reports.MapGet("DownloadAllTransactions", (string? format, DateTime? fromDate, DateTime? toDate, string? searchTerm,
-            HttpContext context, Users users, Sales sales, PurchaseBills bills) =>
+            string? paymentStatus, string? transactionType, HttpContext context, Users users, Sales sales, PurchaseBills bills) =>
         {
             var storeId = users.Current(context.User)!.StoreId;
-            var rows = SaleRows(sales.All(storeId), fromDate, toDate, searchTerm, null)
-                .Concat(PurchaseRows(bills.All(storeId), fromDate, toDate, searchTerm, null))
+            var rows = SaleRows(sales.All(storeId), fromDate, toDate, searchTerm, paymentStatus)
+                .Concat(PurchaseRows(bills.All(storeId), fromDate, toDate, searchTerm, paymentStatus))
+                .Where(row => string.IsNullOrEmpty(transactionType) || (string?)row[3] == transactionType)
                 .OrderByDescending(row => (DateTime)row[0]!)
                 .ToList();
             return File(format, "All Transactions", Range(fromDate, toDate), DocumentHeaders, rows);

@@ -416,6 +416,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Reports
                 // The search term is URL-escaped. Dates use the same yyyy-MM-dd form as the list
                 // queries.
                 if (!string.IsNullOrWhiteSpace(_searchTerm)) filters.Add($"searchTerm={Uri.EscapeDataString(_searchTerm)}");
+                if (_selectedStoreId.HasValue) filters.Add($"storeId={_selectedStoreId.Value}");
+                if (!string.IsNullOrEmpty(_selectedTransactionType)) filters.Add($"transactionType={Uri.EscapeDataString(_selectedTransactionType)}");
+                if (_selectedPaymentStatus.HasValue) filters.Add($"paymentStatus={_selectedPaymentStatus.Value}");
                 return string.Join("&", filters);
             }
         }
