@@ -24,6 +24,7 @@ public class GSTReport : BaseComponent
     private DateTime _toDate = BusinessClock.Today;
     private bool _isLoading;
     private string? _errorMessage;
+    private int _loadVersion;
 
     private static readonly (string Value, string Text)[] PeriodOptions =
     {
@@ -46,6 +47,7 @@ public class GSTReport : BaseComponent
     /// </summary>
     private async Task LoadReports()
     {
+        var version = ++_loadVersion;
         _isLoading = true;
         _errorMessage = null;
         _gstr1 = null;
@@ -68,6 +70,7 @@ public class GSTReport : BaseComponent
 
             var gstr1 = await gstr1Task;
             var gstr3b = await gstr3bTask;
+            if (version != _loadVersion) return;
 
             // Each report is kept only when its own call succeeded.
             if (gstr1?.IsSuccess == true) _gstr1 = gstr1.Data;
@@ -80,12 +83,12 @@ public class GSTReport : BaseComponent
         catch (Exception)
         {
             // The exception detail is dropped. The user sees only this fixed message.
-            _errorMessage = "An error occurred while loading the GST report.";
+            if (version == _loadVersion) _errorMessage = "An error occurred while loading the GST report.";
         }
         finally
         {
             // Runs on success and on failure, so the spinner never stays on.
-            _isLoading = false;
+            if (version == _loadVersion) _isLoading = false;
             StateHasChanged();
         }
     }
