@@ -301,6 +301,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Reports
                 if (_selectedPaymentStatus.HasValue)
                     parts.Add($"paymentStatus={_selectedPaymentStatus}");
 
+                if (_selectedStoreId.HasValue)
+                    parts.Add($"storeId={_selectedStoreId.Value}");
+
                 return string.Join("&", parts);
             }
         }
