@@ -246,6 +246,7 @@ public partial class SalesReport : BaseComponent
             if (_toDate.HasValue) qs.Add($"toDate={_toDate.Value:yyyy-MM-dd}");
             if (!string.IsNullOrWhiteSpace(_searchTerm)) qs.Add($"searchTerm={Uri.EscapeDataString(_searchTerm)}");
             if (_selectedPaymentStatus.HasValue) qs.Add($"paymentStatus={_selectedPaymentStatus}");
+            if (_selectedStoreId.HasValue) qs.Add($"storeId={_selectedStoreId.Value}");
             return string.Join("&", qs);
         }
     }
