@@ -56,12 +56,12 @@ public class SalesTests
 
     /// <summary>A tax invoice stored through the stand-in's own endpoint, as the form would send it.</summary>
     private static async Task<GetSales> SellAsync(Shop shop, decimal quantity, decimal paid = 0,
-        SalesTypeEnum type = SalesTypeEnum.TaxInvoice, Guid? linked = null)
+        SalesTypeEnum type = SalesTypeEnum.TaxInvoice, Guid? linked = null, decimal discount = 0)
     {
         var body = new AddSales
         {
             PartyId = shop.Customer.Id, SalesType = type, LinkedInvoiceId = linked, ApplyRoundOff = true,
-            SalesDetails = [new AddSalesDetail { ProductId = shop.Soap.Id, Quantity = quantity, UnitPrice = 100, TaxRate = 18 }],
+            SalesDetails = [new AddSalesDetail { ProductId = shop.Soap.Id, Quantity = quantity, UnitPrice = 100, TaxRate = 18, DiscountPercentage = discount }],
             PaymentHistory = paid > 0 ? [new SalesPaymentHistoryDTO { Amount = paid, PaymentMode = PaymentMode.Cash }] : [],
         };
         var response = await shop.Api.PostAsync<ResponseModel<GetSales>>("api/sales/AddSales", body);
@@ -264,6 +264,7 @@ public class SalesTests
         Assert.Equal(SalesTypeEnum.Proforma, first.SalesType);
 
         var second = await SellAsync(shop, 2, type: SalesTypeEnum.Proforma);
+        var discounted = await SellAsync(shop, 2, type: SalesTypeEnum.Proforma, discount: 10);
         shop.Shell.Navigation.NavigateTo("/sales/estimate");
 
         IElement Row(string number) => app.FindAll("tr").First(r => r.TextContent.Contains(number));
@@ -272,6 +273,12 @@ public class SalesTests
         app.WaitForAssertion(() => Assert.Null(shop.Sales.Find(shop.StoreId, first.Id)), Wait);
         var invoice = Assert.Single(shop.Sales.All(shop.StoreId), s => s.SalesType == SalesTypeEnum.TaxInvoice);
         Assert.Equal((118m, 9m), (invoice.GrandTotal, shop.Soap.AvailableQuantity));
+
+        // The line's discount is not taken off a second time: 2 x 100 less 10% = 180 + 18% = 212.40, rounded.
+        app.WaitForAssertion(() => Row(discounted.InvoiceNo!).QuerySelector("[title='Convert to Invoice']")!.Click(), Wait);
+        app.WaitForAssertion(() => Button(app, "Convert").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Null(shop.Sales.Find(shop.StoreId, discounted.Id)), Wait);
+        Assert.Contains(shop.Sales.All(shop.StoreId), s => s.SalesType == SalesTypeEnum.TaxInvoice && s.GrandTotal == 212m);
 
         app.WaitForAssertion(() => Row(second.InvoiceNo!).QuerySelectorAll("button")[2].Click(), Wait);
         app.WaitForAssertion(() => Button(app, "Delete").Click(), Wait);

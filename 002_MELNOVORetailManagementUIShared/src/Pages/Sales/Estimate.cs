@@ -162,7 +162,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
                             PartyId = fullEstimate.PartyId,
                             SalesType = SalesTypeEnum.TaxInvoice,
                             IsFullyPaid = fullEstimate.PaidAmount >= fullEstimate.GrandTotal,
-                            AdditionalDiscount = fullEstimate.ItemDiscountTotal,
+                            AdditionalDiscount = fullEstimate.AdditionalDiscount,
                             ApplyRoundOff = fullEstimate.RoundOff != 0,
                             Notes = fullEstimate.Notes,
                             SalesDetails = fullEstimate.SalesDetails?.Select(sd => new AddSalesDetail
