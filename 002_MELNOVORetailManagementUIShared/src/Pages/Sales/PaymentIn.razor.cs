@@ -383,7 +383,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 					if (refreshResponse?.IsSuccess == true && refreshResponse.Data != null)
 					{
 						_selectedInvoice = refreshResponse.Data;
-						_paymentModel.Amount = Math.Max(0.01m, _selectedInvoice.GrandTotal - _selectedInvoice.PaidAmount);
+						_paymentModel.Amount = Math.Max(0.01m, CalculateOutstanding(_selectedInvoice));
 					}
 				}
 				else
