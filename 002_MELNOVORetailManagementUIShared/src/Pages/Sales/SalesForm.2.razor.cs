@@ -128,11 +128,10 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
                     ? Helpers.Helpers.FormatMobileWithCountryCode(option.Party.CountryCode, option.Party.Mobile ?? string.Empty)
                     : option.Party.Name;
                 ApplyPlaceOfSupplyForParty(option.Party);
-                // Order matters: LoadPartyBalance runs after this and, when its own credit call
-                // succeeds, its zero-amount result replaces the check fetched here. An exception
-                // from this call is not caught, so LoadPartyBalance is then skipped too.
-                await CheckCreditLimit();
+                // Order matters: CheckCreditLimit runs after LoadPartyBalance so that, for a non-zero
+                // total, its check for the invoice amount replaces the zero-amount check.
                 await LoadPartyBalance();
+                await CheckCreditLimit();
             }
             StateHasChanged();
         }
@@ -306,7 +305,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         /// <summary>
         /// Loads a sales invoice by exact invoice number, including its line items.
         /// Used as a fallback when the invoice is not already in the loaded collection.
-        /// Returns the matching invoice or the best match from results, or null on failure.
+        /// Returns the matching invoice, or null when none matches or on failure.
         /// </summary>
         private async Task<GetSales?> LoadInvoiceByNumberAsync(string invoiceNo)
         {
@@ -319,12 +318,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
                 {
                     if (response.Data?.Items != null)
                     {
-                        // If no result has exactly this number, the first result is returned
-                        // anyway. For example, typing a partial number can select a different
-                        // invoice whose number merely contains it.
+                        // Only a result with exactly this number is returned.
                         return response.Data.Items.FirstOrDefault(i =>
-                            string.Equals(i.InvoiceNo, invoiceNo, StringComparison.InvariantCultureIgnoreCase))
-                            ?? response.Data.Items.FirstOrDefault();
+                            string.Equals(i.InvoiceNo, invoiceNo.Trim(), StringComparison.InvariantCultureIgnoreCase));
                     }
                 }
             }
