@@ -82,6 +82,10 @@ public class SalesTests
         app.WaitForAssertion(() => Assert.Equal("-00001", app.Find(".tax-inv-content input[readonly]").GetAttribute("value")), Wait);
         app.WaitForAssertion(() => app.Find("input[placeholder='Type mobile or name']").Input("Ash"), Wait);
         app.WaitForAssertion(() => app.FindAll(".tax-inv-dropdown-item").First(i => i.TextContent.Contains("Asha")).Click(), Wait);
+        // The first row is Syrup, with its batch picked, before it becomes Soap.
+        app.WaitForAssertion(() => app.Find(".tax-inv-desktop-lines input[placeholder='Search item...']").Input("Syr"), Wait);
+        app.WaitForAssertion(() => app.FindAll(".tax-inv-desktop-lines .tax-inv-dropdown-item").First(i => i.TextContent.Contains("Syrup")).Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Exp ", app.Find(".tax-inv-desktop-lines").TextContent), Wait);
         app.WaitForAssertion(() => app.Find(".tax-inv-desktop-lines input[placeholder='Search item...']").Input("Soa"), Wait);
         app.WaitForAssertion(() => app.FindAll(".tax-inv-desktop-lines .tax-inv-dropdown-item").First(i => i.TextContent.Contains("Soap")).Click(), Wait);
         app.WaitForAssertion(() => Button(app, "+ Add Row").Click(), Wait);
@@ -108,6 +112,7 @@ public class SalesTests
         Assert.Equal(("-00001", 302m, 100m, PaymentStatus.PartiallyPaid, shop.Customer.Id),
             (sale.InvoiceNo, sale.GrandTotal, sale.PaidAmount, sale.PaymentStatus, sale.PartyId));
         Assert.Equal((8m, 4m, 4m), (shop.Soap.AvailableQuantity, shop.Syrup.AvailableQuantity, shop.Syrup.Batches[0].Quantity));
+        Assert.Null(sale.SalesDetails.Single(d => d.ProductId == shop.Soap.Id).BatchId);
         app.WaitForAssertion(() => Assert.Contains("Syrup", app.Find("#sale-preview-print-area").TextContent), Wait);
 
         shop.Shell.Navigation.NavigateTo("/sales");

@@ -189,6 +189,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             // saves as a plain catalog line.
             ClearTypedItemState(item);
             item.ProductId = product.Id;
+            item.BatchId = null;
             item.UnitPrice = product.PricePerUnit;
             item.EntryUnit = null;
             item.ConversionToBase = 1m;
