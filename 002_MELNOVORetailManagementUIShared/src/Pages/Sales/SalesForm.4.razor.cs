@@ -114,7 +114,16 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         {
             _itemSearchTexts.Remove(item);
             _newItemDrafts.Remove(item);
+            var removedIndex = _salesModel.SalesDetails.IndexOf(item);
             _salesModel.SalesDetails.Remove(item);
+            if (removedIndex >= 0)
+            {
+                // Return caps are keyed by row index, so rows after the removed one move down by one.
+                var caps = _originalInvoiceQuantities.Where(kv => kv.Key != removedIndex).ToList();
+                _originalInvoiceQuantities.Clear();
+                foreach (var kv in caps)
+                    _originalInvoiceQuantities[kv.Key > removedIndex ? kv.Key - 1 : kv.Key] = kv.Value;
+            }
             RecalculateTotals();
             StateHasChanged();
         }
@@ -268,8 +277,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         private decimal GetProjectedClosingBalance()
         {
             if (_selectedPartyOption?.Party == null) return 0;
-            var appliedAdvance = GetAdjustedDueAmount();
-            return _selectedPartyOption.Party.Balance - appliedAdvance;
+            var remainingDue = GetAdjustedDueAmount();
+            var appliedAdvance = (_finalAmount - _payment.Amount) - remainingDue;
+            return _selectedPartyOption.Party.Balance - appliedAdvance - remainingDue;
         }
 
         private decimal GetAdjustedDueAmount()
