@@ -149,11 +149,17 @@ public class SalesTests
     public async Task Edits_an_invoice_through_the_form_and_its_stock_follows()
     {
         await using var shop = await OpenAsync("/help");
+        var other = await SellAsync(shop, 1);
         var sale = await SellAsync(shop, 3);
-        shop.Shell.Navigation.NavigateTo($"/sales/{sale.Id}/edit");
         var app = shop.App;
-
         IElement Line() => app.FindAll(".tax-inv-desktop-lines tr.rm-line")[0];
+        string Quantity() => Line().QuerySelector("input[type=number]")!.GetAttribute("value")!;
+
+        // The same form goes from one sale's edit page to another's and loads the second sale.
+        shop.Shell.Navigation.NavigateTo($"/sales/{other.Id}/edit");
+        app.WaitForAssertion(() => Assert.Equal("1", Quantity()), Wait);
+        shop.Shell.Navigation.NavigateTo($"/sales/{sale.Id}/edit");
+        app.WaitForAssertion(() => Assert.Equal("3", Quantity()), Wait);
         app.WaitForAssertion(() => Assert.Contains("Soap", Line().InnerHtml), Wait);
         app.WaitForAssertion(() =>
         {
@@ -165,7 +171,7 @@ public class SalesTests
         app.WaitForAssertion(() => Assert.EndsWith($"/sales/{sale.Id}/preview", shop.Shell.Navigation.Uri), Wait);
         var stored = shop.Sales.Find(shop.StoreId, sale.Id)!;
         Assert.Equal((sale.InvoiceNo, 590m, 5m), (stored.InvoiceNo, stored.GrandTotal, stored.SalesDetails[0].Quantity));
-        Assert.Equal(5m, shop.Soap.AvailableQuantity);
+        Assert.Equal(4m, shop.Soap.AvailableQuantity);
     }
 
     private static async Task<List<AuditHistoryEntry>> HistoryAsync(Shop shop, Guid id) =>

@@ -78,6 +78,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         private decimal _totalTax;
         private decimal _finalAmount;
         private SalesTypeEnum? _previousSalesType;
+        private Guid? _previousId;
         private CancellationTokenSource _partySearchCts;
         private decimal _originalInvoicePaidAmount;
 
@@ -92,6 +93,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 
             // When editing, the sale is not considered loaded until LoadSale has finished.
             if (_isEdit) _salesLoadComplete = false;
+            _previousId = Id;
 
             // For a new sale opened with a type in the URL, OnParametersSetAsync still sees
             // _previousSalesType as null and runs InitializeFormAsync a second time.
@@ -119,14 +121,22 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         // does NOT re-run OnInitializedAsync — Blazor just sets parameters on the SAME component instance.
         // So any reset logic must live in OnParametersSetAsync, which fires on every parameter change.
         //
-        // We Re-Initialize ONLY when SalesType actually changes — otherwise every incidental
+        // We Re-Initialize ONLY when the Id or SalesType actually changes — otherwise every incidental
         // OnParametersSetAsync re-run would reset _payment back to defaults and erase whatever
         // the user had typed.
         protected override async Task OnParametersSetAsync()
         {
             var resolved = GetSalesTypeFromParameters();
-            // In edit mode the type comes from the loaded sale, so parameter changes never
-            // re-initialise. _previousSalesType is updated before the await, so a parameter pass
+            if (Id != _previousId)
+            {
+                _previousId = Id;
+                _previousSalesType = resolved;
+                if (_isEdit) _salesLoadComplete = false;
+                await InitializeFormAsync();
+                return;
+            }
+            // In edit mode the type comes from the loaded sale, so only a change of Id
+            // re-initialises. _previousSalesType is updated before the await, so a parameter pass
             // arriving during initialisation sees the type as handled.
             if (!_isEdit && resolved != _previousSalesType)
             {
