@@ -208,8 +208,9 @@ public class Settings : BaseComponent
     }
 
     /// <summary>
-    /// The two requests run one after the other inside a single busy scope. If either call fails or
-    /// returns no data, the matching field keeps what it held before.
+    /// The two requests run one after the other inside a single busy scope. Both fields are cleared
+    /// first. If the settings call fails or returns no data, the store selection is cleared; a
+    /// failed sequence call leaves the list empty.
     /// </summary>
     private async Task LoadSettings()
     {
@@ -217,12 +218,20 @@ public class Settings : BaseComponent
 
         await RunBusy(async () =>
         {
+            _settingsModel = new();
+            _sequenceItems = new();
+
             var response = await ApiService.GetAsync<ResponseModel<StoreSettingsResponse>>(
                 $"api/storesettings/ViewStoreSettings/{_selectedStoreId.Value}");
 
             if (response?.IsSuccess == true && response.Data != null)
             {
                 _settingsModel = StoreSettingsConverter.ToModel(response.Data.Settings);
+            }
+            else
+            {
+                _selectedStoreId = null;
+                return;
             }
 
             var sequenceResponse = await ApiService.GetAsync<ResponseModel<SequenceListResponse>>(
