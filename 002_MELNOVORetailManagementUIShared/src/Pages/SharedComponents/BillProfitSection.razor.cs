@@ -25,6 +25,16 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents
         /// after the SaleId parameter changes.
         /// </summary>
         private Guid _loadedFor;
+        private Guid _lastSaleId;
+
+        protected override async Task OnParametersSetAsync()
+        {
+            await base.OnParametersSetAsync();
+            bool changed = _lastSaleId != SaleId;
+            _lastSaleId = SaleId;
+            if (changed && _open)
+                await LoadAsync();
+        }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
