@@ -180,10 +180,10 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents
                 if (response?.IsSuccess == true && response.Data is not null)
                 {
                     _importResult = response.Data;
-                    // Set from the latest successful response only. A later response with no
-                    // imported rows sets it back to false, while a failed request leaves it
+                    // Stays true once any upload in this dialog has imported rows. A later
+                    // response with no imported rows or a failed request leaves it
                     // unchanged.
-                    _didImport = _importResult.SuccessCount > 0;
+                    _didImport |= _importResult.SuccessCount > 0;
                     if (_importResult.SuccessCount > 0)
                         Snackbar.Add(
                             $"{_importResult.SuccessCount} {EntityLabel}(s) imported successfully.",
