@@ -27,6 +27,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents
         // Optional busy flag that can come from parent
         [Parameter] public bool IsBusy { get; set; }
 
+        private bool _isRunning;
+
         /// <summary>
         /// A null Condition means the button is shown. The condition is evaluated on each render,
         /// so a change in its result shows only after a re-render.
@@ -37,12 +39,12 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents
         {
             // Drops a click that arrives while an earlier click is still running or while the
             // parent has set IsBusy.
-            if (IsBusy) return; // ignore when busy (safety)
+            if (IsBusy || _isRunning) return; // ignore when busy (safety)
             if (OnClick.HasDelegate)
             {
                 // Set before awaiting, so a render that happens during the await shows the spinner
                 // and disabled state.
-                IsBusy = true;
+                _isRunning = true;
                 try
                 {
                     await OnClick.InvokeAsync(e);
@@ -51,7 +53,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents
                 {
                     // Runs even when the handler throws, so the button cannot stay stuck in the
                     // busy state.
-                    IsBusy = false;
+                    _isRunning = false;
                 }
             }
         }
@@ -69,7 +71,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents
                 // Bound to HandleClick rather than to OnClick so that the busy guard always runs
                 // first.
                 content.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleClick));
-                content.AddAttribute(6, "disabled", Disabled || IsBusy);
+                content.AddAttribute(6, "disabled", Disabled || IsBusy || _isRunning);
                 // For example, the default ButtonClass with Class "w-100" gives "btn btn-primary
                 // btn-sm w-100". A null Class leaves a trailing space.
                 content.AddAttribute(7, "class", ButtonClass + " " + Class);
@@ -78,7 +80,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.SharedComponents
                 // takes precedence over them.
                 content.AddMultipleAttributes(9, AdditionalAttributes);
 
-                if (IsBusy)
+                if (IsBusy || _isRunning)
                 {
                     content.AddMarkupContent(10, "<span class=\"spinner-border spinner-border-sm me-2\" role=\"status\" aria-hidden=\"true\"></span>\r\n                    ");
                     content.AddMarkupContent(11, "<span>Processing..</span>");
