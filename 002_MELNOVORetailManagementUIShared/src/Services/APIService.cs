@@ -284,7 +284,10 @@ namespace MELNOVO.RetailManagement.UI.Shared.Services
                         // A literal null body deserializes to null and an empty body throws; both
                         // fall through to the failure handling.
                         var parsed = JsonSerializer.Deserialize<T>(responseString, JsonReadOptions);
-                        if (parsed != null)
+                        if (parsed != null &&
+                            !(response.StatusCode == HttpStatusCode.BadRequest &&
+                              TryBuildValidationErrorMessage(responseString, out _) &&
+                              TryCreateFailure<T>(null, out _)))
                         {
                             return parsed;
                         }
