@@ -255,6 +255,7 @@ public partial class AssistantChat : ComponentBase, IAsyncDisposable
                     {
                         case AssistantStreamEventKind.Delta:
                             assistant.IsTyping = false;
+                            if (!_messages.Contains(assistant)) _messages.Add(assistant);
                             assistant.Text += ev.Delta;
                             // The stream may resume off the renderer's context, so the re-render
                             // is dispatched through InvokeAsync.
@@ -276,6 +277,7 @@ public partial class AssistantChat : ComponentBase, IAsyncDisposable
                             // empty, the streamed text stands.
                             if (!string.IsNullOrEmpty(ev.Text)) assistant.Text = ev.Text!;
                             assistant.Provider = ev.Provider;
+                            if (!string.IsNullOrEmpty(assistant.Text) && !_messages.Contains(assistant)) _messages.Add(assistant);
                             // A turn that produced no text, for example one that only proposed an
                             // action, leaves no empty bubble.
                             if (string.IsNullOrEmpty(assistant.Text)) _messages.Remove(assistant);
