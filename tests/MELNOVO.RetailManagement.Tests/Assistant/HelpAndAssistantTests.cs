@@ -25,8 +25,9 @@ public class HelpAndAssistantTests
 
     private static void Ask<T>(IRenderedComponent<T> view, string question) where T : IComponent
     {
-        view.Find(".vallarel-composer__input").Input(question);
-        view.Find(".vallarel-btn--send").Click();
+        // A render can land between a find and its event, as after the speak toggle; each step is retried.
+        view.WaitForAssertion(() => view.Find(".vallarel-composer__input").Input(question), TimeSpan.FromSeconds(20));
+        view.WaitForAssertion(() => view.Find(".vallarel-btn--send").Click(), TimeSpan.FromSeconds(20));
     }
 
     private static async Task<ShellHarness> SignedInAsync(bool paid = true)
