@@ -359,7 +359,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
         /// The desktop detail pane: the selected party's header (avatar, name, type, Edit and
         /// Delete) and tab strip as Customers.razor lays them out, then the open tab drawn by the
         /// pieces that hold it: profile (RenderPartyProfileDetails and the Summary cards of
-        /// Customers.2.razor), aging (BuildAgingAnalysisItems), sales or bills (the recent tables)
+        /// Customers.SummaryCards.razor), aging (BuildAgingAnalysisItems), sales or bills (the recent tables)
         /// and statement (BuildStatementSection). Without a selection, a prompt to pick a party.
         /// </summary>
         private void BuildPartyDetailPane(RenderTreeBuilder builder)
@@ -509,7 +509,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Parties
             builder.CloseRegion();
         }
 
-        /// <summary>One Summary card of Customers.2.razor: a caption and a figure that open the party's sales.</summary>
+        /// <summary>One Summary card of Customers.SummaryCards.razor: a caption and a figure that open the party's sales.</summary>
         private void AddSummaryCard(RenderTreeBuilder builder, int sequence, string caption, string value, string? valueStyle, PaymentStatus? paymentStatus)
         {
             // Its own numbering from 0 in a region, as AddStatementAmountItem does.
