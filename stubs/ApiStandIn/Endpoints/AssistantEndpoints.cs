@@ -3,7 +3,7 @@
 // up and carries out no action. A question that asks to create an invoice, a party or an expense
 // also gets a proposal of that action with the question's words as its arguments; confirming it
 // answers which action would run and records nothing. Like every business endpoint it meets the
-// subscription gate. JSON as in 005's AssistantContracts (camelCase, kind "delta"/"proposal"/"done").
+// subscription gate. JSON as in MELNOVO.AI.Assistant.Contracts (camelCase, kind "delta"/"proposal"/"done").
 using System.Text.Json;
 using System.Text.Json.Serialization;
 

@@ -11,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace MELNOVO.RetailManagement.Tests.Accounting;
 
-/// <summary>The accounting pages as 006 joins them, with the stand-in in-process and marked paid.</summary>
+/// <summary>The accounting pages as the web host joins them, with the stand-in in-process and marked paid.</summary>
 public class AccountingTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);

@@ -8,7 +8,7 @@ using Microsoft.AspNetCore.Components;
 
 namespace MELNOVO.RetailManagement.Tests.Assistant;
 
-/// <summary>The help page's contact form and the assistant, through the shell as 006 joins them.</summary>
+/// <summary>The help page's contact form and the assistant, through the shell as the web host joins them.</summary>
 public class HelpAndAssistantTests
 {
     private const string Module = "./_content/MELNOVO.AI.Assistant.Blazor/vallarelAssistant.js";

@@ -11,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace MELNOVO.RetailManagement.Tests.Invoicing;
 
-/// <summary>The sales pages as 006 joins them, with the stand-in in-process and marked paid.</summary>
+/// <summary>The sales pages as the web host joins them, with the stand-in in-process and marked paid.</summary>
 public class SalesTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);

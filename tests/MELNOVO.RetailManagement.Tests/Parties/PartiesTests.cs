@@ -11,7 +11,7 @@ using Microsoft.AspNetCore.Components.Forms;
 
 namespace MELNOVO.RetailManagement.Tests.Parties;
 
-/// <summary>The parties pages as 006 joins them, with the stand-in in-process and marked paid.</summary>
+/// <summary>The parties pages as the web host joins them, with the stand-in in-process and marked paid.</summary>
 public class PartiesTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);

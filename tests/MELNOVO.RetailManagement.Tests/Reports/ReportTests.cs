@@ -12,7 +12,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace MELNOVO.RetailManagement.Tests.Reports;
 
-/// <summary>The report tabs as 006 joins them, with the stand-in in-process and marked paid.</summary>
+/// <summary>The report tabs as the web host joins them, with the stand-in in-process and marked paid.</summary>
 public class ReportTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);

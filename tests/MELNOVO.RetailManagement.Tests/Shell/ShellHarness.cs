@@ -19,7 +19,7 @@ using Microsoft.Extensions.DependencyInjection.Extensions;
 namespace MELNOVO.RetailManagement.Tests.Shell;
 
 /// <summary>
-/// The program's services as 006 joins them, with the API stand-in started in this process. The
+/// The program's services as the web host joins them, with the API stand-in started in this process. The
 /// test process is no browser: local storage is kept in memory, and the authentication state is
 /// read from the stored token, as CustomAuthenticationStateProvider does in a browser.
 /// </summary>
