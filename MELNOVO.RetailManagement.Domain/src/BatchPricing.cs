@@ -2,7 +2,7 @@ namespace MELNOVO.RetailManagement.Domain;
 
 /// <summary>
 /// Resolves the rate per BASE unit of a medical bill line from the item's batches — the
-/// single source of truth for API-enforced landed pricing (MRPS-LANDED-PRICING-BATCH-REFACTOR).
+/// single source of truth for API-enforced landed pricing.
 ///
 /// BUSINESS RULES (FEFO — READ BEFORE EDITING):
 ///  1. Only batches with stock (Quantity &gt; 0.0005) and an expiry that is NOT already past
@@ -14,7 +14,7 @@ namespace MELNOVO.RetailManagement.Domain;
 ///     the front of that queue before this sale is priced.
 ///  3. If the batches this sale consumes carry MIXED rates, the bill cannot be priced
 ///     unambiguously: we REFUSE and name the conflicting rates so the UI can ask for the
-///     batch — MRPS-FOR-BATCH-OF-STOCK's "refuse on mixed-rate rather than pick one rate" exactly.
+///     batch: refuse on mixed rates rather than pick one rate.
 ///  4. If the sale also needs more than the remaining stock, no rate and no conflict are
 ///     returned; the batch-deduction step reports the shortfall. A sale that exceeds stock
 ///     at a single rate is priced at that rate.
@@ -40,7 +40,7 @@ public static class BatchPricing
     /// </param>
     /// <param name="FirstBatch">
     /// The first saleable batch in packing order (FEFO order) — the ONLY source of the
-    /// packing charge (MRPS-LANDED-PRICING-BATCH-REFACTOR): the folding cost is per
+    /// packing charge: the folding cost is per
     /// packing, atomic, and must be applied exactly once even when a batch-split line
     /// shows multiple rows.
     /// </param>

@@ -1,14 +1,14 @@
 namespace MELNOVO.RetailManagement.Domain;
 
 /// <summary>
-/// The store's operational calendar (USER DECISION 2026-07-11): the pharmacist runs the
+/// The store's operational calendar: the pharmacist runs the
 /// store in India, and the DAY BOUNDARY is a BUSINESS rule — it decides which sales/expenses
 /// count as "today" / "this month" and when the caregiver dashboards and sales+expenses
 /// reports cut over. The host runs UTC in containers, so India time is resolved from the
 /// tz database when present and otherwise computed as an EXACT FIXED OFFSET
 /// (IST = UTC+5:30 year-round, no DST crossings to worry about).
 ///
-/// DAY-KEY CONTRACT (MRPS-IST-OPERATIONAL-CLOCK):
+/// DAY-KEY CONTRACT:
 ///  &gt; Every DB timestamp (BaseEntity CreatedAt/UpdatedAt, Invoice.InvoiceDate,
 ///  &gt; Payment.ReceivedOn, Expense.ExpenseDate, ToNotify.SendAt, …) stays UTC
 ///  &gt;  (Kind.Utc) — only DAY-BOUNDARY COMPARISONS shift to business days.

@@ -1,7 +1,7 @@
 namespace MELNOVO.RetailManagement.Domain;
 
 /// <summary>
-/// A product in the shared medicine catalog (MRPS-GLOBAL-CATALOG-PHASE-4). Lives in the
+/// A product in the shared medicine catalog. Lives in the
 /// shared catalog database as the read-only `catalog_item` table — seeded offline from a
 /// CSV and served over HTTP. Unlike <see cref="Item"/> there's no
 /// store isolation and no audit base: it's reference data that changes only when we republish.
@@ -67,7 +67,7 @@ public class CatalogItem
     public bool IsService { get; set; }
 
     /// <summary>
-    /// MRPS-SEG-04 "common everywhere": when true the item applies to EVERY store,
+    /// "Common everywhere": when true the item applies to EVERY store,
     /// INDEPENDENT of its segment — the API overlay merges them into each store's catalog
     /// and the device's segment-chip filter never hides one. Flag on the ROW (not a
     /// segment) so NEW common kinds need no schema change. Set by the owner's catalog

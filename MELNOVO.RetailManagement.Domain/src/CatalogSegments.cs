@@ -1,7 +1,7 @@
 namespace MELNOVO.RetailManagement.Domain;
 
 /// <summary>
-/// MRPS-SEG-04: the <see cref="CatalogItem.Segment"/> VALUES, and the store→segments
+/// The <see cref="CatalogItem.Segment"/> VALUES, and the store→segments
 /// mapping the API overlay applies — DOMAIN, so there is one mapping for all consumers.
 /// A segment's kinds live WHEREVER the exporter's StableKey placed them —
 /// medical_services holds BOTH IVs (Clinic) and bandages (pharmacy profile), which is why a
@@ -39,7 +39,7 @@ public static class CatalogSegments
     };
 
     /// <summary>
-    /// MRPS-SEG-04 DYNAMIC search placeholder — built from what the store's catalog
+    /// DYNAMIC search placeholder — built from what the store's catalog
     /// ACTUALLY holds. 1-3 segments → "Search by name, e.g. a, b" (at most two examples);
     /// 4+ (Other industry) or 0 → the plain generic text (naming examples from every
     /// segment adds noise).
@@ -58,7 +58,7 @@ public static class CatalogSegments
             : "Search by item name";
     }
 
-    /// <summary>A segment's DEVICE LABEL (MRPS-SEG-04) — the import flow's section chips ship
+    /// <summary>A segment's DEVICE LABEL — the import flow's section chips ship
     /// exactly these words. Unknown segments are shown as they are.</summary>
     public static string Label(string segment) => segment switch
     {
@@ -75,7 +75,7 @@ public static class CatalogSegments
     };
 
     /// <summary>
-    /// Canonical order across the product (MRPS-SEG-03 follow-on): dev sample seeds,
+    /// Canonical order across the product: dev sample seeds,
     /// dev/test prod-DB seeds (the optional hw-bulk volume), the device segment-chip strings, and the
     /// API overlay sections all follow it, so a store chooses the same pattern everywhere.
     /// </summary>

@@ -45,10 +45,10 @@ namespace MELNOVO.RetailManagement.Domain
         public string AttachmentPath { get; set; } = string.Empty;
 
         /// <summary>
-        /// USER DEMO (Expenses.md §1.2): the INTERACTIVE "recurring" checkbox. When true the API
+        /// The INTERACTIVE "recurring" checkbox. When true the API
         /// inserts a separate generator template and the FIRST sent trip of that series is stamped
         /// WITHOUT this flag — templates are never returned by list/trip/get/export endpoints and
-        /// the due-generator skips them (ISSUES-TO-FIX.md §2g).
+        /// the due-generator skips them.
         /// </summary>
         public bool IsRecurring { get; set; }
 
@@ -61,13 +61,13 @@ namespace MELNOVO.RetailManagement.Domain
         public DateTime? RecurrenceEndDate { get; set; }
 
         /// <summary>
-        /// ISSUES-TO-FIX.md §2l: server-injected per-occurrence tracking window start for occurrence
+        /// Server-injected per-occurrence tracking window start for occurrence
         /// follow-ups — clients never send this; set when the user flags the stamped trip.
         /// </summary>
         public DateTime? RecurrenceTrackedFrom { get; set; }
 
         /// <summary>
-        /// Interactive-recurring phase 2 (ISSUES-TO-FIX.md §2g): set on OCCURRENCE rows only —
+        /// Interactive recurring: set on OCCURRENCE rows only —
         /// the Id of their generator TEMPLATE. Null on non-recurring and on interactive templates.
         /// </summary>
         public Guid? TemplateId { get; set; }
@@ -76,7 +76,7 @@ namespace MELNOVO.RetailManagement.Domain
         public DateTime? OccurrenceDate { get; set; }
 
         /// <summary>
-        /// ISSUES-TO-FIX.md §2g phase 1: for sale-linked (system-generated) expenses with a
+        /// For sale-linked (system-generated) expenses with a
         /// custom payment, links the expense to its source sale. Null on ordinary expenses.
         /// </summary>
         public Guid? SaleId { get; set; }

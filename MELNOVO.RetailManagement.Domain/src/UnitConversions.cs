@@ -174,7 +174,7 @@ public static class UnitConversions
     };
 
     // Units a pharmacy or clinic actually enters stock and bills in - small
-    // enough, and countable enough, that picking one is never a trap (IND-4).
+    // enough, and countable enough, that picking one is never a trap.
     private static readonly UOMEnum[] PharmacyUnits =
         { UOMEnum.Strip, UOMEnum.Tablet, UOMEnum.Pieces, UOMEnum.Bottle, UOMEnum.Box };
 }

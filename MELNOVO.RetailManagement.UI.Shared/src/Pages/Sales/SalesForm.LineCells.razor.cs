@@ -218,7 +218,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
             builder.CloseElement();
         };
 
-        // Phase 1: the optional second unit a catalog item is also sold in, inside the inline
+        // The optional second unit a catalog item is also sold in, inside the inline
         // form (blank = the item is only counted one way — the common case).
         // onchange, not a two-way binding, on the mobile copy of this select.
         private RenderFragment SmallerUnitSelectFor(AddSalesDetail item, bool mobile) => builder =>
@@ -255,7 +255,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
         private static string PackCaption(NewItemDraft d)
             => $"{UnitConversions.Name(d.SoldUnit!.Value)} per {UnitConversions.Name(d.EntryUnit)}";
 
-        // Phase 1 pack size: only with a second unit chosen. Committed when the cashier leaves the
+        // Pack size: only with a second unit chosen. Committed when the cashier leaves the
         // field — the math re-runs and the pack is persisted then (see OnPackSizeChanged).
         private RenderFragment PackSizeFor(AddSalesDetail item, bool mobile) => builder =>
         {
