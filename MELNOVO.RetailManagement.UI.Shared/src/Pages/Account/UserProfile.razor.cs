@@ -221,7 +221,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Account
 
             // Backslashes are normalised, so a stored "photos\a.png" becomes "photos/a.png".
             var normalized = photoPath.Replace('\\', '/').Trim();
-            if (!normalized.StartsWith("/", StringComparison.Ordinal)
+            if (!normalized.StartsWith('/')
                 && Uri.TryCreate(normalized, UriKind.Absolute, out var absoluteUri))
                 return absoluteUri.ToString();
 

@@ -217,7 +217,7 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Administration
             // segments.
             var normalized = photoPath.Replace('\\', '/').Trim();
             // Absolute URLs are passed through unchanged.
-            if (!normalized.StartsWith("/") && Uri.TryCreate(normalized, UriKind.Absolute, out var absoluteUri))
+            if (!normalized.StartsWith('/') && Uri.TryCreate(normalized, UriKind.Absolute, out var absoluteUri))
             {
                 return absoluteUri.ToString();
             }
