@@ -1,6 +1,7 @@
 using AngleSharp.Dom;
 using ApiStandIn;
 using Bunit;
+using Bunit.TestDoubles;
 using MELNOVO.RetailManagement.Tests.Shell;
 using MELNOVO.RetailManagement.UI.Shared;
 
@@ -71,10 +72,38 @@ public class ProductFormTests
         app.WaitForAssertion(() => Assert.Equal("1000", StockPages.Field(app, "1 ").GetAttribute("value")), StockPages.Wait);
         StockPages.Set(app, "Sale Price", "400");
         StockPages.Set(app, "Opening Quantity", "2.5");
-        StockPages.ClickUntil(app, "button[type=submit]", () => Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell))));
+        StockPages.ClickUntil(app, "button[type=submit]:last-child", () => Assert.Single(shell.Service<Products>().All(StockPages.StoreId(shell))));
         var tea = shell.Service<Products>().All(StockPages.StoreId(shell))[0];
         Assert.Equal(("Gram", "Kilogram", 1000m), (tea.UOM, tea.SecondaryUOM, tea.SecondaryConversionFactor));
         Assert.Equal(0.4m, tea.PricePerUnit);
         Assert.Equal(2500m, tea.AvailableQuantity);
+
+        // Save & New starts the next item with no pack unit, as it is stored.
+        app.WaitForAssertion(() => Assert.Equal("", StockPages.Field(app, "Item Name").GetAttribute("value")), StockPages.Wait);
+        Assert.Equal("", StockPages.Field(app, "Purchase Unit").GetAttribute("value"));
+        Assert.Equal("Pieces", StockPages.Field(app, "Base Unit").GetAttribute("value"));
+    }
+
+    [Fact]
+    public async Task Save_and_new_on_an_edited_item_opens_a_new_item_that_is_saved()
+    {
+        await using var shell = await StockPages.StartPaidAsync();
+        var rice = StockPages.AddItem(shell, "Rice", barcode: "RICE1");
+        var app = shell.Ctx.Render<Routes>();
+        // The shell picks its layout first; a page opened before that would be made twice.
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
+        shell.Navigation.NavigateTo($"/products/{rice.Id}/edit");
+
+        app.WaitForAssertion(() => Assert.Equal("Rice", StockPages.Field(app, "Item Name").GetAttribute("value")), StockPages.Wait);
+        StockPages.ClickUntil(app, "button[type=submit]:last-child", () => Assert.EndsWith("/products/new", shell.Navigation.Uri));
+        // The browser loads the page afresh, as it does on a forced load.
+        if (((BunitNavigationManager)shell.Navigation).History.First().Options.ForceLoad)
+        {
+            await shell.Ctx.DisposeComponentsAsync();
+            app = shell.Ctx.Render<Routes>();
+        }
+        app.WaitForAssertion(() => Assert.Equal("", StockPages.Field(app, "Item Name").GetAttribute("value")), StockPages.Wait);
+        StockPages.Set(app, "Item Name", "Sugar");
+        StockPages.ClickUntil(app, "button[type=submit]", () => Assert.Contains(shell.Service<Products>().All(StockPages.StoreId(shell)), p => p.ProductName == "Sugar"));
     }
 }

@@ -677,8 +677,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
                     {
                         ShowSuccess("Product updated successfully");
                         // In edit mode Save & New leaves for the new-item route; the return skips
-                        // closing the dialog.
-                        if (_saveAndNew) { _saveAndNew = false; Navigation.NavigateTo("/products/new", false, false); return; }
+                        // closing the dialog. The load is forced, since the router would keep
+                        // this instance and its edit model.
+                        if (_saveAndNew) { _saveAndNew = false; Navigation.NavigateTo("/products/new", true, false); return; }
                         if (MudDialog is not null)
                             MudDialog.Close(DialogResult.Ok(true));
                         else
@@ -714,6 +715,8 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
                                 _openingStockPrice = 0;
                                 _uomValue = UOMEnum.Pieces;
                                 _model.UOM = UOMEnum.Pieces.ToString();
+                                _secondaryUomValue = null;
+                                _priceEntryUnit = null;
                                 _batchEntries = new List<ProductBatchUpsertDto> { new() };
                                 // The store is fetched again, so the service default and the batch
                                 // default apply to the next item too.
