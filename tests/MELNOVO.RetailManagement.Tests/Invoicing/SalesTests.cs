@@ -296,6 +296,8 @@ public class SalesTests
         app.WaitForAssertion(() => Assert.Null(shop.Sales.Find(shop.StoreId, second.Id)), Wait);
 
         var proforma = await SellAsync(shop, 1, type: SalesTypeEnum.Proforma);
+        // Twenty later invoices fill a page of sales; the proforma list still holds the proforma.
+        for (var i = 0; i < 20; i++) await SellAsync(shop, 0.1m);
         shop.Shell.Navigation.NavigateTo("/proforma-invoices");
         app.WaitForAssertion(() => Row(proforma.InvoiceNo!).QuerySelector("[aria-label=View]")!.Click(), Wait);
         app.WaitForAssertion(() => Assert.Contains("Soap", app.Find("#sale-preview-print-area").TextContent), Wait);

@@ -36,23 +36,30 @@ public partial class ProformaInvoiceList : BaseComponent
         {
             try
             {
-                var url = $"api/sales/ViewSalesList?page={_currentPage}&size={_pageSize}";
+                // The server pages all sales and has no type filter, so every page of sales is
+                // fetched, with no page size sent, and the proforma invoices are paged here.
+                var url = "api/sales/ViewSalesList?page=";
+                var query = string.Empty;
                 // A whitespace-only term is left out of the URL. Other terms are escaped so
                 // characters like & or spaces can't break the query string.
                 if (!string.IsNullOrWhiteSpace(_searchTerm))
-                    url += $"&searchTerm={Uri.EscapeDataString(_searchTerm)}";
+                    query += $"&searchTerm={Uri.EscapeDataString(_searchTerm)}";
 
-                var response = await ApiService.GetAsync<ResponseModel<PagedResult<List<GetSales>>>>(url);
+                var response = await ApiService.GetAsync<ResponseModel<PagedResult<List<GetSales>>>>(url + 1 + query);
+                for (var page = 2; response?.IsSuccess == true && response.Data?.Items != null && page <= response.Data.TotalPages; page++)
+                {
+                    var next = await ApiService.GetAsync<ResponseModel<PagedResult<List<GetSales>>>>(url + page + query);
+                    if (next?.IsSuccess != true || next.Data?.Items == null) { response = next; break; }
+                    response.Data.Items.AddRange(next.Data.Items);
+                }
                 // If the call fails or returns no data, the list and counts from the last load
                 // stay unchanged.
                 if (response?.IsSuccess == true && response.Data != null)
                 {
-                    // The server pages all sales and only then are proforma invoices kept, so a
-                    // page can hold fewer than _pageSize rows.
-                    _proformaInvoices = response.Data.Items.Where(s => s.SalesType == SalesTypeEnum.Proforma).ToList();
-                    // This is the count of this page's filtered rows, not the server's total.
-                    _totalCount = _proformaInvoices.Count;
-                    _totalPages = response.Data.TotalPages;
+                    var proformas = response.Data.Items.Where(s => s.SalesType == SalesTypeEnum.Proforma).ToList();
+                    _totalCount = proformas.Count;
+                    _totalPages = (proformas.Count + _pageSize - 1) / _pageSize;
+                    _proformaInvoices = proformas.Skip((_currentPage - 1) * _pageSize).Take(_pageSize).ToList();
                 }
             }
             catch (Exception ex)
