@@ -119,9 +119,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 		{
 			await RunBusy(async () =>
 			{
-				// Only the first page is requested, with no page size sent, so the list holds
-				// whatever the server returns for page 1.
-				var queryString = "page=1";
+				// No page size is sent, so the server decides how many rows a page holds; every
+				// page is fetched below, so unpaid documents past the first one are listed too.
+				var queryString = string.Empty;
 
 				if (!string.IsNullOrEmpty(_searchTerm))
 					queryString += $"&searchTerm={Uri.EscapeDataString(_searchTerm)}";
@@ -137,7 +137,14 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Sales
 				if (_toDate.HasValue)
 					queryString += $"&toDate={_toDate.Value:yyyy-MM-dd}";
 
-				var response = await ApiService.GetAsync<ResponseModel<PagedResult<List<GetSales>>>>($"api/sales/ViewSalesList?{queryString}");
+				var response = await ApiService.GetAsync<ResponseModel<PagedResult<List<GetSales>>>>($"api/sales/ViewSalesList?page=1{queryString}");
+				// A page that fails makes the whole load fail, as the first page does.
+				for (var page = 2; response?.IsSuccess == true && response.Data?.Items != null && page <= response.Data.TotalPages; page++)
+				{
+					var next = await ApiService.GetAsync<ResponseModel<PagedResult<List<GetSales>>>>($"api/sales/ViewSalesList?page={page}{queryString}");
+					if (next?.IsSuccess != true || next.Data?.Items == null) { response = next; break; }
+					response.Data.Items.AddRange(next.Data.Items);
+				}
 				if (response?.IsSuccess == true && response.Data?.Items != null)
 				{
 					var list = response.Data.Items;
