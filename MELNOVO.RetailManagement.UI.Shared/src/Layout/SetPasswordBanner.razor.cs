@@ -394,7 +394,8 @@ public class SetPasswordBanner : BaseComponent
             _successMessage = string.Empty;
 
             APIResponseDTO<object>? response =
-                await ApiService.PostAsync<APIResponseDTO<object>>("auth/changeselfpassword/" + Uri.EscapeDataString(_passwordModel.NewPassword ?? string.Empty), null);
+                await ApiService.PostAsync<APIResponseDTO<object>>("api/auth/SetPassword",
+                    new { _passwordModel.NewPassword, _passwordModel.ConfirmPassword });
 
             if (response?.IsSuccess == true)
             {

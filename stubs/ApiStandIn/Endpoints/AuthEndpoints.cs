@@ -1,6 +1,5 @@
 // A plain stand-in for the product's API server, for running and testing the UI on this machine.
 // Sign-in: password, emailed code (written to the console here), who am I, fresh token, set password.
-using Microsoft.AspNetCore.Http.Features;
 
 namespace ApiStandIn.Endpoints;
 
@@ -66,7 +65,7 @@ public static class AuthEndpoints
             return Api.Ok(tokens.Issue(user), "Token refreshed.");
         });
 
-        // SetPasswordDialog: { newPassword, confirmPassword }.
+        // SetPasswordDialog and SetPasswordBanner: { newPassword, confirmPassword }.
         auth.MapPost("SetPassword", (SetPasswordRequest? body, HttpContext context, Users users) =>
         {
             var user = users.Current(context.User);
@@ -77,32 +76,6 @@ public static class AuthEndpoints
             users.SetPassword(user, body.NewPassword!);
             return Api.Ok(null, "Password set.");
         });
-
-        // SetPasswordBanner posts the new password in the path (escaped), with a JSON null body.
-        app.MapPost("auth/changeselfpassword/{password}", (string password, HttpContext context, Users users) =>
-        {
-            var user = users.Current(context.User);
-            if (user is null) return Results.Unauthorized();
-            password = RawLastSegment(context) ?? password.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase);
-            var error = PasswordError(password);
-            if (error is not null) return Api.Fail(error);
-            users.SetPassword(user, password);
-            return Api.Ok(null, "Password set.");
-        }).Ungated();
-    }
-
-    /// <summary>
-    /// The last path segment unescaped from the request as sent: the route value keeps an escaped
-    /// "/" as "%2F", which would change a password that has a slash in it. (A test server gives no
-    /// raw target; the caller then turns "%2F" back into "/".)
-    /// </summary>
-    private static string? RawLastSegment(HttpContext context)
-    {
-        var raw = context.Features.Get<IHttpRequestFeature>()?.RawTarget;
-        if (string.IsNullOrEmpty(raw)) return null;
-        var query = raw.IndexOf('?');
-        if (query >= 0) raw = raw[..query];
-        return Uri.UnescapeDataString(raw[(raw.LastIndexOf('/') + 1)..]);
     }
 
     private static string? PasswordError(string? password) =>
