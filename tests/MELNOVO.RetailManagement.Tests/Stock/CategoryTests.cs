@@ -48,6 +48,8 @@ public class CategoryTests
     public async Task A_category_added_from_the_product_form_is_chosen_for_the_item()
     {
         await using var shell = await StockPages.StartPaidAsync();
+        // A category that the list puts after the new one.
+        shell.Service<Categories>().Add(StockPages.StoreId(shell), "Snacks", null);
         var app = shell.Ctx.Render<Routes>();
         // The shell picks its layout first; a page opened before that would be made twice.
         app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("aside.desktop-sidebar")), StockPages.Wait);
@@ -59,7 +61,7 @@ public class CategoryTests
 
         var storeId = StockPages.StoreId(shell);
         app.WaitForAssertion(() => Assert.Equal(
-            shell.Service<Categories>().FindByName(storeId, "Pulses")?.Id.ToString(),
+            shell.Service<Categories>().FindByName(storeId, "Pulses")!.Id.ToString(),
             app.Find("select[name='_model.CategoryId']").GetAttribute("value")), StockPages.Wait);
     }
 }

@@ -467,9 +467,10 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
 
         private async Task OpenAddCategoryDialog()
         {
+            var created = new CreateCategory();
             var parameters = new DialogParameters<CategoryDialog>
             {
-                { x => x.Category, new CreateCategory() },
+                { x => x.Category, created },
                 { x => x.IsEdit, false }
             };
 
@@ -486,7 +487,9 @@ namespace MELNOVO.RetailManagement.UI.Shared.Pages.Inventory
             if (result is not null && !result.Canceled && result.Data is not null)
             {
                 await LoadCategories();
-                _model.CategoryId = _categories.LastOrDefault()?.Id;
+                // The dialog fills in the object it is given; the list's order does not tell
+                // which category is new, so it is found by its name.
+                _model.CategoryId = _categories.FirstOrDefault(c => string.Equals(c.Name, created.Name.Trim(), StringComparison.OrdinalIgnoreCase))?.Id;
                 StateHasChanged();
             }
         }
